@@ -1,0 +1,7 @@
+using DorlaTia.BlackfinCore;
+
+namespace PeopleCounterModel.Comms.Helpers {
+    internal partial class FlashCommsHelperDefaultEntriesTask : IFlashCommsHelperTask{
+
+    }
+}

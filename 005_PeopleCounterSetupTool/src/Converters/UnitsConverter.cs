@@ -1,0 +1,58 @@
+using System;
+using System.Windows.Data;
+using JaldeRix;
+
+namespace PeopleCounterSetupTool.Converters
+{
+    /// <summary>
+    /// Maps the unit enum to a selector index: Metric is 0 and SAE is 1.
+    /// </summary>
+    public class UnitsConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // Null or any other unit gives index 0, so the selector falls back to Metric.
+            int index = 0;
+            if (value != null)
+            {
+                UnitOfMeasurement unit = (UnitOfMeasurement)value;
+                switch (unit)
+                {
+                    case UnitOfMeasurement.Metric:
+                        index = 0;
+                        break;
+                    case UnitOfMeasurement.SAE:
+                        index = 1;
+                        break;
+                    default:
+                        break;
+                }
+            }
+            return index;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            UnitOfMeasurement selectedUnits = UnitOfMeasurement.Metric;
+            if (value != null)
+            {
+                // A non-int value throws here; any index other than 1, including -1 for no
+                // selection, becomes Metric.
+                int index = (int)value;
+                switch (index)
+                {
+                    case 0:
+                        selectedUnits = UnitOfMeasurement.Metric;
+                        break;
+                    case 1:
+                        selectedUnits = UnitOfMeasurement.SAE;
+                        break;
+                    default:
+                        selectedUnits = UnitOfMeasurement.Metric;
+                        break;
+                }
+            }
+            return selectedUnits;
+        }
+    }
+}
