@@ -259,7 +259,7 @@ namespace DorbeFen
                             {
                                 switch (commsCharByte)
                                 {
-                                    case (byte)StandardPacket.Comms.ESCESC:
+                                    case StandardPacket.SOF:
                                         {
                                             m_gotEsc = false;
                                             m_packetState = PacketState.DATA_SECTION;
@@ -273,7 +273,7 @@ namespace DorbeFen
                                         }
                                         break;
 
-                                    case (byte)StandardPacket.Comms.ESC:
+                                    case StandardPacket.ESC:
                                         {
                                             m_gotEsc = true;
                                         }
@@ -288,7 +288,7 @@ namespace DorbeFen
                             {
                                 switch (commsCharByte)
                                 {
-                                    case (byte)StandardPacket.Comms.ESC:
+                                    case StandardPacket.ESC:
                                         {
                                             m_gotEsc = true;
                                         }
@@ -306,7 +306,7 @@ namespace DorbeFen
                                 {
                                     // ESC followed by ESCEND closes the frame, and the decoder
                                     // goes back to the header search.
-                                    case (byte)StandardPacket.Comms.ESCEND:
+                                    case StandardPacket.EOF:
                                         {
                                             m_gotEsc = false;
                                             m_packetState = PacketState.LOOKING_FOR_HEADER;
@@ -329,7 +329,7 @@ namespace DorbeFen
 
                                     // ESC then ESCESC inside a frame starts over, dropping
                                     // whatever partial data had been collected.
-                                    case (byte)StandardPacket.Comms.ESCESC:
+                                    case StandardPacket.SOF:
                                         {
                                             m_gotEsc = false;
                                             m_packetState = PacketState.DATA_SECTION;
@@ -341,7 +341,7 @@ namespace DorbeFen
                                         break;
 
                                     // ESC ESC inside a frame stands for one literal ESC data byte.
-                                    case (byte)StandardPacket.Comms.ESC:
+                                    case StandardPacket.ESC:
                                         {
                                             m_gotEsc = false;
                                             m_packet.WriteRawByte(commsCharByte);
@@ -362,7 +362,7 @@ namespace DorbeFen
                             {
                                 switch (commsCharByte)
                                 {
-                                    case (byte)StandardPacket.Comms.ESC:
+                                    case StandardPacket.ESC:
                                         {
                                             m_gotEsc = true;
                                         }

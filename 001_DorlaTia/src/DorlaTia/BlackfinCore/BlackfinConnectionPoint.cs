@@ -739,7 +739,7 @@ namespace DorlaTia.BlackfinCore
 
             header.Command = (byte)Commands.LIST_DEVICES;
 
-            byte subCommand = (byte)ListDevicesIDs.RETURN_VERSION; 
+            byte subCommand = (byte)DebugSubCommands.BUILDVERSION; 
 
             outPkt.WriteHeader(header, PRODUCT_ID, true);
 
@@ -767,7 +767,7 @@ namespace DorlaTia.BlackfinCore
 
             switch (id)
             {
-                case (byte)DebugIDs.BUILD_VERSION:
+                case (byte)DebugSubCommands.BUILDVERSION:
                     {
                         // Only a build-version request of exactly 6 bytes is answered.
                         if (packet.GetPacketSize() != 6)
@@ -942,7 +942,7 @@ namespace DorlaTia.BlackfinCore
                     return;
             }
 
-            bool isTool = (commandType == (byte)ReportExistanceCommsStruct.Set.REPORT_WITH_HASH);
+            bool isTool = (commandType == (byte)ReportExistenceSubCommands.FROM_TOOL);
 
             data.randomID = packet.ReadShort();
             data.id = packet.GetHeaderIncoming().From;
@@ -988,7 +988,7 @@ namespace DorlaTia.BlackfinCore
 
                 switch (type)
                 {
-                    case BlackfinWorldPosition.Version_Initial:
+                    case (byte)WorldInfoSubCommands.ALL:
                         {
                             isMaster = (packet.ReadByte() & 0x01) == 0x01;
 
@@ -1031,7 +1031,7 @@ namespace DorlaTia.BlackfinCore
                             break;
                         }
 
-                    case BlackfinWorldPosition.Version_Extended:
+                    case (byte)WorldInfoSubCommands.EXTENDED:
                         {
                             random = packet.ReadShort();
                             isMaster = (packet.ReadByte() & 0x01) == 0x01;
@@ -1307,7 +1307,7 @@ namespace DorlaTia.BlackfinCore
             header.Priority = 1;
 
             outPkt = new Packet(header);
-            outPkt.WriteByte((byte)ReportExistanceCommsStruct.Set.NO_ID);
+            outPkt.WriteByte((byte)ReportExistenceSubCommands.FROM_TOOL);
 
             outPkt.WriteShort(m_RandomID);
             outPkt.WriteFooter();
@@ -1328,7 +1328,7 @@ namespace DorlaTia.BlackfinCore
  
             Packet outPkt = new Packet();
             outPkt.WriteHeader(header, PRODUCT_ID, true);
-            outPkt.WriteByte((byte)ReportExistanceCommsStruct.Set.REPORT_WITH_TOPOLOGY);
+            outPkt.WriteByte((byte)ReportExistenceSubCommands.FROM_LOCAL);
 
             outPkt.WriteShort(m_RandomID);
             outPkt.WriteByte(sender);
@@ -1372,7 +1372,7 @@ namespace DorlaTia.BlackfinCore
             header.Command = (byte)Commands.WORLD_INFO;
 
             outPkt.WriteHeader(header, PRODUCT_ID, true);
-            outPkt.WriteByte((byte)BlackfinWorldPosition.Version_Initial);//type
+            outPkt.WriteByte((byte)WorldInfoSubCommands.ALL);//type
             outPkt.WriteFooter();
 
             SendPacket(outPkt);
@@ -1394,7 +1394,7 @@ namespace DorlaTia.BlackfinCore
             header.Command = (byte)Commands.WORLD_INFO;
 
             outPkt.WriteHeader(header, PRODUCT_ID, true);
-            outPkt.WriteByte((byte)BlackfinWorldPosition.Version_Extended);//type
+            outPkt.WriteByte((byte)WorldInfoSubCommands.EXTENDED);//type
             outPkt.WriteFooter();
 
             SendPacket(outPkt);

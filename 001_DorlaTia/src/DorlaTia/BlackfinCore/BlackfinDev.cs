@@ -1,5 +1,3 @@
-using BitConverter;
-using BitConverter.Format;
 using CRC;
 using System;
 using System.Net.Sockets;
@@ -8,11 +6,7 @@ using System.Runtime;
 using System.ComponentModel;
 using System.Windows;
 using System.Collections.ObjectModel;
-using PritaraPathMapperCore;
 using IxtaRia;
-using PritaraGeoLocation;
-using PritaraPhysics;
-using PritaraMath;
 
 
 namespace DorlaTia.BlackfinCore

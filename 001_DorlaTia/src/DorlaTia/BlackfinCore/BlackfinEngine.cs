@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.ComponentModel;
 using System.IO.Ports;
 using CRC;
-using ExStream;
 
 namespace DorlaTia.BlackfinCore
 {
@@ -15,6 +14,43 @@ namespace DorlaTia.BlackfinCore
 
     sealed class BlackfinEngine : INotifyPropertyChanged
     {
+        // The names the flash table's setters announce when they change a value.
+        internal static class ParameterKeys
+        {
+            public const string KEY_POLARITY = nameof(BlackfinFlashTable.Relay2Polarity);
+            public const string KEY_ACTIVEPULSE = nameof(BlackfinFlashTable.Relay2CountlinePulseWidths);
+            public const string KEY_PERIOD = nameof(BlackfinFlashTable.Relay2HeartbeatPeriod);
+            public const string KEY_PULSEWIDTH = nameof(BlackfinFlashTable.Relay2HeartbeatPulsewidth);
+            public const string KEY_DEVNAME = nameof(BlackfinFlashTable.Name);
+            public const string KEY_DEVICEID = nameof(BlackfinFlashTable.DeviceID);
+            public const string KEY_TIMEZONE = nameof(BlackfinFlashTable.TimeZone);
+            public const string KEY_INTERVAL = nameof(BlackfinFlashTable.LogInterval);
+            public const string KEY_SERIALNUMBER = nameof(BlackfinFlashTable.SerialNumber);
+            public const string KEY_SITENAME = nameof(BlackfinFlashTable.SiteName);
+            public const string KEY_SITEID = nameof(BlackfinFlashTable.SiteID);
+        }
+
+        // What the flash table reads for a string entry that is missing or empty.
+        internal static class DefaultStrings
+        {
+            public const string DEV_NAME = "";
+            public const string DEVICE_ID = "";
+            public const string DEV_TIMEZONE = "";
+            public const string DEV_SITEID = "";
+        }
+
+        // The string decoders are not part of this source: they decode nothing and never throw.
+        internal static string Ⴐ(int key) { return string.Empty; }
+        internal static string ႷႠ(int key) { return string.Empty; }
+        internal static string Ⴜ(int key) { return string.Empty; }
+        internal static string Ⴄ(int key) { return string.Empty; }
+        internal static string Ⴍ(int key) { return string.Empty; }
+        internal static string DecodeStringA(int key) { return string.Empty; }
+        internal static string DecodeStringB(int key) { return string.Empty; }
+        internal static string DecodeStringC(int key) { return string.Empty; }
+        internal static string DecodeStringD(int key) { return string.Empty; }
+        internal static string DecodeStringE(int key) { return string.Empty; }
+
         private bool m_threadRunning = false;
         private bool m_threadStopped = false;
         private Thread m_Clocker = null;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using DorlaTia.Utility;
-using PritaraTargetMgr;
 using System.Runtime.Serialization.Json;
 using System.Collections.ObjectModel;
 using System.Windows;

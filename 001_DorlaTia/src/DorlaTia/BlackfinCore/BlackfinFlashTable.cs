@@ -17,7 +17,6 @@ namespace DorlaTia.BlackfinCore {
         /// is the table incorrectly set with respect to height /> SpeedMeter
         /// </summary>
         bool heightWarning = false;
-		public event PropertyChangedEventHandler PropertyChanged;
         public ObservableCollection<BlackfinFlashEntry> FlashEntries {
             get {
                 return m_flashEntries;

@@ -1,5 +1,4 @@
 using System;
-using DorlaTia.BlackfinHardware;
 using Pritara.BlackfinAPI.Interfaces;
 
 namespace DorlaTia.BlackfinCore

@@ -7,7 +7,6 @@ using System.Threading;
 using System.ComponentModel;
 using System.Net.Sockets;
 
-using DorlaTia.Comms;
 
 namespace DorlaTia.BlackfinCore
 {
@@ -393,6 +392,17 @@ namespace DorlaTia.BlackfinCore
     /// </summary>
     internal class WorldData : INotifyPropertyChanged
     {
+        // True when a new string differs from the stored one, so that the setter writes it.
+        internal static bool StringsDiffer(string value, string stored)
+        {
+            return !string.Equals(value, stored, StringComparison.Ordinal);
+        }
+
+        internal static bool ValidateZoneString(string value, string stored, int first, int second)
+        {
+            return StringsDiffer(value, stored);
+        }
+
         #region INotifyPropertyChanged Members
         private PropertyChangedEventHandler m_PropertyChanged;
 

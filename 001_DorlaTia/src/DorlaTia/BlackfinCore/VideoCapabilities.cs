@@ -130,9 +130,9 @@ namespace DorlaTia.BlackfinCore
         {
             Packet p = new Packet();
             PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
-            h.Command = (byte)DEVICE_CONFIG.VIDEO_STREAMING;
+            h.Command = (byte)Commands.VIDEO;
             byte video_command = VIDEO_LIST_REQUEST;
-            p.WriteHeader(h, (uint)PacketSize.PacketHeaderSize, true);
+            p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
             p.WriteByte(video_command);
             p.WriteFooter();
 
@@ -143,23 +143,23 @@ namespace DorlaTia.BlackfinCore
         {
             Packet p = new Packet();
             PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
-            h.Command = (byte)DEVICE_CONFIG.VIDEO_STREAMING;
-            byte video_command = (byte)VIDEO_COMMANDS.GET_STATUS;
-            p.WriteHeader(h, (uint)PacketSize.PacketHeaderSize, true);
+            h.Command = (byte)Commands.VIDEO;
+            byte video_command = (byte)VideoSubCommands.BF_PKT_VIDEO_STATUS;
+            p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
             p.WriteByte(video_command);
             p.WriteFooter();
 
             // This request uses a fixed 1000 time-out instead of the device's TimeOut setting.
-            return this.SendAndWaitForPacket(p, 1000, h.Command, (byte)VIDEO_COMMANDS.GET_STATUS);
+            return this.SendAndWaitForPacket(p, 1000, h.Command, (byte)VideoSubCommands.BF_PKT_VIDEO_STATUS);
         }
 
         public bool WriteDeleteStoredVideo(byte id)
         {
             Packet p = new Packet();
             PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
-            h.Command = (byte)DEVICE_CONFIG.VIDEO_STREAMING;
+            h.Command = (byte)Commands.VIDEO;
             byte video_command = VIDEO_DELETE_REQUEST;
-            p.WriteHeader(h, (uint)PacketSize.PacketHeaderSize, true);
+            p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
             p.WriteByte(video_command);
             p.WriteByte(id);
             p.WriteFooter();
@@ -183,10 +183,10 @@ namespace DorlaTia.BlackfinCore
             {
                 Packet p = new Packet();
                 PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
-                h.Command = (byte)DEVICE_CONFIG.VIDEO_STREAMING;
+                h.Command = (byte)Commands.VIDEO;
                 h.Priority = VIDEO_READ_PRIORITY;
-                byte video_command = (byte)VIDEO_COMMANDS.READ;
-                p.WriteHeader(h, (uint)PacketSize.PacketHeaderSize, true);
+                byte video_command = (byte)VideoSubCommands.BF_PKT_VIDEO_REQUEST_FRAMES;
+                p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
                 p.WriteByte(video_command);
                 p.WriteByte(id);
                 // One 32-bit frame number is written for every frame in the inclusive range, so
@@ -206,41 +206,41 @@ namespace DorlaTia.BlackfinCore
         {
             Packet p = new Packet();
             PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
-            h.Command = (byte)DEVICE_CONFIG.VIDEO_STREAMING;
-            byte video_command = (byte)VIDEO_COMMANDS.READ_SCHEDULE;
-            p.WriteHeader(h, (uint)PacketSize.PacketHeaderSize, true);
+            h.Command = (byte)Commands.VIDEO;
+            byte video_command = (byte)VideoSubCommands.BF_PKT_VIDEO_REQUEST_SCHEDULE;
+            p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
             p.WriteByte(video_command);
             p.WriteFooter();
 
             // The camera answers a schedule read with the SET_SCHEDULE sub-command, which
             // ReadVideo parses into VideoSchedule.
-            return SendAndWaitForPacket(p, this.m_virtualBlackfin.TimeOut, h.Command, (byte)VIDEO_COMMANDS.SET_SCHEDULE);
+            return SendAndWaitForPacket(p, this.m_virtualBlackfin.TimeOut, h.Command, (byte)VideoSubCommands.BF_PKT_VIDEO_SCHEDULE);
         }
 
         public bool WriteFormatCommand()
         {
             Packet p = new Packet();
             PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
-            h.Command = (byte)DEVICE_CONFIG.VIDEO_STREAMING;
-            byte video_command = (byte)VIDEO_COMMANDS.FORMAT_EXT_MEM;
-            p.WriteHeader(h, (uint)PacketSize.PacketHeaderSize, true);
+            h.Command = (byte)Commands.VIDEO;
+            byte video_command = (byte)VideoSubCommands.BF_PKT_VIDEO_DIR_FORMAT;
+            p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
             p.WriteByte(video_command);
             p.WriteFooter();
 
-            return SendAndWaitForPacket(p, this.m_virtualBlackfin.TimeOut, h.Command, (byte)VIDEO_COMMANDS.FORMAT_EXT_MEM);
+            return SendAndWaitForPacket(p, this.m_virtualBlackfin.TimeOut, h.Command, (byte)VideoSubCommands.BF_PKT_VIDEO_DIR_FORMAT);
         }
 
         public bool WriteVideoCapacity()
         {
             Packet p = new Packet();
             PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
-            h.Command = (byte)DEVICE_CONFIG.VIDEO_STREAMING;
-            byte video_command = (byte)VIDEO_COMMANDS.CAPACITY;
-            p.WriteHeader(h, (uint)PacketSize.PacketHeaderSize, true);
+            h.Command = (byte)Commands.VIDEO;
+            byte video_command = (byte)VideoSubCommands.BF_PKT_VIDEO_CAPACITY;
+            p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
             p.WriteByte(video_command);
             p.WriteFooter();
 
-            return SendAndWaitForPacket(p, this.m_virtualBlackfin.TimeOut, h.Command, (byte)VIDEO_COMMANDS.CAPACITY);
+            return SendAndWaitForPacket(p, this.m_virtualBlackfin.TimeOut, h.Command, (byte)VideoSubCommands.BF_PKT_VIDEO_CAPACITY);
         }
 
         /// <summary>
@@ -252,9 +252,9 @@ namespace DorlaTia.BlackfinCore
         {
             Packet p = new Packet();
             PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
-            h.Command = (byte)DEVICE_CONFIG.VIDEO_STREAMING;
-            byte video_command = (byte)VIDEO_COMMANDS.SET_SCHEDULE;
-            p.WriteHeader(h, (uint)PacketSize.PacketHeaderSize, true);
+            h.Command = (byte)Commands.VIDEO;
+            byte video_command = (byte)VideoSubCommands.BF_PKT_VIDEO_SCHEDULE;
+            p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
             p.WriteByte(video_command);
 
             // Entries are sent sorted by StartTime, whatever their order in the collection. Each
@@ -271,7 +271,7 @@ namespace DorlaTia.BlackfinCore
 
             p.WriteFooter();
 
-            return SendAndWaitForPacket(p, this.m_virtualBlackfin.TimeOut, h.Command, (byte)VIDEO_COMMANDS.SET_SCHEDULE);
+            return SendAndWaitForPacket(p, this.m_virtualBlackfin.TimeOut, h.Command, (byte)VideoSubCommands.BF_PKT_VIDEO_SCHEDULE);
         }
         /// <summary>
         /// Reads 8 bytes with the first byte on the wire placed in the highest array slot,
@@ -351,7 +351,7 @@ namespace DorlaTia.BlackfinCore
                         packet.ReadByte();
                         break;
 
-                    case (byte)VIDEO_COMMANDS.SET_SCHEDULE:
+                    case (byte)VideoSubCommands.BF_PKT_VIDEO_SCHEDULE:
                         // The reply replaces the whole schedule, so an empty reply leaves
                         // VideoSchedule empty.
                         this.m_videoSchedule.Clear();
@@ -376,7 +376,7 @@ namespace DorlaTia.BlackfinCore
                         NotifyPropertyChanged("VideoScheduleSource");
                         break;
 
-                    case (byte)VIDEO_COMMANDS.GET_STATUS:
+                    case (byte)VideoSubCommands.BF_PKT_VIDEO_STATUS:
                         // This tells us the current state of the video from the camera
                         this.IsRecording = (packet.ReadByte() > 0);
                         // A stored-recording count that differs from the cached directory raises
@@ -397,10 +397,10 @@ namespace DorlaTia.BlackfinCore
                         }
                         break;
 
-                    case (byte)VIDEO_COMMANDS.FORMAT_EXT_MEM:
+                    case (byte)VideoSubCommands.BF_PKT_VIDEO_DIR_FORMAT:
                         break;
 
-                    case (byte)VIDEO_COMMANDS.CAPACITY:
+                    case (byte)VideoSubCommands.BF_PKT_VIDEO_CAPACITY:
                         this.MaxSessions = packet.ReadShort();
                         this.AvailableSessions = packet.ReadShort();
                         break;

@@ -2396,6 +2396,7 @@ namespace DorlaTia.BlackfinCore
 			public const string CAN_MASTER = "CAN Master";
 			public const string UNKNOWN = "Unknown";
 			public const string VALCAM = "ValCam";
+			public static string Convert2String<T>(T? value) where T : struct { return value.HasValue ? Convert.ToString(value.Value) : null; }
         }
 
         public enum WarmupState
