@@ -99,11 +99,11 @@ namespace RemoveExistingPCST
                     // uninstalled; a nonzero status skips the product.
                     if (status == 0 && pdwInstalledContext != suppress)
                     {
-                        // The return code is ignored, so a failed uninstall does not stop the
-                        // remaining products from being processed.
-                        MsiConfigureProduct(relatedProductCode, 0, INSTALLSTATE.INSTALLSTATE_ABSENT);
+                        // A removed product shifts the next one into index i, so that index is asked
+                        // again; a failed uninstall does not stop the remaining products.
+                        if (MsiConfigureProduct(relatedProductCode, 0, INSTALLSTATE.INSTALLSTATE_ABSENT) == 0)
+                            continue;
                     }
-                    // The index advances after every product, whether or not it was removed.
                     i++;
                     sbBuf = new StringBuilder(39);
                 }
