@@ -88,7 +88,7 @@ namespace IxtaRia
                 new IxtaRiaZoneInfo("00:00:00.0000000,False,UTC"),
                 new IxtaRiaZoneInfo("01:00:00.0000000,True,Europe/London"),
                 new IxtaRiaZoneInfo("12:00:00.0000000,True,Pacific/Midway"),
-                new IxtaRiaZoneInfo("13:00:00.0000000,True,Pacific/Majuro"),
+                new IxtaRiaZoneInfo("13:00:00.0000000,True,Etc/GMT+12"),
                 new IxtaRiaZoneInfo("-05:00:00.0000000,False,Pacific/Galapagos"),
                 new IxtaRiaZoneInfo("14:00:00.0000000,True,America/Anchorage"),
                 new IxtaRiaZoneInfo("13:00:00.0000000,False,America/Mazatlan"),

@@ -59,10 +59,14 @@ namespace DorlaTia.BlackfinCore
 
         /// <summary>
         /// Tick count of the last discovery activity. ClockObject waits until three seconds have
-        /// passed since this. Zero means WritePing has just cleared it and no ping reply has
-        /// arrived yet, so discovery does not complete.
+        /// passed since this.
         /// </summary>
         int m_discoveryStartTickCount;
+
+        /// <summary>
+        /// True from WritePing until discovery activity arrives, so discovery does not complete.
+        /// </summary>
+        bool m_pingOutstanding = true;
 
         /// <summary>
         /// Number of units in the list when the current discovery began. Units added after this
@@ -364,9 +368,8 @@ namespace DorlaTia.BlackfinCore
                 if (Environment.TickCount - m_discoveryStartTickCount <= 3000)
                     return;
 
-                // A start tick of zero or below means a ping is still outstanding, so completion
-                // waits for it.
-                if (m_discoveryStartTickCount <= 0)
+                // While a ping is still outstanding, completion waits for it.
+                if (m_pingOutstanding)
                     return;
 
                 List<VirtualBlackfin> removedVbfs;
@@ -540,6 +543,7 @@ namespace DorlaTia.BlackfinCore
                 }
 
                 m_discoveryStartTickCount = System.Environment.TickCount;
+                m_pingOutstanding = false;
                 m_bConnectionPaused = true;
 
                 if (!bRestart)
@@ -799,6 +803,7 @@ namespace DorlaTia.BlackfinCore
 
             // Any ping restarts the three-second quiet window of discovery.
             m_discoveryStartTickCount = Environment.TickCount;
+            m_pingOutstanding = false;
 
             if (packet.GetPacketSize() == 5)
             {
@@ -1101,13 +1106,13 @@ namespace DorlaTia.BlackfinCore
 
                             vbf = GetVirtualBlackfin(header.From);
 
+                            if (vbf == null)
+                                break;
+
                             if (!(vbf.Slaves.Contains(id)) && (id != header.From))
                             {
                                 vbf.Slaves.Add(id);
                             }
-
-                            if (vbf == null)
-                                break;
 
                             PathMapData dataX = new PathMapData(id);
                             dataX.X = positionX;
@@ -1281,8 +1286,8 @@ namespace DorlaTia.BlackfinCore
 
             SendPacket(outPkt);
 
-            // Clearing the start tick holds off discovery completion until a ping reply arrives.
-            m_discoveryStartTickCount = 0;
+            // This holds off discovery completion until a ping reply arrives.
+            m_pingOutstanding = true;
 
             // Waits 10 s for a reply, whatever TimeOut is set to.
             ret = (WaitForPacket((byte)Commands.PING, 10000)); 

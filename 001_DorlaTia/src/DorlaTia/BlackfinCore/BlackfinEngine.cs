@@ -342,6 +342,21 @@ namespace DorlaTia.BlackfinCore
                     counter.ShutdownDevice();
                     m_Counters.Remove(counter);
 
+                    // anything left in the list and previously set in the counter pointer
+                    // should become the new counter again
+                    if (Counter == counter)
+                    {
+                        if (m_Counters.Count > 0)
+                        {
+                            // the current counter has been updated
+                            Counter = m_Counters[0];
+                        }
+                        else
+                        {
+                            Counter = null;
+                        }
+                    }
+
                     CommsEndpoint cep = counter.Packetiser as CommsEndpoint;
 
                     if (cep.CommsSocket != null)
@@ -357,21 +372,6 @@ namespace DorlaTia.BlackfinCore
                         counter = null;
 
                         return theResult;
-                    }
-                }
-
-                // anything left in the list and previously set in the counter pointer
-                // should become the new counter again
-                if (Counter == counter)
-                {
-                    if (m_Counters.Count > 0)
-                    {
-                        // the current counter has been updated
-                        Counter = m_Counters[0];
-                    }
-                    else
-                    {
-                        Counter = null;
                     }
                 }
             }

@@ -287,6 +287,11 @@ namespace DorlaTia.BlackfinCore
             }
         }
 
+        // Shown by JaldeRix's debug print; no flash entry holds results coding or analog inputs.
+        public int NumberOfCountLines { get { return flashCountlines == null ? 0 : flashCountlines.Count; } }
+        public byte ResultsCoding { get; }
+        public byte AnalogInputs { get; }
+
         /// <summary>
         /// The count line collection is returned as held; edits to it reach flash only when a
         /// collection is assigned.

@@ -20,25 +20,25 @@ namespace DorlaTia.BlackfinCore
                 switch (key)
                 {
                     case 6144:
-                        NotifyPropertyChanged("MinimumFrameRate");
+                        NotifyPropertyChanged("Height");
                         return;
                     case 6145:
-                        NotifyPropertyChanged("MaximumAutomaticExposure");
+                        NotifyPropertyChanged("X");
                         return;
                     case 6146:
-                        NotifyPropertyChanged("PixelCorrectionLines");
+                        NotifyPropertyChanged("Y");
                         return;
                     case 6147:
-                        NotifyPropertyChanged("MinimumAnalogueGain");
+                        NotifyPropertyChanged("Lens");
                         return;
                     case 6148:
-                        NotifyPropertyChanged("ChannelGainAutoBalance");
+                        NotifyPropertyChanged("Spread");
                         return;
                     case 6151:
-                        NotifyPropertyChanged("AreaOfInterestColumnWidth");
+                        NotifyPropertyChanged("CoupleDetect");
                         return;
                     case 6153:
-                        NotifyPropertyChanged("MinimumPixelGainBlue");
+                        NotifyPropertyChanged("DiscPreset");
                         return;
                     default:
                         return;
@@ -57,12 +57,12 @@ namespace DorlaTia.BlackfinCore
                         {
                             case 7176:
                                 {
-                                    NotifyPropertyChanged("ClockSelect");
+                                    NotifyPropertyChanged("LogInterval");
                                     return;
                                 }
                             case 7177:
                                 {
-                                    NotifyPropertyChanged("MaximumPixelGainBlue");
+                                    NotifyPropertyChanged("CountMode");
                                     return;
                                 }
                             // Every key in the 7168 block other than 7176 and 7177 is treated as a
@@ -70,10 +70,10 @@ namespace DorlaTia.BlackfinCore
                             default:
                                 {
                                     // The list is rebuilt before the notification, so listeners
-                                    // that read Countlines in their handler see the new lines
+                                    // that read FlashCountlines in their handler see the new lines
                                     // rather than the old ones.
                                     ExtractCountlines();
-                                    NotifyPropertyChanged("Countlines");
+                                    NotifyPropertyChanged("FlashCountlines");
                                     return;
                                 }
                         }
@@ -84,42 +84,42 @@ namespace DorlaTia.BlackfinCore
                         {
                             case 0:
                                 {
-                                    NotifyPropertyChanged("ChannelGainBlue");
+                                    NotifyPropertyChanged("Name");
                                     return;
                                 }
                             case 1:
                                 {
-                                    NotifyPropertyChanged("ChannelGainGreen");
+                                    NotifyPropertyChanged("ID");
                                     return;
                                 }
                             case 2:
                                 {
-                                    NotifyPropertyChanged("ChannelGainRed");
+                                    NotifyPropertyChanged("DeviceID");
                                     return;
                                 }
                             case 3:
                                 {
-                                    NotifyPropertyChanged("RecordingParameters");
+                                    NotifyPropertyChanged("SiteName");
                                     return;
                                 }
                             case 4:
                                 {
-                                    NotifyPropertyChanged("FrameRate");
+                                    NotifyPropertyChanged("SiteID");
                                     return;
                                 }
                             case 5:
                                 {
-                                    NotifyPropertyChanged("SensorRowAddress");
+                                    NotifyPropertyChanged("LocaleDescription");
                                     return;
                                 }
                             case 14:
                                 {
-                                    NotifyPropertyChanged("DataAreaVersion");
+                                    NotifyPropertyChanged("TimeZone");
                                     return;
                                 }
                             case 15:
                                 {
-                                    NotifyPropertyChanged("AreaOfInterestTop");
+                                    NotifyPropertyChanged("UserString");
                                     return;
                                 }
                             default:
@@ -135,7 +135,7 @@ namespace DorlaTia.BlackfinCore
                     {
                         case 5122:
                             {
-                                NotifyPropertyChanged("MagicIdentifier");
+                                NotifyPropertyChanged("Ghost");
                                 return;
                             }
                         default:

@@ -24,10 +24,6 @@ namespace DorlaTia.BlackfinCore
             config.Add(new BlackfinIds { identify = 3, dataType = Flash_Data_Types.STRING, name = BlackfinEngine.Ⴄ(325647783) });
             config.Add(new BlackfinIds { identify = 4, dataType = Flash_Data_Types.STRING, name = BlackfinEngine.Ⴜ(1729055970) });
             config.Add(new BlackfinIds { identify = 5, dataType = Flash_Data_Types.STRING, name = BlackfinEngine.ႷႠ(223549266) });
-            // Entries are kept in insertion order, not sorted by identifier. Here 15 and 14 come
-            // before 6, so anything that walks the list sees this order.
-            config.Add(new BlackfinIds { identify = 15, dataType = Flash_Data_Types.STRING, name = BlackfinEngine.Ⴄ(325647776) });
-            config.Add(new BlackfinIds { identify = 14, dataType = Flash_Data_Types.STRING, name = BlackfinEngine.Ⴐ(1203592322) });
             // This is the first LONG entry. Adding a LONG, FLOAT or other non-STRING entry changes
             // how that identifier is read, so keep the type in step with the device.
             config.Add(new BlackfinIds { identify = 6, dataType = Flash_Data_Types.LONG, name = BlackfinEngine.Ⴍ(272501189) });

@@ -552,6 +552,9 @@ namespace DorlaTia.BlackfinCore
             }
         }
 
+        // Shown by JaldeRix's debug print; the world info carries no start orientation.
+        public short StartOrientation { get; }
+
         private short m_maxCoverage;
         /// <summary>
         /// Max Converage rating (by angle) 

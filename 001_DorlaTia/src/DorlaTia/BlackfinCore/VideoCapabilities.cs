@@ -100,12 +100,10 @@ namespace DorlaTia.BlackfinCore
 
             private set
             {
-                // A change to IsRecording raises the notification for RecordButtonText, not
-                // IsRecording.
                 if (this.m_IsRecording != value)
                 {
                     this.m_IsRecording = value;
-                    this.NotifyPropertyChanged("RecordButtonText");
+                    this.NotifyPropertyChanged("IsRecording");
                 }
             }
         }
@@ -341,7 +339,7 @@ namespace DorlaTia.BlackfinCore
                             uint te = packet.ReadLong();
                             uint time_length = packet.ReadLong();
                             TimeSpan utc_offset = new TimeSpan(0, (short)packet.ReadShort(), 0);
-                            fileList.Add(new VideoFile(size, ts, te, time_length, id, utc_offset));
+                            fileList.Add(new VideoFile(ts, te, time_length, size, id, utc_offset));
                         }
                         this.m_videoDir.Update(total_size, free_size, fileList);
                         break;

@@ -207,6 +207,8 @@ namespace DorlaTia.BlackfinCore
 			}
 		}
 
+		public string SerialNumberString { get { return serialNumber.ToString(); } }
+
 		public uint SerialNumber
 		{
 			get
@@ -2235,7 +2237,7 @@ namespace DorlaTia.BlackfinCore
             ushort MajorVersion = packet.ReadShort();
             ushort MinorVersion = packet.ReadShort();
 
-            Build = "" + DeviceType + " R" + boardRevision + " " + MajorVersion + "." + MinorVersion + "";
+            Build = "" + DeviceType + "." + boardRevision + "." + MajorVersion + "." + MinorVersion + "";
 
 			BoardByte = packet.ReadByte();
 
