@@ -28,9 +28,9 @@ namespace PeopleCounterModel
         static CANIOModel()
         {
             RequiredFlashSettingIDs = new List<ushort>();
-            RequiredFlashSettingIDs.Add((ushort)Flash_Blackfin_ID.CANIO_CHANNEL);
-            RequiredFlashSettingIDs.Add((ushort)Flash_Blackfin_ID.CANIO_ADDRESS);
-            RequiredFlashSettingIDs.Add((ushort)Flash_Blackfin_ID.CANIO_ENABLE);
+            RequiredFlashSettingIDs.Add((ushort)Flash_CANIO.FKE_CANIO_CONFIG);
+            RequiredFlashSettingIDs.Add((ushort)Flash_CANIO.FKE_CANIO_ID);
+            RequiredFlashSettingIDs.Add((ushort)Flash_CANIO.FKE_CANIO_PWGATE);
         }
 
         internal CANIOModel()
@@ -69,9 +69,9 @@ namespace PeopleCounterModel
                 throw new InvalidOperationException("CANIOModel.ParseFlashSettings error matching required flash settings");
             }
 
-            this.CANIOID = FlashEntryHelpers.getByte(FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_Blackfin_ID.CANIO_ADDRESS));
+            this.CANIOID = FlashEntryHelpers.getByte(FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_CANIO.FKE_CANIO_ID));
 
-            List<byte> channelSetting = FlashEntryHelpers.getByteList(FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_Blackfin_ID.CANIO_CHANNEL));
+            List<byte> channelSetting = FlashEntryHelpers.getByteList(FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_CANIO.FKE_CANIO_CONFIG));
 
             // Channel IDs are 1-based and follow the byte order in the entry.
             int index = 1;
@@ -128,7 +128,7 @@ namespace PeopleCounterModel
         {
             List<BlackfinFlashEntry> entries = new List<BlackfinFlashEntry>();
 
-            BlackfinFlashEntry canioIDEntry = FlashEntryCreation.CreateByteFlashEntry((ushort)Flash_Blackfin_ID.CANIO_ADDRESS, this.CANIOID);
+            BlackfinFlashEntry canioIDEntry = FlashEntryCreation.CreateByteFlashEntry((ushort)Flash_CANIO.FKE_CANIO_ID, this.CANIOID);
 
             BlackfinFlashEntry canioChannelsEntry = null;
             // The array is always 10 bytes, and channels beyond the list stay 0, which parses back
@@ -166,7 +166,7 @@ namespace PeopleCounterModel
                 index++;
             }
 
-            canioChannelsEntry = FlashEntryCreation.CreateByteArrayFlashEntry((ushort)Flash_Blackfin_ID.CANIO_CHANNEL, channelByteArray);
+            canioChannelsEntry = FlashEntryCreation.CreateByteArrayFlashEntry((ushort)Flash_CANIO.FKE_CANIO_CONFIG, channelByteArray);
 
             entries.Add(canioIDEntry);
             entries.Add(canioChannelsEntry);

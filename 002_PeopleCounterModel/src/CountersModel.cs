@@ -16,10 +16,10 @@ namespace PeopleCounterModel
         private const string  SEQ_COUNTER_RULE_TEMPLATE = @"^L[0-9]+,L[0-9]+,T,(?:L[0-9]+,T,){0,6}G,\*;$";
         private const string ALT_COUNTER_RULE_TEMPLATE = @"^L[0-9]+,L[0-9]+,\|,(?:L[0-9]+,\|,){0,6}G,\*,S;$";
         /// <summary>
-        /// This template has no ^ or $ anchors, so IsMatch accepts any script that contains a
-        /// summation fragment. It is registered last, so the stricter templates are tried first.
+        /// Anchored like the others, so only a script made wholly of C stacks matches. It is
+        /// registered last, so the stricter templates are tried first.
         /// </summary>
-        private const string SUMMATION_COUNTER_RULE_TEMPLATE = @"(?:C[0-9]+(?:,-)*;){1,6}";
+        private const string SUMMATION_COUNTER_RULE_TEMPLATE = @"^(?:C[0-9]+(?:,-)*;)+$";
 
         private static readonly List<ushort> RequiredFlashSettingIDs;
 

@@ -100,9 +100,7 @@ namespace PeopleCounterModel
             }
             BlackfinFlashEntry res = new BlackfinFlashEntry();
             res.KeyID = key;
-            // Unlike the short and Int32 entries, the size is cut to 8 bits, so 256 bytes give a
-            // KeySize of 0 and 300 bytes give 44.
-            res.KeySize = (UInt16)(Byte)numValues;
+            res.KeySize = (UInt16)numValues;
             res.Data = new Byte[res.KeySize];
 
             Byte[] newBytes = new Byte[numValues];
@@ -133,8 +131,7 @@ namespace PeopleCounterModel
             }
             BlackfinFlashEntry res = new BlackfinFlashEntry();
             res.KeyID = key;
-            // This size is also cut to 8 bits, so 64 floats (256 bytes) give a KeySize of 0.
-            res.KeySize = (UInt16)(Byte)(numValues * 4);
+            res.KeySize = (UInt16)(numValues * 4);
             res.Data = new Byte[res.KeySize];
 
             float[] newFloats = new float[numValues];

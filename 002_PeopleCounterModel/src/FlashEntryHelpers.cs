@@ -17,7 +17,7 @@ namespace PeopleCounterModel
         /// Returns the first entry whose KeyID matches, or null when none does. Callers that pass
         /// the result straight into a getter get ArgumentNullException for a missing key.
         /// </summary>
-        internal static BlackfinFlashEntry FindFlashEntry(IList<BlackfinFlashEntry> entries, ushort key)
+        internal static BlackfinFlashEntry FindFlashEntry(this IList<BlackfinFlashEntry> entries, ushort key)
         {
             if (entries == null)
             {
@@ -86,7 +86,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.getString entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.STRING_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.STRING))
             {
                 throw new InvalidOperationException("FlashEntryHelper.getString entry is not of type string");
             }
@@ -112,7 +112,7 @@ namespace PeopleCounterModel
         /// Replaces Data with a fresh array, so unlike the numeric setters it may grow or shrink
         /// the entry. Data may be null here, because it is never read.
         /// </summary>
-        internal static void setString(BlackfinFlashEntry entry, string value)
+        internal static void setString(this BlackfinFlashEntry entry, string value)
         {
             if (entry == null)
             {
@@ -123,7 +123,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("value", "FlashEntryHelpers.setString value can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.STRING_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.STRING))
             {
                 throw new InvalidOperationException("FlashEntryHelper.setString entry is not of type string");
             }
@@ -157,7 +157,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.getShort entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.SHORT_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.SHORT))
             {
                 throw new InvalidOperationException("FlashEntryHelper.getShort entry is not of type short");
             }
@@ -195,7 +195,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.getShortList entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.SHORT_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.SHORT))
             {
                 throw new InvalidOperationException("FlashEntryHelper.getShortList entry is not of type short");
             }
@@ -236,7 +236,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.getByteList entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.BYTE_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.BYTE))
             {
                 throw new InvalidOperationException("FlashEntryHelper.getByteList entry is not of type byte");
             }
@@ -278,7 +278,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.setShort entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.SHORT_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.SHORT))
             {
                 throw new InvalidOperationException("FlashEntryHelper.setShort entry is not of type short");
             }
@@ -315,7 +315,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.setShortList entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.SHORT_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.SHORT))
             {
                 throw new InvalidOperationException("FlashEntryHelper.setShortList entry is not of type short");
             }
@@ -342,7 +342,7 @@ namespace PeopleCounterModel
         }
 
         /// <summary>
-        /// Shares the SHORT_DATA type check with getShort. The same two bytes are read as unsigned,
+        /// Shares the SHORT type check with getShort. The same two bytes are read as unsigned,
         /// so 0xFFFF reads as 65535 rather than -1.
         /// </summary>
         internal static ushort getUShort(BlackfinFlashEntry entry)
@@ -356,7 +356,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.getUShort entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.SHORT_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.SHORT))
             {
                 throw new InvalidOperationException("FlashEntryHelper.getUShort entry is not of type short");
             }
@@ -390,7 +390,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.setUShort entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.SHORT_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.SHORT))
             {
                 throw new InvalidOperationException("FlashEntryHelper.setUShort entry is not of type short");
             }
@@ -412,7 +412,7 @@ namespace PeopleCounterModel
         }
 
         /// <summary>
-        /// LONG_DATA is 4 bytes here, read as a little-endian Int32 rather than a 64-bit value.
+        /// LONG is 4 bytes here, read as a little-endian Int32 rather than a 64-bit value.
         /// </summary>
         internal static int getLong(BlackfinFlashEntry entry)
         {
@@ -425,7 +425,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.getLong entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.LONG_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.LONG))
             {
                 throw new InvalidOperationException("FlashEntryHelper.getLong entry is not of type long");
             }
@@ -459,7 +459,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.getULong entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.LONG_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.LONG))
             {
                 throw new InvalidOperationException("FlashEntryHelper.getULong entry is not of type long");
             }
@@ -493,7 +493,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.setULong entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.LONG_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.LONG))
             {
                 throw new InvalidOperationException("FlashEntryHelper.setULong entry is not of type long");
             }
@@ -528,7 +528,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.setLong entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.LONG_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.LONG))
             {
                 throw new InvalidOperationException("FlashEntryHelper.setLong entry is not of type long");
             }
@@ -564,7 +564,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.setLongList entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.LONG_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.LONG))
             {
                 throw new InvalidOperationException("FlashEntryHelper.setLongList entry is not of type long");
             }
@@ -603,7 +603,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.setByteList entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.BYTE_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.BYTE))
             {
                 throw new InvalidOperationException("FlashEntryHelper.setByteList entry is not of type byte");
             }
@@ -641,7 +641,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.getByte entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.BYTE_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.BYTE))
             {
                 throw new InvalidOperationException("FlashEntryHelper.getByte entry is not of type byte");
             }
@@ -675,7 +675,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.setByte entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.BYTE_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.BYTE))
             {
                 throw new InvalidOperationException("FlashEntryHelper.setByte entry is not of type byte");
             }
@@ -710,7 +710,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.getFloat entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.FLOAT_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.FLOAT))
             {
                 throw new InvalidOperationException("FlashEntryHelper.getFloat entry is not of type float");
             }
@@ -744,7 +744,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.setFloat entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.FLOAT_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.FLOAT))
             {
                 throw new InvalidOperationException("FlashEntryHelper.setFloat entry is not of type float");
             }
@@ -779,7 +779,7 @@ namespace PeopleCounterModel
                 throw new NullReferenceException("FlashEntryHelpers.setFloatList entry.Data can not be null");
             }
 
-            if (!isEntryCorrectType(entry, Flash_Data_Types.FLOAT_DATA))
+            if (!isEntryCorrectType(entry, Flash_Data_Types.FLOAT))
             {
                 throw new InvalidOperationException("FlashEntryHelper.setFloatList entry is not of type float");
             }

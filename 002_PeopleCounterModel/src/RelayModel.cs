@@ -34,7 +34,8 @@ namespace PeopleCounterModel {
 
         internal void Reset()
         {
-            
+            RelaySettings.Clear();
+            RelayCounters.Clear();
         }
 
 
@@ -415,13 +416,12 @@ namespace PeopleCounterModel {
                             ushort ps;
                             if (rs.HeartbeatEnabled)
                             {
-                                // Sets or clears the heartbeat flag in the top bit and also stores
-                                // the result back into rs.HeartbeatPulseWidth.
-                                ps = rs.HeartbeatPulseWidth |= 0x8000;
+                                // Sets or clears the heartbeat flag in the top bit of the written value.
+                                ps = (ushort)(rs.HeartbeatPulseWidth | 0x8000);
                             }
                             else
                             {
-                                ps = rs.HeartbeatPulseWidth &= 0x7FFF;
+                                ps = (ushort)(rs.HeartbeatPulseWidth & 0x7FFF);
                             }
                             w.Write(ps);
                             hbPulseEntry.KeySize = (ushort)buff.Position;

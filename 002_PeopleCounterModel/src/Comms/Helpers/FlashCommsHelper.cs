@@ -146,7 +146,7 @@ namespace PeopleCounterModel.Comms.Helpers {
 
                 //Number of tasks * numTasksToProgress tell us what our total progress
                 //should be
-                numProgressItemsFromTasks = 100 / m_tasks.Count;
+                numProgressItemsFromTasks = 100 / Math.Max(m_tasks.Count, 1);
                 // With more than 100 tasks, integer division gives 0, so each task still reports a
                 // step of 1.
                 if (numProgressItemsFromTasks < 1) {
@@ -176,14 +176,14 @@ namespace PeopleCounterModel.Comms.Helpers {
                 
                     //Report Progress
                     if (m_taskWorker.WorkerReportsProgress) {
-                        m_taskWorker.ReportProgress(numProgressItemsFromTasks);
+                        m_taskWorker.ReportProgress(Math.Min(totalProgress, 100));
                     }
                     totalProgress += numProgressItemsFromTasks;
                 }
                 //To make sure to tick to 100 percent if we arent already
                 if (m_taskWorker.WorkerReportsProgress) {
                     m_taskWorker.ReportProgress(
-                        totalProgress);
+                        100);
                 }
             }
         }
