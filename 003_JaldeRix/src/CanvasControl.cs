@@ -864,9 +864,8 @@ namespace JaldeRix
             CanvasElements = GetCurrentCanvasState();
             if (CanvasElements != null)
             {
-                // Any name makes the condition true, including an empty one, so the state is saved
-                // for every panel.
-                if (this.Name != null || this.Name != "")
+                // Only a named panel saves its state.
+                if (this.Name != null && this.Name != "")
                 {
                     // Only the root element is in MyNamespace; the Element children have no
                     // namespace, which GetFileCanvasState relies on by looking up "Element"

@@ -486,7 +486,7 @@ namespace JaldeRix
                         if (CRSilent)
                         {
                             //is the CR in a normal state?
-                            if (crs == ConnectionRouterState.Normal)
+                            if (crs == ConnectionRouterState.OK)
                             {
                                 //continue trying to connect
                                 ContinueConnectionRouterSilent();
@@ -679,12 +679,12 @@ namespace JaldeRix
             if (ConnectedMode == ConnectionMode.IP || ConnectedMode == ConnectionMode.CR)
             {
                 //Find BlackfinConnectionPoint using IP address, ignoring the ports
-                bcp = GetCurrentConnections().FirstOrDefault(b => (b.IPAddress.Contains(":") ? b.IPAddress.Substring(0, b.IPAddress.IndexOf(':')) : b.IPAddress).Equals(IPAddress.Contains(":") ? IPAddress.Substring(0, IPAddress.IndexOf(':')) : IPAddress)).ConnectionPoint;
+                bcp = GetCurrentConnections().FirstOrDefault(b => (b.IPAddress.Contains(":") ? b.IPAddress.Substring(0, b.IPAddress.IndexOf(':')) : b.IPAddress).Equals(IPAddress.Contains(":") ? IPAddress.Substring(0, IPAddress.IndexOf(':')) : IPAddress))?.ConnectionPoint;
             }
             else
             {
                 //Find BlackfinConnectionPoint using serial port
-                bcp = GetCurrentConnections().FirstOrDefault(b => b.SerialPortName == SerialPortName).ConnectionPoint;
+                bcp = GetCurrentConnections().FirstOrDefault(b => b.SerialPortName == SerialPortName)?.ConnectionPoint;
             }
             Connection.Disconnect(bcp, true);
 

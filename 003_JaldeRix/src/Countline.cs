@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Collections.ObjectModel;
+using NormalData = JaldeRix.CountLineControlHelper.NormalData;
 
 namespace JaldeRix
 {

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Shapes;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using NormalData = JaldeRix.CountLineControlHelper.NormalData;
 using System.Collections.Specialized;
 
 namespace JaldeRix
@@ -162,6 +163,8 @@ namespace JaldeRix
                 this.MaxPointsReached = true;
             }
 
+            this.MidPoints.Clear();
+            this.NormalData.Clear();
             Countline.CalculateNormalsArrowsAndMidPoints(this.RawPoints,
                                                          ref this.NormalData,
                                                          ref this.MidPoints,

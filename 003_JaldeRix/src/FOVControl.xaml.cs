@@ -1038,11 +1038,15 @@ namespace JaldeRix
             CreateFOVs(sender as IList<IFOV>);
         }
 
+        // The collection the handlers were attached to, so they come off it even after the property changed.
+        private IList<IFOV> Hooked;
+
         /// <summary>
         /// Adds the collection changed handler.
         /// </summary>
         private void AddCollectionChangedHandler()
         {
+            Hooked = FOVS;
             // If it can be assigned to the INotifyCollectionChanged interface
             if (FOVS is System.Collections.Specialized.INotifyCollectionChanged)
             {
@@ -1057,10 +1061,10 @@ namespace JaldeRix
         private void RemoveCollectionChangedHandler()
         {
             // If it can be assigned to the INotifyCollectionChanged interface
-            if (FOVS is System.Collections.Specialized.INotifyCollectionChanged)
+            if (Hooked is System.Collections.Specialized.INotifyCollectionChanged)
             {
                 // Remove the event handler to it
-                (FOVS as System.Collections.Specialized.INotifyCollectionChanged).CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(FOVControl_CollectionChanged);
+                (Hooked as System.Collections.Specialized.INotifyCollectionChanged).CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(FOVControl_CollectionChanged);
             }
         }
 
@@ -1090,10 +1094,10 @@ namespace JaldeRix
         private void RemovePropertyChangedHandler()
         {
             // If there are FOVs
-            if (FOVS != null)
+            if (Hooked != null)
             {
                 // For each one
-                foreach (object fov in FOVS)
+                foreach (object fov in Hooked)
                 {
                     // If it's a property changed item
                     if (fov is INotifyPropertyChanged)

@@ -248,8 +248,12 @@ namespace JaldeRix
 
         #region collection changed handling
 
+        // The collection the handlers were attached to, so they come off it even after the property changed.
+        private IList<MenuBarMenuItem> Hooked;
+
         private void AddCollectionChangedHandler()
         {
+            Hooked = this.MenuBarMenuItems;
             // Only observable collections are watched. Changes to a plain list are not reflected
             // until the property is set again.
             if (this.MenuBarMenuItems is System.Collections.Specialized.INotifyCollectionChanged)
@@ -260,9 +264,9 @@ namespace JaldeRix
 
         private void RemoveCollectionChangedHandler()
         {
-            if (this.MenuBarMenuItems is System.Collections.Specialized.INotifyCollectionChanged)
+            if (Hooked is System.Collections.Specialized.INotifyCollectionChanged)
             {
-                (this.MenuBarMenuItems as System.Collections.Specialized.INotifyCollectionChanged).CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(MenuControl_CollectionChanged);
+                (Hooked as System.Collections.Specialized.INotifyCollectionChanged).CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(MenuControl_CollectionChanged);
             }
         }
 

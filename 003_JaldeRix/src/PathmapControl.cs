@@ -229,8 +229,12 @@ namespace JaldeRix
 
         #region collection changed handling
 
+        // The collection the handlers were attached to, so they come off it even after the property changed.
+        private IList<PathmapWrapper> Hooked;
+
         private void AddCollectionChangedHandler()
         {
+            Hooked = this.PathmapData;
             if (this.PathmapData is System.Collections.Specialized.INotifyCollectionChanged)
             {
                 (this.PathmapData as System.Collections.Specialized.INotifyCollectionChanged).CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(PathmapControl_CollectionChanged);
@@ -239,9 +243,9 @@ namespace JaldeRix
 
         private void RemoveCollectionChangedHandler()
         {
-            if (this.PathmapData is System.Collections.Specialized.INotifyCollectionChanged)
+            if (Hooked is System.Collections.Specialized.INotifyCollectionChanged)
             {
-                (this.PathmapData as System.Collections.Specialized.INotifyCollectionChanged).CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(PathmapControl_CollectionChanged);
+                (Hooked as System.Collections.Specialized.INotifyCollectionChanged).CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(PathmapControl_CollectionChanged);
             }
         }
 

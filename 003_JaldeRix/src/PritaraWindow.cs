@@ -273,7 +273,8 @@ namespace JaldeRix
                     control.Visibility = System.Windows.Visibility.Visible;
                 if (CurrentDialog != null)
                     CurrentDialog.Focusable = false;
-                control.Focus();
+                if (control != null)
+                    control.Focus();
             }
             else
             {

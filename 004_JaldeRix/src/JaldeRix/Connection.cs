@@ -70,6 +70,8 @@ namespace JaldeRix
             // Only one transport is recorded per attempt. Clearing IPAddress lets ConnectionInfo
             // tell serial entries from socket entries.
             IPAddress = null;
+            ConnectionPoint = null;
+            Socket = null;
             this.SerialPort = SerialPort;
             try
             {
@@ -106,6 +108,7 @@ namespace JaldeRix
         {
             // The serial port is cleared for the same reason when connecting over TCP.
             SerialPort = null;
+            ConnectionPoint = null;
             this.IPAddress = IPAddress;
             this.Port = Port;
 
@@ -168,11 +171,7 @@ namespace JaldeRix
             {
                 // Any failure while building or opening the client is reported as a NETWORK state.
                 // The handlers are detached first so a half-built client raises nothing further.
-                UnHookClient();
-                if (ConnectionRouterConnectionComplete != null)
-                {
-                    ConnectionRouterConnectionComplete(ConnectionRouterState.NETWORK);
-                }
+                RouterWalkFailed();
             }
         }
 
@@ -207,10 +206,7 @@ namespace JaldeRix
             // check for errors
             if (e.Error != null)
             {
-                if (ConnectionRouterConnectionComplete != null)
-                {
-                    ConnectionRouterConnectionComplete(ConnectionRouterState.NETWORK);
-                }
+                RouterWalkFailed();
                 return;
             }
             // Later requests are sent on the client that raised this event.
@@ -253,10 +249,7 @@ namespace JaldeRix
                 }
                 catch (Exception)
                 {
-                    if (ConnectionRouterConnectionComplete != null)
-                    {
-                        ConnectionRouterConnectionComplete(ConnectionRouterState.NETWORK);
-                    }
+                    RouterWalkFailed();
                 }
             }
         }
@@ -268,6 +261,7 @@ namespace JaldeRix
             object sender, GetCountingNetworkDetailsTotalCompletedEventArgs e)
         {
             #region TOTAL
+            if (e.Error != null) { RouterWalkFailed(); return; }
             // set total masters
             CRObjects[ConnectedDevices].NumberOfMasters = e.Result.GetCountingNetworkDetailsTotalResult;
 
@@ -299,6 +293,7 @@ namespace JaldeRix
             object sender, GetCountingNetworkDetailsWithIndexCompletedEventArgs e)
         {
             #region DETAILS
+            if (e.Error != null) { RouterWalkFailed(); return; }
             // get results
             CountingNetworkDetails[] returnDetails = e.Result.GetCountingNetworkDetailsWithIndexResult;
 
@@ -366,8 +361,8 @@ namespace JaldeRix
             try
             {
                 // A new client is built only once the previous one is Closed. This happens after
-                // the device walk finishes or a tools-server call ends. Otherwise no request is
-                // sent.
+                // the device walk finishes or fails, or a tools-server call ends. Otherwise no
+                // request is sent.
                 if (m_connectionRouterClient.State == CommunicationState.Closed)
                 {
                     m_connectionRouterClient = new ConnectionDetailsClient(Binding, new EndpointAddress(m_connectionRouterAddress));
@@ -416,6 +411,21 @@ namespace JaldeRix
                 // was caught. The next StartToolsServer call can then see it as Closed.
                 m_connectionRouterClient.Close();
                 UnHookClient();
+            }
+        }
+
+        /// <summary>
+        /// A failed device walk: the client is aborted (so it reads Closed and StartToolsServer
+        /// builds a new one), unhooked, and NETWORK is reported.
+        /// </summary>
+        private void RouterWalkFailed()
+        {
+            UnHookClient();
+            if (m_connectionRouterClient != null)
+                m_connectionRouterClient.Abort();
+            if (ConnectionRouterConnectionComplete != null)
+            {
+                ConnectionRouterConnectionComplete(ConnectionRouterState.NETWORK);
             }
         }
 
@@ -518,9 +528,9 @@ namespace JaldeRix
         {
             if (Engine != null && bcp != null)
             {
-                // LEDs are turned off on every virtual counter before the endpoint is removed,
-                // because writes need the endpoint still attached.
-                foreach (VirtualBlackfin vbf in Engine.Counter.VirtualBlackfins)
+                // LEDs are turned off on every virtual counter of this point before the endpoint
+                // is removed, because writes need the endpoint still attached.
+                foreach (VirtualBlackfin vbf in bcp.VirtualBlackfins)
                 {
                     vbf.WriteTurnOffLEDs();
                 }
@@ -664,7 +674,7 @@ namespace JaldeRix
                     new BlackfinConnectionPoint.ConnectionPaused(ConnectionPoint_ConnectionPausedEvent),
                     new BlackfinConnectionPoint.ConnectionReset(ConnectionPoint_ConnectionResetEvent),
                     new BlackfinConnectionPoint.ConnectionResumed(ConnectionPoint_ConnectionResumedEvent),
-                    new BlackfinConnectionPoint.ConnectionError(ConnectionPoint_ConnectionErrorEvent));
+                    new DorbeFen.DeviceMaster<Packet>.ConnectionError(ConnectionPoint_ConnectionErrorEvent));
                 }
                 else
                 {
@@ -673,7 +683,7 @@ namespace JaldeRix
                     new BlackfinConnectionPoint.ConnectionPaused(ConnectionPoint_ConnectionPausedEvent),
                     new BlackfinConnectionPoint.ConnectionReset(ConnectionPoint_ConnectionResetEvent),
                     new BlackfinConnectionPoint.ConnectionResumed(ConnectionPoint_ConnectionResumedEvent),
-                    new BlackfinConnectionPoint.ConnectionError(ConnectionPoint_ConnectionErrorEvent));
+                    new DorbeFen.DeviceMaster<Packet>.ConnectionError(ConnectionPoint_ConnectionErrorEvent));
                 }
             }
 

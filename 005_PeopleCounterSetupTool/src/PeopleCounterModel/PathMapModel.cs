@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using DorlaTia.BlackfinCore;
+using JaldeRix.Utilities;
 
 namespace PeopleCounterModel
 {

@@ -119,7 +119,9 @@ namespace JaldeRix.CommsTaskSystem
         {
             if( CommsComplete != null)
             {
-                CommsComplete(e.Result as CommsTaskManagerState);
+                // An exception in DoWork (e.g. no tasks: divide by zero) is reported as a FAIL holding it.
+                CommsComplete(e.Error == null ? e.Result as CommsTaskManagerState
+                    : new CommsTaskManagerState { EndState = CommsTaskManagerState.State.FAIL, FailureObject = e.Error });
             }
         }
         

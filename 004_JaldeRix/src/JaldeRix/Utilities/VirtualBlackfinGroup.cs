@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
-using DorlaTia.Flashtables;
-using ValidusCameraInterface;
-using Pritara.BitStreamDecoder;
-using Pritara.VivaldiProtocols;
 using DorlaTia.BlackfinCore;
 using System.Linq;
-using DorlaTia.UART;
 
 namespace JaldeRix.Utilities
 {

@@ -15,6 +15,8 @@ namespace JaldeRix.CommsTaskSystem.CommsTaskManagers
         protected override void CommsWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             CommsTaskManagerState returnValue = new CommsTaskManagerState();
+            // The same state object is filled in below, so every way out reports it.
+            e.Result = returnValue;
 
             IEnumerable<VirtualBlackfin> vbfs = e.Argument as IEnumerable<VirtualBlackfin>;
 
@@ -48,7 +50,7 @@ namespace JaldeRix.CommsTaskSystem.CommsTaskManagers
                         {
                             // Sends the same step share every time, not a running total. Listeners
                             // must add the values up themselves.
-                            CommsWorker.ReportProgress(percent, task.TaskName);
+                            CommsWorker.ReportProgress(percent, task);
                         }
 
                         // Cancellation is checked only after a step finishes and its progress is

@@ -12,6 +12,8 @@ namespace JaldeRix.CommsTaskSystem.CommsTaskManagers
         protected override void CommsWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             CommsTaskManagerState returnValue = new CommsTaskManagerState();
+            // The same state object is filled in below, so every way out reports it.
+            e.Result = returnValue;
 
             VirtualBlackfin vbf = e.Argument as VirtualBlackfin;
 
@@ -40,7 +42,7 @@ namespace JaldeRix.CommsTaskSystem.CommsTaskManagers
                     // send percentage done report                        
                     if (CommsWorker.WorkerReportsProgress)
                     {
-                        CommsWorker.ReportProgress(percent, task.TaskName);
+                        CommsWorker.ReportProgress(percent, task);
                     }
 
                     // Checked only between tasks, so a task already sent to the unit always runs

@@ -4,13 +4,13 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
 
-namespace PeopleCounterSetupTool.Helpers
+namespace JaldeRix
 {
 	/// <summary>
 	/// Geometry for drawing a count line: one normal with an arrowhead per vertex, plus segment
 	/// midpoints.
 	/// </summary>
-	class CountLineControlHelper
+	public class CountLineControlHelper
 	{
 		public class NormalData
 		{

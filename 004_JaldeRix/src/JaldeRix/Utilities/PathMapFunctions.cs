@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using DorlaTia.BlackfinCore;
 
-namespace PeopleCounterModel
+namespace JaldeRix.Utilities
 {
     /// <summary>
     /// Image steps for path maps stored row-major as one byte per cell, index = y * width + x. Most
