@@ -280,16 +280,16 @@ namespace PeopleCounterSetupTool
 
             switch (counterType)
             {
-                case PeopleCounterModel.AvailableCounterTypes.BasicLine:
+                case PeopleCounterModel.AvailableCounterTypes.BASIC_LINE:
                     AddBasicLineCounterDialog.Open(counter);
                     break;
-                case PeopleCounterModel.AvailableCounterTypes.SequenceLineCrossing:
+                case PeopleCounterModel.AvailableCounterTypes.SEQUENTIAL:
                     AddSeqLineCrossingCounterDialog.Open(counter);
                     break;
-                case PeopleCounterModel.AvailableCounterTypes.AlternativeLineCrossing:
+                case PeopleCounterModel.AvailableCounterTypes.ALTERNATIVE:
                     AddAlternativeLineCrossingCounterDialog.Open(counter);
                     break;
-                case PeopleCounterModel.AvailableCounterTypes.Summation:
+                case PeopleCounterModel.AvailableCounterTypes.SUMMATION:
                     AddSummationCounterDialog.Open(counter);
                     break;
             }
@@ -375,8 +375,8 @@ namespace PeopleCounterSetupTool
             AddSummationCounterDialog.Visibility = Visibility.Collapsed;
             CANIODialog.Visibility = Visibility.Collapsed;
             wizard.Visibility = Visibility.Visible;
-            wizard.radioMetric.IsChecked = Global.GlobalData.CurrentUnitsOfMeasurement == UnitOfMeasurement.Metric;
-            wizard.radioImperial.IsChecked = !(Global.GlobalData.CurrentUnitsOfMeasurement == UnitOfMeasurement.Metric);
+            wizard.radioMetric.IsChecked = Global.GlobalData.CurrentUnitsOfMeasurement == UnitOfMeasurement.METRE;
+            wizard.radioImperial.IsChecked = !(Global.GlobalData.CurrentUnitsOfMeasurement == UnitOfMeasurement.METRE);
             if (VideoPanel.Visibility == Visibility.Visible)
             {
                 VideoPanel.Hide(this, null);
@@ -511,8 +511,8 @@ namespace PeopleCounterSetupTool
             if (ViewModel.Model.CurrentVirtualBlackfin.Board == "Relay"
                 && PeopleCounterSetupTool.Validators.RelayValidator.CheckRelayRulesHelper(ViewModel.Model.CurrentVirtualBlackfinGroup.AllVirtualBlackfins) != 0)
             {
-                ViewModel.Model.CurrentVirtualBlackfinGroup.Master.ToggleStream(Commands.StreamTargets, false);
-                ViewModel.Model.CurrentVirtualBlackfinGroup.Master.ToggleStream(Commands.StreamCounts, false);
+                ViewModel.Model.CurrentVirtualBlackfinGroup.Master.ToggleStream(Commands.RETRACKER_TGT, false);
+                ViewModel.Model.CurrentVirtualBlackfinGroup.Master.ToggleStream(Commands.PEOPLE_COUNTER, false);
                 ViewModel.Model.CurrentVirtualBlackfinGroup.TurnOffGroupStreams();
                 RelayConfigDialog.OpenRelayConfigDialog(true, false);
             }

@@ -28,7 +28,7 @@ namespace PeopleCounterSetupTool.Converters
                 // zero branch is never reached.
                 if (value != null)
                 {
-                    if (_measurement == UnitOfMeasurement.CENTIMETERS)
+                    if (_measurement == UnitOfMeasurement.METRE)
                     {
                         int cm = Convert.ToInt32(value);
                         if (identify == "listbox")
@@ -87,7 +87,7 @@ namespace PeopleCounterSetupTool.Converters
             {
                 if (value != null)
                 {
-                    if (_measurement == UnitOfMeasurement.CENTIMETERS)
+                    if (_measurement == UnitOfMeasurement.METRE)
                     {
                         return Convert.ToInt32(value);
                     }

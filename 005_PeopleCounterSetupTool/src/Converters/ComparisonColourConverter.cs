@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Data;
 using System.Windows.Media;
-using Helpers.FileOperations;
+using static Helpers.FileOperations;
 
 namespace PeopleCounterSetupTool.Converters
 {

@@ -44,12 +44,12 @@ namespace PeopleCounterSetupTool.Converters
                 _ctrModel = _counter.Model;
                 // A balanced counter view model has no line of its own, so one is built from the
                 // first operand of the counter script.
-                if (_ctrModel.CounterType == AvailableCounterTypes.Balanced)
+                if (_ctrModel.CounterType == AvailableCounterTypes.BASIC_LINE)
                 {
                     // Assumes the script has at least one stack holding a LineCountLoad operand;
                     // otherwise the indexing throws.
                     ushort balancedPairNumber = (ushort)(
-                        _ctrModel.CounterScript.GetAllStacks()[0].GetOperandsByType(CounterScriptOperand.OP.LineCountLoad)[0].OperandIndex);
+                        _ctrModel.CounterScript.GetAllStacks()[0].GetOperandsByType(CounterScriptOperand.OP.L)[0].OperandIndex);
 
                     // The operand index is added to 7184 to form a line register number that the
                     // switch below can match. Example: index 2 gives register 7186.
@@ -67,7 +67,7 @@ namespace PeopleCounterSetupTool.Converters
             {
                 // Only balanced counters are coloured. A non-balanced counter stays white even
                 // when it has a line.
-                if (_ctrModel.CounterType != AvailableCounterTypes.Balanced)
+                if (_ctrModel.CounterType != AvailableCounterTypes.BASIC_LINE)
                 {
                     return returnBrush;
                 }

@@ -38,19 +38,19 @@ namespace PeopleCounterSetupTool.Converters
 
                                 switch (fId.dataType)
                                 {
-                                    case Flash_Data_Types.PRITARA_SHORT:
+                                    case Flash_Data_Types.SHORT:
                                         {
                                             ushort idlval = br.ReadUInt16();
                                             retval = System.Convert.ToString(idlval);
                                             break;
                                         }
-                                    case Flash_Data_Types.PRITARA_LONG:
+                                    case Flash_Data_Types.LONG:
                                         {
                                             uint idlval = br.ReadUInt32();
                                             retval = System.Convert.ToString(idlval);
                                             break;
                                         }
-                                    case Flash_Data_Types.PRITARA_FLOAT:
+                                    case Flash_Data_Types.FLOAT:
                                         {
                                             // Floats are stored as eight-byte doubles and narrowed
                                             // for display.
@@ -58,13 +58,13 @@ namespace PeopleCounterSetupTool.Converters
                                             retval = System.Convert.ToString(idlval);
                                             break;
                                         }
-                                    case Flash_Data_Types.PRITARA_STRING:
+                                    case Flash_Data_Types.STRING:
                                         {
                                             // KeySize minus one bytes are decoded, which leaves
                                             // out the last byte.
                                             return encoding.GetString(flashEntry.Data, 0, flashEntry.KeySize - 1);
                                         }
-                                    case Flash_Data_Types.PRITARA_UBYTE:
+                                    case Flash_Data_Types.CHAR:
                                         {
                                             // ReadChar decodes a UTF-8 character, so a byte above
                                             // 0x7F may read more than one byte or throw.
@@ -72,7 +72,7 @@ namespace PeopleCounterSetupTool.Converters
                                             retval = System.Convert.ToString(idlval);
                                             break;
                                         }
-                                    case Flash_Data_Types.PRITARA_BYTE:
+                                    case Flash_Data_Types.BYTE:
                                         {
                                             byte idlval = br.ReadByte();
                                             retval = System.Convert.ToString(idlval);

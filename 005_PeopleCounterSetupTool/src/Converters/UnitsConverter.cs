@@ -18,10 +18,10 @@ namespace PeopleCounterSetupTool.Converters
                 UnitOfMeasurement unit = (UnitOfMeasurement)value;
                 switch (unit)
                 {
-                    case UnitOfMeasurement.Metric:
+                    case UnitOfMeasurement.METRE:
                         index = 0;
                         break;
-                    case UnitOfMeasurement.SAE:
+                    case UnitOfMeasurement.YARD:
                         index = 1;
                         break;
                     default:
@@ -33,7 +33,7 @@ namespace PeopleCounterSetupTool.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            UnitOfMeasurement selectedUnits = UnitOfMeasurement.Metric;
+            UnitOfMeasurement selectedUnits = UnitOfMeasurement.METRE;
             if (value != null)
             {
                 // A non-int value throws here; any index other than 1, including -1 for no
@@ -42,13 +42,13 @@ namespace PeopleCounterSetupTool.Converters
                 switch (index)
                 {
                     case 0:
-                        selectedUnits = UnitOfMeasurement.Metric;
+                        selectedUnits = UnitOfMeasurement.METRE;
                         break;
                     case 1:
-                        selectedUnits = UnitOfMeasurement.SAE;
+                        selectedUnits = UnitOfMeasurement.YARD;
                         break;
                     default:
-                        selectedUnits = UnitOfMeasurement.Metric;
+                        selectedUnits = UnitOfMeasurement.METRE;
                         break;
                 }
             }

@@ -278,10 +278,10 @@ namespace PeopleCounterSetupTool.Models
             {
                 switch (vbf.FlashTable.Lens)
                 {
-                    case LensType.WIDE_48:
-                    case LensType.WIDE_48_REV2:
-                    case LensType.WIDE_48_PRO:
-                    case LensType.NARROW_BULK:
+                    case LensType.TRK_LENS_60:
+                    case LensType.TRK_LENS_40:
+                    case LensType.TRK_LENS_50:
+                    case LensType.TRK_LENS_20:
                         break;
                     default:
                         InvalidLensDetectedEvent();

@@ -5,7 +5,6 @@ using DorlaTia.BlackfinCore;
 using JaldeRix;
 using PeopleCounterSetupTool.Helpers;
 using PeopleCounterSetupTool.ViewModels;
-using DorlaTia.Enumerations;
 using Translations.Resources;
 
 namespace PeopleCounterModel

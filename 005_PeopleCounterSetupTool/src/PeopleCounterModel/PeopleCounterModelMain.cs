@@ -8,10 +8,6 @@ using System.Net.NetworkInformation;
 using PeopleCounterSetupTool.Validators;
 using PeopleCounterSetupTool.ViewModels;
 using System.Reflection;
-using PeopleCounterSetupTool.MVVM;
-using DorlaTia.BlackfinCore.Processing;
-using DorlaTia.BlackfinCore.Services;
-using Vectors;
 
 namespace PeopleCounterModel
 {
@@ -148,7 +144,7 @@ namespace PeopleCounterModel
             (ushort) 0xFFFF,
         };
 
-        private readonly List<ViewModels.IViewModelBase> m_viewModels;
+        private readonly List<IViewModelBase> m_viewModels;
 
         public Action SwitchOffStreams;
         public Action SwitchOnStreams;
@@ -175,7 +171,7 @@ namespace PeopleCounterModel
             AllVirtualBlackfinGroups = new List<VirtualBlackfinGroup>();
             FileOps = new Helpers.FileOperations();
             Engine = new BlackfinEngine();
-            m_viewModels = new List<ViewModels.IViewModelBase>();
+            m_viewModels = new List<IViewModelBase>();
         }
 
         public List<ushort> ValidationFlashEntries() { return m_validationIDs; }
@@ -329,9 +325,9 @@ namespace PeopleCounterModel
                 {
                     oldMaster = vbf;
 
-                    oldMaster.ToggleStream(Commands._ON_STREAM_UPDATE, false);
-                    oldMaster.ToggleStream(Commands._ON_STREAM_PERSON, false);
-                    oldMaster.ToggleStream(Commands._ON_COUNTS_REQ, false);
+                    oldMaster.ToggleStream(Commands.DIAGNOSTICS, false);
+                    oldMaster.ToggleStream(Commands.RETRACKER_TGT, false);
+                    oldMaster.ToggleStream(Commands.PEOPLE_COUNTER, false);
                     masterCount++;
                 }
             }
@@ -608,13 +604,13 @@ namespace PeopleCounterModel
 #endregion
 
 #region Periodic refresh
-        internal void AddViewModel(ViewModels.IViewModelBase vm)
+        internal void AddViewModel(IViewModelBase vm)
         {
             if (null == vm) throw new ArgumentNullException("vm", System.Reflection.MethodBase.GetCurrentMethod().Name + " vm can not be null");
             m_viewModels.Add(vm);
         }
 
-        internal void RemoveViewModel(ViewModels.IViewModelBase vm)
+        internal void RemoveViewModel(IViewModelBase vm)
         {
             if (null == vm) throw new ArgumentNullException("vm", System.Reflection.MethodBase.GetCurrentMethod().Name + " vm can not be null");
             m_viewModels.Remove(vm);
@@ -646,7 +642,7 @@ namespace PeopleCounterModel
                     var numCounters = CurrentVirtualBlackfinGroup.Counters.Counters.Count;
                     for (int i = 0; i < numCounters; ++i)
                     {
-                        if (CurrentVirtualBlackfinGroup.Counters.Counters[i].CounterType == AvailableCounterTypes.Tool)
+                        if (CurrentVirtualBlackfinGroup.Counters.Counters[i].CounterType == AvailableCounterTypes.DISABLED)
                             newList[i] = 0;
                         else
                             newList[i] = 1;

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using DorlaTia.BlackfinCore;
-using ModelDomain.Counter;
 using PeopleCounterSetupTool.Helpers;
 using PeopleCounterSetupTool.Validators;
 
@@ -71,7 +70,7 @@ namespace PeopleCounterModel
         internal bool CanCreateBasicLineCounter()
         {
             // Uses strict less-than, so the result is false once 16 basic line counters exist.
-            return Counters.Counters.Count(c => c.CounterType == AvailableCounterTypes.BasicLineCounter) < VirtualBlackfinGroup.MAX_BASIC_LINE_COUNTERS;
+            return Counters.Counters.Count(c => c.CounterType == AvailableCounterTypes.BASIC_LINE) < VirtualBlackfinGroup.MAX_BASIC_LINE_COUNTERS;
         }
 
         /// <summary>
@@ -155,7 +154,7 @@ namespace PeopleCounterModel
 
             VirtualBlackfinGroup.CounterCountlineRemoveResult result = new VirtualBlackfinGroup.CounterCountlineRemoveResult();
 
-            result.Dependants = Counters.GetDependantCounters(counterModel, CountersModel.DepedancySearchType.DST_BY_COUNTER);
+            result.Dependants = Counters.GetDependantCounters(counterModel, CountersModel.DepedancySearchType.C_TYPE_ONLY);
 
             if (result.Dependants.Count == 0) {
                 //no dependancies - good
@@ -164,7 +163,7 @@ namespace PeopleCounterModel
                     // The counter is marked NotFound rather than taken out of the list.
                     // CompactCounterList then reorders the list, so indexes held before this call
                     // may no longer match.
-                    counterModel.CounterType = AvailableCounterTypes.NotFound;
+                    counterModel.CounterType = AvailableCounterTypes.DISABLED;
                 }
                 Counters.CompactCounterList();
                 result.State = VirtualBlackfinGroup.CounterCountlineRemoveResult.CCRSState.SUCCESS;
@@ -175,7 +174,7 @@ namespace PeopleCounterModel
                 // of these two steps matters.
                 result.State = VirtualBlackfinGroup.CounterCountlineRemoveResult.CCRSState.SUCCESS;
                 foreach (IndividualCounterModel dependantCouner in result.Dependants) {
-                    if (dependantCouner.CounterType == AvailableCounterTypes.MultiLine)
+                    if (dependantCouner.CounterType == AvailableCounterTypes.SUMMATION)
                     {
                         result.State = VirtualBlackfinGroup.CounterCountlineRemoveResult.CCRSState.DEPENDANTS;
                     }
@@ -186,7 +185,7 @@ namespace PeopleCounterModel
                     result.Dependants.Clear();
                     if (counterModel != null)
                     {
-                        counterModel.CounterType = AvailableCounterTypes.NotFound;
+                        counterModel.CounterType = AvailableCounterTypes.DISABLED;
                     }
                     Counters.CompactCounterList();
                 }
@@ -211,11 +210,11 @@ namespace PeopleCounterModel
             VirtualBlackfinGroup.CounterCountlineRemoveResult result = new VirtualBlackfinGroup.CounterCountlineRemoveResult();
 
             CANIOChannelModel CANIOCM = null;
-            if (counterModel.CounterType == AvailableCounterTypes.CANIOCounter)
+            if (counterModel.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
             {//test for counts in CANIO channel                
                 // The channel number is taken from the first IMMEDIATE operand of the first script
                 // stack. A CANIO counter script without one throws here.
-                int canIOChannelNumber = counterModel.CounterScript.GetAllStacks()[0].GetOperandsByType(CounterScriptOperand.OP.IMMEDIATE)[0].OperandIndex;
+                int canIOChannelNumber = counterModel.CounterScript.GetAllStacks()[0].GetOperandsByType(CounterScriptOperand.OP.E)[0].OperandIndex;
                 // The channel is looked up before the removal, because removal marks the counter
                 // NotFound and compacts the list.
                 CANIOCM = this.CANIO.Channels[canIOChannelNumber];
@@ -227,9 +226,9 @@ namespace PeopleCounterModel
             // was actually removed. When DEPENDANTS is returned it is left untouched.
             if (result.State == VirtualBlackfinGroup.CounterCountlineRemoveResult.CCRSState.SUCCESS && CANIOCM != null)
             {//remove CANIO 
-                CANIOCM.State = CANIOChannelModel.ChannelState.CCS_NotUsed;
+                CANIOCM.State = CANIOChannelModel.ChannelState.DISABLE;
                 CANIOCM.EnablePullUp = false;
-                CANIOCM.Polarity = CANIOChannelModel.CANIOPolarity.High;
+                CANIOCM.Polarity = CANIOChannelModel.CANIOPolarity.NORMALLY_OPEN;
             }
 
             return result;
@@ -254,7 +253,7 @@ namespace PeopleCounterModel
                 IndividualCounterModel basicLineCounterICM = null;
                 foreach (IndividualCounterModel counterModel in Counters.Counters)
                 {
-                    if (counterModel.CounterType == AvailableCounterTypes.BasicLineCounter)
+                    if (counterModel.CounterType == AvailableCounterTypes.BASIC_LINE)
                     {
                         BasicCounterParserInfo basicCounterParserInfo = BasicCounterParser.ExtractBasicCounterInformation(counterModel);
                         if (basicCounterParserInfo.LineNumber == countlineModel.Index)
@@ -285,13 +284,13 @@ namespace PeopleCounterModel
                 {//get the basic line counter to see what counters are depenedant on us                
                     // Dependants are searched by line number through the basic line counter, so
                     // counters referring to the line are found.
-                    result.Dependants = Counters.GetDependantCounters(basicLineCounterICM, CountersModel.DepedancySearchType.DST_BY_LINENUMBER);
+                    result.Dependants = Counters.GetDependantCounters(basicLineCounterICM, CountersModel.DepedancySearchType.ALL);
                     if (result.Dependants.Count == 0)
                     {//no dependancies
                         // The counter is removed before the line is disabled. Both compact their
                         // lists, and the counter search relies on the line's Index not having
                         // changed yet.
-                        basicLineCounterICM.CounterType = AvailableCounterTypes.NotFound;
+                        basicLineCounterICM.CounterType = AvailableCounterTypes.DISABLED;
                         Counters.CompactCounterList();
                         result = RemoveCountLineNotAssociatedCounter(countlineModel);
                     }
@@ -350,7 +349,7 @@ namespace PeopleCounterModel
             }
             foreach (IndividualCounterModel counterModel in Counters.Counters)
             {
-                if (counterModel.CounterType == AvailableCounterTypes.BasicLineCounter)
+                if (counterModel.CounterType == AvailableCounterTypes.BASIC_LINE)
                 {
                     BasicCounterParserInfo basicCounterParserInfo = BasicCounterParser.ExtractBasicCounterInformation(counterModel);
                     if (basicCounterParserInfo.LineNumber == countlineModel.Index)
@@ -403,7 +402,7 @@ namespace PeopleCounterModel
             byte len = 0;
             foreach (IndividualCounterModel otherCounterModel in Counters.Counters)
             {
-                if (otherCounterModel.CounterIndex != counterModel.CounterIndex && otherCounterModel.CounterType != AvailableCounterTypes.NotFound)
+                if (otherCounterModel.CounterIndex != counterModel.CounterIndex && otherCounterModel.CounterType != AvailableCounterTypes.DISABLED)
                 {
                     len++;
                 }
@@ -573,7 +572,7 @@ namespace PeopleCounterModel
         {
             foreach (CANIOChannelModel cm in CANIO.Channels)
             {
-                if (cm.ChannelID == channelID && cm.State != CANIOChannelModel.ChannelState.CCS_NotUsed)
+                if (cm.ChannelID == channelID && cm.State != CANIOChannelModel.ChannelState.DISABLE)
                 {
                     return true;
                 }
@@ -585,7 +584,7 @@ namespace PeopleCounterModel
         {
             foreach (IndividualCounterModel counterModel in Counters.Counters)
             {
-                if (counterModel.CounterType != AvailableCounterTypes.NotFound && counterModel.CounterIndex > counter.CounterIndex)
+                if (counterModel.CounterType != AvailableCounterTypes.DISABLED && counterModel.CounterIndex > counter.CounterIndex)
                 {//some other counter is higher, so this one is not last
                     return false;
                 }
@@ -934,16 +933,16 @@ namespace PeopleCounterModel
             double minOverlap = 0;
             switch (vbf.FlashTable.Lens)
             {
-                case LensType.Pinhole:
+                case LensType.TRK_LENS_20:
                     minOverlap = ((0.288903548304638 * height - 0.137123940571479) * 0.5);
                     break;
-                case LensType.Casso:
+                case LensType.TRK_LENS_40:
                     minOverlap = ((0.621520483630245 * height - 0.323717471264623) * 0.5);
                     break;
-                case LensType.BigLens:
+                case LensType.TRK_LENS_50:
                     minOverlap = ((0.800458785755749 * height - 0.38844499661278) * 0.5);
                     break;
-                case LensType.WideLens:
+                case LensType.TRK_LENS_60:
                     minOverlap = ((0.979027823 * height - 0.369109627) * 0.5);
                     break;
             }
@@ -957,20 +956,20 @@ namespace PeopleCounterModel
         {
             foreach (StreamData sd in Master.StreamList)
             {
-                if (sd.commandcode == (short)Commands.COUNT_BINARY_DELETE_MEMORY)
+                if (sd.commandcode == (short)Commands.PEOPLE_COUNTER)
                 {
                     sd.period = 3;
                 }
             }
 
-            Master.ToggleStream(Commands.COUNT_BINARY_DELETE_MEMORY, true);
-            Master.ToggleStream(Commands.SET_MODE, true);
+            Master.ToggleStream(Commands.PEOPLE_COUNTER, true);
+            Master.ToggleStream(Commands.RETRACKER_TGT, true);
 
             foreach (VirtualBlackfin vbf in AllVirtualBlackfins)
             {
                 if (vbf.Board != "ValCam")
                 {
-                    vbf.ToggleStream(Commands.COUNT_BINARY, true);
+                    vbf.ToggleStream(Commands.PEOPLE_COUNTER, true);
                 }
             }
         }
@@ -987,7 +986,7 @@ namespace PeopleCounterModel
 
             foreach (VirtualBlackfin vbf in AllVirtualBlackfins)
             {
-                vbf.ToggleStream(Commands.COUNT_BINARY, false);
+                vbf.ToggleStream(Commands.PEOPLE_COUNTER, false);
             }
         }
 

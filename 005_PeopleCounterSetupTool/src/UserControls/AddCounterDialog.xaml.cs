@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using PeopleCounterSetupTool.Utilities;
 using Translations;
 using PeopleCounterSetupTool.ViewModels;
 

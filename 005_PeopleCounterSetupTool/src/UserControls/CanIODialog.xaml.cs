@@ -123,7 +123,7 @@ namespace PeopleCounterSetupTool.UserControls
         {
             if (pass)
             {
-                ProcessControl.EndProcess(Strings.UPLOAD_PERMANENT_PASSED, OKButton);
+                ProcessControl.EndProcess(Strings.UPLOAD_PERMANENT_PASSED, OKButton, null);
             }
             else
             {
@@ -140,7 +140,7 @@ namespace PeopleCounterSetupTool.UserControls
             ViewModel.ModalVisible = false;
             if (pass)
             {
-                ProcessControl.EndProcess(Strings.UPLOAD_PROGRAM_PASSED, OKButton);
+                ProcessControl.EndProcess(Strings.UPLOAD_PROGRAM_PASSED, OKButton, null);
             }
             else
             {

@@ -153,7 +153,7 @@ namespace PeopleCounterSetupTool.UserControls
                 if (ProcessControl != null)
                 {
                     // Success waits for the user to press Next before comparing.
-                    ProcessControl.EndProcess(Strings.UPLOAD_BACKUP_PASSED + "\r\n" + Strings.UPLOAD_NEXT, NextButton);
+                    ProcessControl.EndProcess(Strings.UPLOAD_BACKUP_PASSED + "\r\n" + Strings.UPLOAD_NEXT, NextButton, null);
                 }
             }
             else

@@ -137,7 +137,7 @@ namespace PeopleCounterSetupTool.UserControls
                 unit.IsSelected = false;
                 // File units have no device behind them, so only live units get LED commands;
                 // flashing shows the user which physical counter is picked.
-                if (control.ViewModel.PlaneType != RestoreGroundPlaneViewModel.GroundPlaneType.FILE)
+                if (control.ViewModel.PlaneType != RestoreGroundPlaneViewModel.RestorePlaneType.FILE)
                 {
                     unit.VirtualBlackfin.WriteTurnOffLEDs();
                 }
@@ -149,7 +149,7 @@ namespace PeopleCounterSetupTool.UserControls
             if (ViewModel.CanSelect(control.ViewModel.PlaneType, unit))
             {
                 unit.IsSelected = true;
-                if (control.ViewModel.PlaneType != RestoreGroundPlaneViewModel.GroundPlaneType.FILE)
+                if (control.ViewModel.PlaneType != RestoreGroundPlaneViewModel.RestorePlaneType.FILE)
                 {
                     unit.VirtualBlackfin.WriteFlashLEDs();
                 }
@@ -311,7 +311,7 @@ namespace PeopleCounterSetupTool.UserControls
                 global::Helpers.FileOperations.RestoreResult result = m_viewModel.OpenRestoreFile(out countersInFile, out countersOnCeiling);
                 // On any result other than success the confirm panel is hidden; results other than
                 // FAIL and FIRMWARE_FAIL show no message.
-                if (result != global::Helpers.FileOperations.RestoreResult.SUCCESS)
+                if (result != global::Helpers.FileOperations.RestoreResult.PASS)
                 {
                     ConfirmGrid.Visibility = Visibility.Collapsed;
                     if (result == global::Helpers.FileOperations.RestoreResult.FAIL)

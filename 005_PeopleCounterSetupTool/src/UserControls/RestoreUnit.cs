@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using JaldeRix;
-using DivisionColor = PeopleCounterSetupTool.UserControls.DrawToolbar.DivisionColor;
-using DrawToolbar = PeopleCounterSetupTool.UserControls.DrawToolbar;
 
 namespace PeopleCounterSetupTool.UserControls
 {

@@ -540,7 +540,7 @@ namespace PeopleCounterSetupTool.UserControlsPort
             ProcessControl.StartProcess(Translations.Resources.Translations.UPLOAD_OPENING);
 
             //Set Units
-            if (Global.GlobalData.CurrentUnitsOfMeasurement == JaldeRix.UnitOfMeasurement.Metric)
+            if (Global.GlobalData.CurrentUnitsOfMeasurement == JaldeRix.UnitOfMeasurement.METRE)
             {
                 textboxHeightUnitsCM.Visibility = Visibility.Visible;
                 textboxXYUnitsCM.Visibility = Visibility.Visible;

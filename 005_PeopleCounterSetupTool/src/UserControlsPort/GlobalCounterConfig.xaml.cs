@@ -6,7 +6,6 @@ using System.Windows.Media;
 
 using JaldeRix;
 
-using PeopleCounterSetupTool.Classes;
 using PeopleCounterSetupTool.ViewModels;
 
 namespace PeopleCounterSetupTool.UserControlsPort

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using JaldeRix.UserControls;
 using System.Text.RegularExpressions;
 
 namespace PeopleCounterSetupTool.UserControlsPort

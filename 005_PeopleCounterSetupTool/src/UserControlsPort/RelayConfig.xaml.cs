@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using PeopleCounterSetupTool.Models;
 using JaldeRix;
 using PeopleCounterSetupTool.ViewModels;
-using PeopleCounterSetupTool.Models.RelayConfigModels;
 using PeopleCounterSetupTool.Validators;
 using WPFButton = System.Windows.Controls.Button;
 using WPFPanel = System.Windows.Controls.Panel;
@@ -156,7 +155,7 @@ namespace PeopleCounterSetupTool.UserControlsPort
                 }
 
                 // check if we need to open a node config dialog
-                if (RelayValidator.CheckRelayRulesHelper(ViewModel.Model.CurrentVirtualBlackfinGroup.AllVirtualBlackfins) != ChangeReason.NONE)
+                if (RelayValidator.CheckRelayRulesHelper(ViewModel.Model.CurrentVirtualBlackfinGroup.AllVirtualBlackfins) != RelayValidator.RELAY_CHECK_RESULT.PASS)
                 {
                     modal.Visibility = Visibility.Visible;
                     relayNodeConfigDialog.OpenRelayNodeConfigDialog(m_viewModel.Model.CurrentVirtualBlackfinGroup.AllVirtualBlackfins);
@@ -186,7 +185,7 @@ namespace PeopleCounterSetupTool.UserControlsPort
 
             if (pass)
             {
-                ProcessControl.EndProcess(Translations.Resources.Translations.UPLOAD_PROGRAM_PASSED, OKButton);
+                ProcessControl.EndProcess(Translations.Resources.Translations.UPLOAD_PROGRAM_PASSED, OKButton, null);
             }
             else
             {
@@ -198,7 +197,7 @@ namespace PeopleCounterSetupTool.UserControlsPort
         {
             if (pass)
             {
-                ProcessControl.EndProcess(Translations.Resources.Translations.UPLOAD_PERMANENT_PASSED, OKButton);
+                ProcessControl.EndProcess(Translations.Resources.Translations.UPLOAD_PERMANENT_PASSED, OKButton, null);
             }
             else
             {

@@ -11,7 +11,6 @@ namespace PeopleCounterSetupTool.ViewModels
 
     using PeopleCounterModel;
     using PeopleCounterModel.Comms.Helpers;
-    using PeopleCounterSetupTool.UI;
 
     using Translations.Resources;
     

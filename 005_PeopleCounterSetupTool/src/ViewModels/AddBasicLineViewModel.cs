@@ -10,7 +10,6 @@ namespace PeopleCounterSetupTool.ViewModels
     using DorlaTia.BlackfinCore;
     using PeopleCounterModel;
     using PeopleCounterModel.Comms.Helpers;
-    using PeopleCounterSetupTool.UI;
 
     using Translations.Resources;
     using PeopleCounterSetupTool.Validators;
@@ -202,7 +201,7 @@ namespace PeopleCounterSetupTool.ViewModels
             lineModel.Name = CounterName;
             // A new line is enabled in sequential mode with a horizontal segment from (-200, 0) to
             // (200, 0) as its starting position.
-            lineModel.CountMode = CountMode.Sequential;
+            lineModel.CountMode = CountMode.IMMEDIATE;
 
             lineModel.CountlinePoints.Add(new Point(-200, 0));
             lineModel.CountlinePoints.Add(new Point(200, 0));

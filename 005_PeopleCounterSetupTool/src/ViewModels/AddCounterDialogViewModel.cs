@@ -112,8 +112,8 @@ namespace PeopleCounterSetupTool.ViewModels
                     m_availableCounters.Add(
                         new AvailableCounterInfo
                         {
-                            CounterType = AvailableCounterTypes.BASIC_EVENT,
-                            Name = Translations.Resources.Translations.BASIC_LINE
+                            CounterType = AvailableCounterTypes.BASIC_LINE,
+                            Name = global::Translations.Resources.Translations.BASIC_LINE
                         });
                 }
 
@@ -121,21 +121,21 @@ namespace PeopleCounterSetupTool.ViewModels
                     new AvailableCounterInfo
                     {
                         CounterType = AvailableCounterTypes.SEQUENTIAL,
-                        Name = Translations.Resources.Translations.SEQUENTIAL_LINE
+                        Name = global::Translations.Resources.Translations.SEQUENTIAL_LINE
                     });
 
                 m_availableCounters.Add(
                     new AvailableCounterInfo
                     {
                         CounterType = AvailableCounterTypes.ALTERNATIVE,
-                        Name = Translations.Resources.Translations.ALTERNATIVE_LINE
+                        Name = global::Translations.Resources.Translations.ALTERNATIVE_LINE
                     });
 
                 m_availableCounters.Add(
                     new AvailableCounterInfo
                     {
                         CounterType = AvailableCounterTypes.SUMMATION,
-                        Name = Translations.Resources.Translations.SUMMATION
+                        Name = global::Translations.Resources.Translations.SUMMATION
                     });
             }
             else
@@ -143,8 +143,8 @@ namespace PeopleCounterSetupTool.ViewModels
                 m_availableCounters.Add(
                     new AvailableCounterInfo
                     {
-                        CounterType = AvailableCounterTypes.BASIC_EVENT,
-                        Name = Translations.Resources.Translations.BASIC_LINE
+                        CounterType = AvailableCounterTypes.BASIC_LINE,
+                        Name = global::Translations.Resources.Translations.BASIC_LINE
                     });
             }
 

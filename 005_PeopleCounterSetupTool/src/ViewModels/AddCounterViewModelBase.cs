@@ -118,7 +118,7 @@ namespace PeopleCounterSetupTool.ViewModels
                     if (valIn.Length > 23)
                         return false;
 
-                    if (this.Model.CurrentVirtualBlackfinGroup.IsCounterNameValid(valIn, getting) != PeopleCounterModel.PeopleCounterModelMain.CounterStateValid.VALID)
+                    if (this.Model.CurrentVirtualBlackfinGroup.IsCounterNameValid(valIn, getting) != PeopleCounterModel.VirtualBlackfinGroup.VALID_COUNTER_NAME.VALID)
                         return false;
                     
                     return true;
@@ -162,12 +162,12 @@ namespace PeopleCounterSetupTool.ViewModels
             
             foreach (PeopleCounterModel.IndividualCounterModel counter in this.Model.CurrentVirtualBlackfinGroup.Counters.Counters)
             {
-                if (counter.CounterType == PeopleCounterModel.AvailableCounterTypes.BASIC_EVENT)
+                if (counter.CounterType == PeopleCounterModel.AvailableCounterTypes.BASIC_LINE)
                 {
                     if (counter.CounterScript.ContainsOperand(
                         new PeopleCounterModel.CounterScriptOperand
                         {
-                            OperandType = PeopleCounterModel.CounterScriptOperand.OP.CANIO,
+                            OperandType = PeopleCounterModel.CounterScriptOperand.OP.L,
                             OperandIndex = index
                         }))
                     {

@@ -10,7 +10,6 @@ namespace PeopleCounterSetupTool.ViewModels
     using PeopleCounterModel;
     using PeopleCounterModel.Comms.Helpers;
 
-    using PeopleCounterSetupTool.Extensions;
 
     /// <summary>
     /// A View model which supports the Add / Edit individual line dialog
@@ -182,8 +181,8 @@ namespace PeopleCounterSetupTool.ViewModels
                     // are never offered.
                     if (!seqInfo.LineList.Contains(line) && line.Enabled)
                     {
-                        if (line.CountMode == CountMode.AlwaysUnder ||
-                            line.CountMode == CountMode.AlwaysOver)
+                        if (line.CountMode == CountMode.IMMEDIATE ||
+                            line.CountMode == CountMode.IMMEDIATE_ANTI_DITHER)
                         {
                             IndividualCounterModel counterModel = null;
                             counterModel = this.GetAssociatedCounterModelBasicLine(line.Index);
@@ -201,8 +200,8 @@ namespace PeopleCounterSetupTool.ViewModels
                 {
                     if (line.Enabled)
                     {
-                        if (line.CountMode == CountMode.AlwaysUnder ||
-                            line.CountMode == CountMode.AlwaysOver)
+                        if (line.CountMode == CountMode.IMMEDIATE ||
+                            line.CountMode == CountMode.IMMEDIATE_ANTI_DITHER)
                         {
                             IndividualCounterModel counterModel = null;
                             counterModel = this.GetAssociatedCounterModelBasicLine(line.Index);

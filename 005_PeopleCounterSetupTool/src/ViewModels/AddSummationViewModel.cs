@@ -10,7 +10,6 @@ namespace PeopleCounterSetupTool.ViewModels
     using PeopleCounterModel;
     using PeopleCounterModel.Comms.Helpers;
 
-    using PeopleCounterSetupTool.Extensions;
 
     /// <summary>
     /// A View model which supports the Add / Edit summation counter dialog
@@ -165,7 +164,7 @@ namespace PeopleCounterSetupTool.ViewModels
 
                     // Add it if it is not in use, is not a summation and is not this counter
                     if (!addCounter &&
-                        countermodel.CounterType != AvailableCounterTypes.Summation &&
+                        countermodel.CounterType != AvailableCounterTypes.SUMMATION &&
                         !countermodel.Equals(counter))
                     {
                         this.CountersNotInUse.Add(new IndividualCounterViewModel(countermodel));
@@ -179,7 +178,7 @@ namespace PeopleCounterSetupTool.ViewModels
                 {
                     // In create mode every non-summation counter is offered, because there is no
                     // counter of this dialog's own to exclude yet.
-                    if (countermodel.CounterType != AvailableCounterTypes.Summation)
+                    if (countermodel.CounterType != AvailableCounterTypes.SUMMATION)
                     {
                         this.CountersNotInUse.Add(new IndividualCounterViewModel(countermodel));
                     }

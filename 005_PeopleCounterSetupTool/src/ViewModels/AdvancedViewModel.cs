@@ -24,12 +24,12 @@ namespace PeopleCounterSetupTool.ViewModels
         internal AdvancedViewModel(PeopleCounterModelMain model, DisplayDialogHandler handler)
             : base(model, handler)
         {
-            m_advancedHelper.AddProgressHandler(AdvancedHelper.AdvancedHelperType.AdvancedViewModel, (o, e) =>
+            m_advancedHelper.AddProgressHandler(AdvancedHelper.AdvancedHelperType.SET_SETTINGS, (o, e) =>
             {
                 SetSettingsProgressEvent(e.ProgressPercentage);
             });
 
-            m_advancedHelper.AddCompleteHandler(AdvancedHelper.AdvancedHelperType.AdvancedViewModel, (o, e) =>
+            m_advancedHelper.AddCompleteHandler(AdvancedHelper.AdvancedHelperType.SET_SETTINGS, (o, e) =>
             {
                 // A null result means the write failed, so the completion event reports false and
                 // the user is told.

@@ -27,12 +27,12 @@ namespace PeopleCounterSetupTool.ViewModels
         {
             // The three state setters act only on true, so a radio button being unchecked never
             // changes the state.
-            get { return m_state == CANIOChannelModel.ChannelState.Input; }
+            get { return m_state == CANIOChannelModel.ChannelState.INPUT; }
             set
             {
                 if (value)
                 {
-                    m_state = CANIOChannelModel.ChannelState.Input;
+                    m_state = CANIOChannelModel.ChannelState.INPUT;
                     // Re-assigning the name runs input validation again now that the state is
                     // Input.
                     CounterName = m_counterName;
@@ -50,12 +50,12 @@ namespace PeopleCounterSetupTool.ViewModels
         /// </summary>
         public bool Output
         {
-            get { return m_state == CANIOChannelModel.ChannelState.Output; }
+            get { return m_state == CANIOChannelModel.ChannelState.OUTPUT; }
             set
             {
                 if (value)
                 {
-                    m_state = CANIOChannelModel.ChannelState.Output;
+                    m_state = CANIOChannelModel.ChannelState.OUTPUT;
                     // Output and Disable channels carry no counter, so the name is cleared and its
                     // validation error removed.
                     CounterName = String.Empty;
@@ -73,12 +73,12 @@ namespace PeopleCounterSetupTool.ViewModels
         /// </summary>
         public bool Disable
         {
-            get { return m_state == CANIOChannelModel.ChannelState.Disable; }
+            get { return m_state == CANIOChannelModel.ChannelState.DISABLE; }
             set
             {
                 if (value)
                 {
-                    m_state = CANIOChannelModel.ChannelState.Disable;
+                    m_state = CANIOChannelModel.ChannelState.DISABLE;
                     // A disabled channel cannot keep a pull-up, so it is switched off before the
                     // UI is notified.
                     EnablePullUp = false;
@@ -100,7 +100,7 @@ namespace PeopleCounterSetupTool.ViewModels
         {
             // Channels above 8 are the R channels and never offer a pull-up; IO channels offer one
             // unless disabled.
-            get { return (m_model.ChannelID > 8) ? false : m_state != CANIOChannelModel.ChannelState.Disable; }
+            get { return (m_model.ChannelID > 8) ? false : m_state != CANIOChannelModel.ChannelState.DISABLE; }
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace PeopleCounterSetupTool.ViewModels
                 {
                     m_enablePullUp = value;
                     // Each change reports to the parent so it can track unsaved edits.
-                    m_parentModel.UpdateProgrammedFlag();
+                    m_parentModel.UpdateProgrammedFlag(false);
                 }
             }
         }
@@ -125,13 +125,13 @@ namespace PeopleCounterSetupTool.ViewModels
         /// </summary>
         public bool NormallyOpen
         {
-            get { return m_polarity == CANIOChannelModel.CANIOPolarity.NormallyOpen; }
+            get { return m_polarity == CANIOChannelModel.CANIOPolarity.NORMALLY_OPEN; }
             set
             {
                 if (value)
                 {
-                    m_polarity = CANIOChannelModel.CANIOPolarity.NormallyOpen;
-                    m_parentModel.UpdateProgrammedFlag();
+                    m_polarity = CANIOChannelModel.CANIOPolarity.NORMALLY_OPEN;
+                    m_parentModel.UpdateProgrammedFlag(false);
                 }
             }
         }
@@ -141,13 +141,13 @@ namespace PeopleCounterSetupTool.ViewModels
         /// </summary>
         public bool NormallyClosed
         {
-            get { return m_polarity == CANIOChannelModel.CANIOPolarity.NormallyClosed; }
+            get { return m_polarity == CANIOChannelModel.CANIOPolarity.NORMALLY_CLOSED; }
             set
             {
                 if (value)
                 {
-                    m_polarity = CANIOChannelModel.CANIOPolarity.NormallyClosed;
-                    m_parentModel.UpdateProgrammedFlag();
+                    m_polarity = CANIOChannelModel.CANIOPolarity.NORMALLY_CLOSED;
+                    m_parentModel.UpdateProgrammedFlag(false);
                 }
             }
         }
@@ -195,7 +195,7 @@ namespace PeopleCounterSetupTool.ViewModels
                 m_counterName = value;
                 // Only input channels validate the name; any other state counts as valid and drops
                 // an earlier name error.
-                if (m_state == CANIOChannelModel.ChannelState.Input)
+                if (m_state == CANIOChannelModel.ChannelState.INPUT)
                 {
                     string newCounterName = String.Empty;
 
@@ -312,11 +312,11 @@ namespace PeopleCounterSetupTool.ViewModels
         {
             // True only when the channel moves from a non-input state in the model to Input in the
             // UI.
-            if (m_model.State == CANIOChannelModel.ChannelState.Input)
+            if (m_model.State == CANIOChannelModel.ChannelState.INPUT)
             {
                 return false;
             }
-            else if (m_state != CANIOChannelModel.ChannelState.Input)
+            else if (m_state != CANIOChannelModel.ChannelState.INPUT)
             {
                 return false;
             }

@@ -230,7 +230,7 @@ namespace PeopleCounterSetupTool.ViewModels
                 IndividualCounterModel counter = null;
                 foreach (var cCounter in Model.CurrentVirtualBlackfinGroup.Counters.Counters)
                 {
-                    if (cCounter.CounterType == AvailableCounterTypes.ExternalCounter)
+                    if (cCounter.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                     {
                         BasicExternalCounterParserInfo cInfo = BasicExternalCounterParser.ExtractBasicExternalCounterInformation(cCounter);
                         // External counters number their channels from zero while ChannelID starts
@@ -305,7 +305,7 @@ namespace PeopleCounterSetupTool.ViewModels
                 IndividualCounterModel counter = null;
                 foreach (var cCounter in Model.CurrentVirtualBlackfinGroup.Counters.Counters)
                 {
-                    if (cCounter.CounterType == AvailableCounterTypes.ExternalCounter)
+                    if (cCounter.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                     {
                         BasicExternalCounterParserInfo cInfo = BasicExternalCounterParser.ExtractBasicExternalCounterInformation(cCounter);
                         if (cInfo.ExternalNumber == (channel.ChannelID -1))
@@ -399,10 +399,10 @@ namespace PeopleCounterSetupTool.ViewModels
                     // counters depend on that counter at core level, the channel is rejected and
                     // reverted further down. Otherwise the counter is counted as one that will be
                     // removed.
-                    if (channel.AssociatedCounter != null && channel.AssociatedCounter.CounterType == AvailableCounterTypes.ExternalCounter)
+                    if (channel.AssociatedCounter != null && channel.AssociatedCounter.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                     {
                         List<IndividualCounterModel> due = null;
-                        due = Model.CurrentVirtualBlackfinGroup.Counters.GetDependantCounters(channel.AssociatedCounter, CountersModel.DepedancySearchType.Core);
+                        due = Model.CurrentVirtualBlackfinGroup.Counters.GetDependantCounters(channel.AssociatedCounter, CountersModel.DepedancySearchType.C_TYPE_ONLY);
                         if (due.Count > 0)
                         {
                             badChannels.Add(channel);
@@ -483,7 +483,7 @@ namespace PeopleCounterSetupTool.ViewModels
                 List<IndividualCounterModel> externalCounters = new List<IndividualCounterModel>();
                 foreach (var channel in Channels)
                 {
-                    if (!channel.Input && channel.AssociatedCounter != null && channel.AssociatedCounter.CounterType == AvailableCounterTypes.ExternalCounter)
+                    if (!channel.Input && channel.AssociatedCounter != null && channel.AssociatedCounter.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                     {
                         externalCounters.Add(channel.AssociatedCounter);
                     }

@@ -2,7 +2,7 @@ using System;
 using PeopleCounterModel;
 using PeopleCounterSetupTool.Helpers;
 using DorlaTia.BlackfinCore;
-using Helpers.FileOperations;
+using static Helpers.FileOperations;
 
 
 namespace PeopleCounterSetupTool.ViewModels

@@ -115,18 +115,18 @@ namespace PeopleCounterSetupTool.ViewModels
 
         switch (_countLine.CountMode)
         {
-          case CountMode.NORMAL_WITH_MODESWITCH:
-          case CountMode.NORMAL_UTURN_MODESWITCH_HALO_EXIT:
-          case CountMode.UTURN_MODESWITCH_HALO_EXIT:
+          case CountMode.DEFERRED:
+          case CountMode.DEFERRED_COUNT_U_TURNS:
+          case CountMode.DEFERRED_ONLY_COUNT_U_TURNS:
             Deferred = true;
             Immediate = false;
             // Only one deferred sub-mode is set here; flags left over from a previously assigned
             // line are not cleared.
-            if (_countLine.CountMode == CountMode.NORMAL_UTURN_MODESWITCH_HALO_EXIT)
+            if (_countLine.CountMode == CountMode.DEFERRED_COUNT_U_TURNS)
             {
               CountUTurns = true;
             }
-            else if (_countLine.CountMode == CountMode.UTURN_MODESWITCH_HALO_EXIT)
+            else if (_countLine.CountMode == CountMode.DEFERRED_ONLY_COUNT_U_TURNS)
             {
               CountUTurnsOnly = true;
             }
@@ -135,11 +135,11 @@ namespace PeopleCounterSetupTool.ViewModels
               SubModesDisabled = true;
             }
             break;
-          case CountMode.HALO_EXIT:
-          case CountMode.HALO_EXIT_ANTI_DITHER:
+          case CountMode.IMMEDIATE:
+          case CountMode.IMMEDIATE_ANTI_DITHER:
             Deferred = false;
             Immediate = true;
-            if (_countLine.CountMode == CountMode.HALO_EXIT_ANTI_DITHER)
+            if (_countLine.CountMode == CountMode.IMMEDIATE_ANTI_DITHER)
             {
               AntiDither = true;
             }
@@ -217,10 +217,10 @@ namespace PeopleCounterSetupTool.ViewModels
           StringBuilder builder = new StringBuilder();
           foreach (IndividualCounterModel counter in Model.CurrentVirtualBlackfinGroup.Counters.Counters)
           {
-            if (counter.CounterType == AvailableCounterTypes.CAMERA_2D_SIMPLE)
+            if (counter.CounterType == AvailableCounterTypes.SEQUENTIAL)
             {
               bool found = counter.CounterScript.ContainsOperand(
-                new CounterScriptOperand { OperandType = CounterScriptOperand.OP.COUNTLINE, OperandIndex = (int)CountLine.Index });
+                new CounterScriptOperand { OperandType = CounterScriptOperand.OP.L, OperandIndex = (int)CountLine.Index });
               if (found == true)
               {
                 builder.Append(counter.CounterName);
@@ -390,26 +390,26 @@ namespace PeopleCounterSetupTool.ViewModels
       // Immediate takes precedence over Deferred; with neither set nothing is written.
       if (_countLine != null)
       {
-        CountMode mode = CountMode.HALO_EXIT;
+        CountMode mode = CountMode.IMMEDIATE;
         if (Immediate == true)
         {
-          mode = CountMode.HALO_EXIT;
+          mode = CountMode.IMMEDIATE;
           if (AntiDither == true)
           {
-            mode = CountMode.HALO_EXIT_ANTI_DITHER;
+            mode = CountMode.IMMEDIATE_ANTI_DITHER;
           }
         }
         else if (Deferred == true)
         {
-          mode = CountMode.NORMAL_WITH_MODESWITCH;
+          mode = CountMode.DEFERRED;
           // CountUTurns wins over CountUTurnsOnly when both are set.
           if (CountUTurns == true)
           {
-            mode = CountMode.NORMAL_UTURN_MODESWITCH_HALO_EXIT;
+            mode = CountMode.DEFERRED_COUNT_U_TURNS;
           }
           else if (CountUTurnsOnly == true)
           {
-            mode = CountMode.UTURN_MODESWITCH_HALO_EXIT;
+            mode = CountMode.DEFERRED_ONLY_COUNT_U_TURNS;
           }
         }
         else
@@ -468,7 +468,7 @@ namespace PeopleCounterSetupTool.ViewModels
           return false;
         // The getting flag is passed straight through to the group's check; the loader sets it,
         // user edits do not.
-        if (Model.CurrentVirtualBlackfinGroup.IsCounterNameValid(valIn, getting) != InvalidCounterStates.NONE)
+        if (Model.CurrentVirtualBlackfinGroup.IsCounterNameValid(valIn, getting) != VirtualBlackfinGroup.VALID_COUNTER_NAME.VALID)
           return false;
 
         return true;

@@ -5,8 +5,6 @@ namespace PeopleCounterSetupTool.ViewModels
   using System;
 
   //Pritara includes
-  using PritaraGui;
-  using Pritara.Language;
   using PeopleCounterModel;
 
   //WPF includes

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using DorlaTia.BlackfinCore;
-using JaldeRix.Extensions;
 using PeopleCounterModel;
 using PeopleCounterSetupTool.Helpers;
 using PeopleCounterSetupTool.Validators;

@@ -367,7 +367,7 @@ namespace PeopleCounterSetupTool.ViewModels
                             int y = i + 1;
                             if (y < counters.Count)
                             {
-                                if (counters[y].CounterType != AvailableCounterTypes.DECOY_COUNTER)
+                                if (counters[y].CounterType != AvailableCounterTypes.DISABLED)
                                 {
                                     string name = Translations.Resources.Translations.COUNTS_DIALOG_ORDER_COUNTER_WARNING;
                                     handler = (o, r) =>
@@ -435,26 +435,26 @@ namespace PeopleCounterSetupTool.ViewModels
             {
                 foreach (var counter in this.Model.CurrentVirtualBlackfinGroup.Counters.Counters)
                 {
-                    if (counter.CounterType != AvailableCounterTypes.DECOY_COUNTER)
+                    if (counter.CounterType != AvailableCounterTypes.DISABLED)
                     {
                         IndividualCountViewModel vm = null;
                         IndividualCountLineModel countLine = null;
                         CANIOChannelModel canioChannel = null;
 
-                        if (counter.CounterType == AvailableCounterTypes.COUNTLINE_COUNTER)
+                        if (counter.CounterType == AvailableCounterTypes.BASIC_LINE)
                         {
                             // For a count-line counter, the first COUNTLINE operand of the first
                             // script stack gives the count line it shows. This assumes that
                             // operand exists.
-                            int countLineIndex = counter.CounterScript.GetAllStacks()[0].GetOperandsByType(CounterScriptOperand.OP.COUNTLINE)[0].OperandIndex;
+                            int countLineIndex = counter.CounterScript.GetAllStacks()[0].GetOperandsByType(CounterScriptOperand.OP.L)[0].OperandIndex;
                             countLine = this.Model.CurrentVirtualBlackfinGroup.CountLines.CountLines[countLineIndex];
                         }
 
-                        if (counter.CounterType == AvailableCounterTypes.CANIO_COUNTER)
+                        if (counter.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                         {
                             // For a CAN IO counter, the first CANIO operand of the first script
                             // stack gives the channel it shows.
-                            int canioChannelIndex = counter.CounterScript.GetAllStacks()[0].GetOperandsByType(CounterScriptOperand.OP.CANIO)[0].OperandIndex;
+                            int canioChannelIndex = counter.CounterScript.GetAllStacks()[0].GetOperandsByType(CounterScriptOperand.OP.E)[0].OperandIndex;
                             canioChannel = this.Model.CurrentVirtualBlackfinGroup.CANIO.Channels[canioChannelIndex];
                         }
 
@@ -464,12 +464,12 @@ namespace PeopleCounterSetupTool.ViewModels
                         // are passed on to CounterClickedEvent.
                         vm.EditCounterClickedEvent += delegate(object c)
                         {
-                            if ((c as IndividualCounterModel).CounterType == AvailableCounterTypes.CANIO_COUNTER)
+                            if ((c as IndividualCounterModel).CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                             {
                                 this.ShowMessageBox(Translations.Resources.Translations.COUNTER_EDIT_EXTERNAL);
                                 return;
                             }
-                            if ((c as IndividualCounterModel).CounterType == AvailableCounterTypes.CUSTOM_COUNTER)
+                            if ((c as IndividualCounterModel).CounterType == AvailableCounterTypes.CUSTOM)
                             {
                                 this.ShowMessageBox(Translations.Resources.Translations.COUNTER_EDIT_CUSTOM);
                                 return;
@@ -513,7 +513,7 @@ namespace PeopleCounterSetupTool.ViewModels
             int count = 0;
             foreach (var c in this.Model.CurrentVirtualBlackfinGroup.Counters.Counters)
             {
-                if (c.CounterType != AvailableCounterTypes.DECOY_COUNTER)
+                if (c.CounterType != AvailableCounterTypes.DISABLED)
                 {
                     if (++count > 1)
                     {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Controls;
 using System.ComponentModel;
 
-using PeopleCounterSetupTool.Global;
+using Global;
 using PeopleCounterSetupTool.Helpers;
 using PeopleCounterSetupTool.Validators;
 using JaldeRix;

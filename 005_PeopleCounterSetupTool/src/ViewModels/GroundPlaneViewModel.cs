@@ -126,9 +126,9 @@ namespace PeopleCounterSetupTool.ViewModels
                             // Only OPERATOR (basic) counters are linked to a line. The first one
                             // whose script uses this line's index wins, and a line with no match
                             // gets a null counter.
-                            if (counterloop.CounterType == PeopleCounterModel.AvailableCounterTypes.OPERATOR)//BASIC COUNTER
+                            if (counterloop.CounterType == PeopleCounterModel.AvailableCounterTypes.BASIC_LINE)//BASIC COUNTER
                             {
-                                if (counterloop.CounterScript.ContainsOperand(new PeopleCounterModel.CounterScriptOperand() { OperandType = PeopleCounterModel.CounterScriptOperand.OP.COUNTLINE, OperandIndex = (int)model.Index }))
+                                if (counterloop.CounterScript.ContainsOperand(new PeopleCounterModel.CounterScriptOperand() { OperandType = PeopleCounterModel.CounterScriptOperand.OP.L, OperandIndex = (int)model.Index }))
                                 {
                                     counter = counterloop;
                                     break;

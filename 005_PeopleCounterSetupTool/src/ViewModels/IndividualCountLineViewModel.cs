@@ -45,7 +45,7 @@ namespace PeopleCounterSetupTool.ViewModels
             {
                 if (m_model != null)
                 {
-                    return m_model.CountlinePoints;
+                    return (List<Point>)m_model.CountlinePoints;
                 }
                 return null;
             }
@@ -99,7 +99,7 @@ namespace PeopleCounterSetupTool.ViewModels
                 {
                     return m_model.CountMode;
                 }
-                return CountMode.COUNTS_NOT_USED;
+                return CountMode.NOT_SET;
             }
             set
             {
@@ -169,7 +169,7 @@ namespace PeopleCounterSetupTool.ViewModels
             {
                 // Only lines that have a basic counter can show white text; it is used for the
                 // three magic count numbers.
-                if (m_associatedCounter != null && m_associatedCounter.CounterType == AvailableCounterTypes.OPERATOR)
+                if (m_associatedCounter != null && m_associatedCounter.CounterType == AvailableCounterTypes.BASIC_LINE)
                 {
                     if (m_model.Number == 7170 //Positive magic count
                         || m_model.Number == 7186 //Negative magic count
@@ -190,17 +190,17 @@ namespace PeopleCounterSetupTool.ViewModels
                 {
                     switch(m_associatedCounter.CounterType)
                     {
-                        case AvailableCounterTypes.OPERATOR:
+                        case AvailableCounterTypes.BASIC_LINE:
                             return "B";
-                        case AvailableCounterTypes.ALL_OTHER:
+                        case AvailableCounterTypes.ALTERNATIVE:
                             return "A";
-                        case AvailableCounterTypes.SCHEDULE:
+                        case AvailableCounterTypes.SEQUENTIAL:
                             return "S";
-                        case AvailableCounterTypes.EQUATION:
+                        case AvailableCounterTypes.BASIC_EXTERNAL:
                             return "E";
-                        case AvailableCounterTypes.CONSTANT:
+                        case AvailableCounterTypes.SUMMATION:
                             return "=";
-                        case AvailableCounterTypes.COUNTER_REF:
+                        case AvailableCounterTypes.CUSTOM:
                             return "C";
                     }
                 }

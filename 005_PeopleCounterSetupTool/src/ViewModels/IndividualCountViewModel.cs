@@ -78,7 +78,7 @@ namespace PeopleCounterSetupTool.ViewModels
             {
                 if ( m_counterModel != null )
                 {
-                    if ( m_counterModel.CounterType == AvailableCounterTypes.INVALID )
+                    if ( m_counterModel.CounterType == AvailableCounterTypes.BASIC_LINE )
                     {
                         // Only reached when m_counterModel is set, but this dereferences
                         // m_countlineModel, so an INVALID counter built without a count line
@@ -132,17 +132,17 @@ namespace PeopleCounterSetupTool.ViewModels
                     // counter, gives an empty string.
                     switch ( m_counterModel.CounterType )
                     {
-                        case AvailableCounterTypes.INVALID:
+                        case AvailableCounterTypes.BASIC_LINE:
                             return "B";
-                        case AvailableCounterTypes.LINE_OPERATION:
+                        case AvailableCounterTypes.ALTERNATIVE:
                             return "A";
-                        case AvailableCounterTypes.SUM_OPERATION:
+                        case AvailableCounterTypes.SEQUENTIAL:
                             return "S";
-                        case AvailableCounterTypes.PEOPLE_AREA:
+                        case AvailableCounterTypes.BASIC_EXTERNAL:
                             return "E";
-                        case AvailableCounterTypes.WAIT_TIME:
+                        case AvailableCounterTypes.SUMMATION:
                             return "=";
-                        case AvailableCounterTypes.CANIO:
+                        case AvailableCounterTypes.CUSTOM:
                             return "C";
                     }
                 }

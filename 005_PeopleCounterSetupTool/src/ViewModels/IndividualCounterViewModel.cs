@@ -72,12 +72,12 @@ namespace PeopleCounterSetupTool.ViewModels
         {
             get
             {
-                if (Model != null && Model.CounterType == AvailableCounterTypes.OPERATOR)
+                if (Model != null && Model.CounterType == AvailableCounterTypes.BASIC_LINE)
                 {
                     int indx = 0;
                     // This assumes the script has at least one stack and that this stack holds a
                     // count line operand; if not, the indexing throws.
-                    indx = Model.CounterScript.GetAllStacks()[0].GetOperandsByType(CounterScriptOperand.OP.COUNTLINE)[0].OperandIndex;
+                    indx = Model.CounterScript.GetAllStacks()[0].GetOperandsByType(CounterScriptOperand.OP.L)[0].OperandIndex;
 
                     if (indx == 2 || indx == 10)
                     {
@@ -99,17 +99,17 @@ namespace PeopleCounterSetupTool.ViewModels
                 {
                     switch (Model.CounterType)
                     {
-                        case AvailableCounterTypes.OPERATOR:
+                        case AvailableCounterTypes.BASIC_LINE:
                             return "B";
-                        case AvailableCounterTypes.ALL_OTHER:
+                        case AvailableCounterTypes.ALTERNATIVE:
                             return "A";
-                        case AvailableCounterTypes.SCHEDULE:
+                        case AvailableCounterTypes.SEQUENTIAL:
                             return "S";
-                        case AvailableCounterTypes.EQUATION:
+                        case AvailableCounterTypes.BASIC_EXTERNAL:
                             return "E";
-                        case AvailableCounterTypes.CONSTANT:
+                        case AvailableCounterTypes.SUMMATION:
                             return "=";
-                        case AvailableCounterTypes.COUNTER_REF:
+                        case AvailableCounterTypes.CUSTOM:
                             return "C";
                     }
                 }

@@ -116,7 +116,7 @@ namespace PeopleCounterSetupTool.ViewModels
                         // Wraps the index into range each time, since units can be added or
                         // removed between ticks; with 3 units, index 5 becomes 2.
                         lastPathmapIndex = lastPathmapIndex % Model.CurrentVirtualBlackfinGroup.AllVirtualBlackfins.Count;
-                        Model.CurrentVirtualBlackfinGroup.Master.WriteWorldInfoPathMapAsync(RTCCMapType.PathMap,
+                        Model.CurrentVirtualBlackfinGroup.Master.WriteWorldInfoPathMapAsync(RTCCMapType.PATH,
                             Model.CurrentVirtualBlackfinGroup.AllVirtualBlackfins[lastPathmapIndex].CanID);
                     }
                     // Advances and restamps even when no group is ready, so the next attempt still

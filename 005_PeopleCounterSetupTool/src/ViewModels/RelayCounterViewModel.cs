@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using JaldeRix.LanguageExtensions;
 
 namespace PeopleCounterSetupTool.ViewModels
 {

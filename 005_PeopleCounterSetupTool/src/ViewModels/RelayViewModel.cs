@@ -280,8 +280,8 @@ namespace PeopleCounterSetupTool.ViewModels
                 Model.SwitchOnStreams();
 
             // Turn on streaming for this Mater
-            Model.CurrentVirtualBlackfinGroup.Master.ToggleStream(Commands.CISSetPvalueQ3, true);  // 48 QCounts
-            Model.CurrentVirtualBlackfinGroup.Master.ToggleStream(Commands.CISetPvalue, true);     // 40 CountResults
+            Model.CurrentVirtualBlackfinGroup.Master.ToggleStream(Commands.PEOPLE_COUNTER, true);  // 48 QCounts
+            Model.CurrentVirtualBlackfinGroup.Master.ToggleStream(Commands.RETRACKER_TGT, true);     // 40 CountResults
 
             // Reset the lists of counters, count lines and relays
             Model.CurrentVirtualBlackfinGroup.Counters.Reset();

@@ -26,7 +26,7 @@ namespace PeopleCounterSetupTool.ViewModels
                     vbf.WorldPosition.PropertyChanged += WorldPosition_PropertyChanged;
                     // The timer is created only for ground-plane view models whose sensor is not
                     // yet warmed, so m_dispTimer may stay null.
-                    if (vbf.InWarmup != VirtualBlackfin.WarmupState.Warmed)
+                    if (vbf.InWarmup != VirtualBlackfin.WarmupState.WARMED_UP)
                     {
                         m_dispTimer = new DispatcherTimer();
                         m_dispTimer.Interval = new TimeSpan(0, 0, 1);
@@ -44,17 +44,17 @@ namespace PeopleCounterSetupTool.ViewModels
             // keep the timer running.
             switch (VirtualBlackfin.InWarmup)
             {
-                case VirtualBlackfin.WarmupState.Warmed:
+                case VirtualBlackfin.WarmupState.WARMED_UP:
                     // Warmed is final, so the stats stream is turned off and the timer is stopped
                     // and unhooked; later ticks never run.
-                    VirtualBlackfin.ToggleStream(Commands.GET_STAT_DATA, false); //turn stats off, we dont need them anymore.
+                    VirtualBlackfin.ToggleStream(Commands.DIAGNOSTICS, false); //turn stats off, we dont need them anymore.
                     ((DispatcherTimer)sender).Tick -= new EventHandler(m_dispTimer_Tick);
                     ((DispatcherTimer)sender).Stop();
                     _isWarmingUp = false;
                     break;
-                case VirtualBlackfin.WarmupState.NotInWarmup:
+                case VirtualBlackfin.WarmupState.NOT_PRESENT:
                     return;
-                case VirtualBlackfin.WarmupState.TimerActive:
+                case VirtualBlackfin.WarmupState.WARMING_UP:
                     if (_isWarmingUp)
                         return;
                     _isWarmingUp = true;
@@ -127,11 +127,11 @@ namespace PeopleCounterSetupTool.ViewModels
             {
                 switch (VirtualBlackfin.FlashTable.Lens)
                 {
-                    case LensType.LENS20DEG: return LensAngle.Twenty;
-                    case LensType.LENS40DEG: return LensAngle.Forty;
-                    case LensType.LENS50DEG: return LensAngle.Fifty;
-                    case LensType.LENS60DEG: return LensAngle.Sixty;
-                    case LensType.LENS90DEG: return LensAngle.Ninety;
+                    case LensType.TRK_LENS_20: return LensAngle.Twenty;
+                    case LensType.TRK_LENS_40: return LensAngle.Forty;
+                    case LensType.TRK_LENS_50: return LensAngle.Fifty;
+                    case LensType.TRK_LENS_60: return LensAngle.Sixty;
+                    case LensType.TRK_LENS_90: return LensAngle.Ninety;
                     default: return LensAngle.Unknown;
                 }
             }
@@ -140,7 +140,7 @@ namespace PeopleCounterSetupTool.ViewModels
         public int FOVMaxCoverage { get { return VirtualBlackfin.WorldPosition.MaxCoverage; } set {} }
         public int FOVTypicalCoverage { get { return VirtualBlackfin.WorldPosition.TypicalCoverage;} set{} }
         public int FOVMinCoverage { get { return CalculateMinCoverage(); } set { } }
-        public string UOM { get { if(Global.GlobalData.CurrentUnitsOfMeasurement == UnitOfMeasurement.Centimetre) return "cm"; return "inches"; } }
+        public string UOM { get { if(Global.GlobalData.CurrentUnitsOfMeasurement == UnitOfMeasurement.METRE) return "cm"; return "inches"; } }
         /// <summary>
         /// Linear fit on mounting height, halved and rounded to nearest. For example, a 50° lens at
         /// height 300 gives (240.14 - 38.84) * 0.5 = 100.65, which rounds to 101. Small heights
@@ -151,15 +151,15 @@ namespace PeopleCounterSetupTool.ViewModels
             var mh = VirtualBlackfin.FlashTable.Height;
             switch (VirtualBlackfin.FlashTable.Lens)
             {
-                case LensType.LENS20DEG:
+                case LensType.TRK_LENS_20:
                      //mH * 0.288903548304638 - 13.7123940571479
                     return System.Convert.ToInt32(((0.288903548304638 * mh) - 13.7123940571479) * 0.5);
-                case LensType.LENS40DEG:
+                case LensType.TRK_LENS_40:
                     int b = System.Convert.ToInt32(((0.621520483630245 * mh) - 32.3717471264623) * 0.5);
                     return b;
-                case LensType.LENS50DEG:
+                case LensType.TRK_LENS_50:
                     return System.Convert.ToInt32(((0.800458785755749 * mh) - 38.844499661278) * 0.5);
-                case LensType.LENS60DEG:
+                case LensType.TRK_LENS_60:
                     return System.Convert.ToInt32(((0.979027823 * mh) - 36.9109627) * 0.5);
                 default:
                     return 0;

@@ -574,7 +574,7 @@ namespace PeopleCounterSetupTool.ViewModels {
             bool FirstUnit = index == 0;
             // Position entry pages are split by the global unit of measurement as well as by first
             // or later unit.
-            if (Global.GlobalData.CurrentUnitsOfMeasurement == UnitOfMeasurement.Metric) {
+            if (Global.GlobalData.CurrentUnitsOfMeasurement == UnitOfMeasurement.METRE) {
                 if (FirstUnit) {
                     this.CurrentState = "ConfigureMetricFirstUnit";
                 }

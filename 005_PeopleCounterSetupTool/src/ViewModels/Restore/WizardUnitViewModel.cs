@@ -60,7 +60,7 @@ namespace PeopleCounterSetupTool.ViewModels.Restore
                 // Y is negated for display, so a stored Y of 100 is shown at -100.
                 Y = (Int16)(-value.FlashTable.Y);
 
-                if (Global.GlobalData.CurrentUnitsOfMeasurement != UnitOfMeasurement.Metric)
+                if (Global.GlobalData.CurrentUnitsOfMeasurement != UnitOfMeasurement.METRE)
                 {
                     // 0.3937... converts centimetres to inches, rounding up; 100 gives 40 because
                     // 39.37 is rounded up.
@@ -76,10 +76,10 @@ namespace PeopleCounterSetupTool.ViewModels.Restore
                 if (value.FlashTable.ID == 127) IsUnconfigured = true;
                 else IsUnconfigured = false;
 
-                if (value.FlashTable.Lens == LensType.Wide) this.Lens = "40°";
-                else if (value.FlashTable.Lens == LensType.Standard) this.Lens = "60°";
-                else if (value.FlashTable.Lens == LensType.Tilt) this.Lens = "50°";
-                else if (value.FlashTable.Lens == LensType.VeryWide) this.Lens = "20°";
+                if (value.FlashTable.Lens == LensType.TRK_LENS_40) this.Lens = "40°";
+                else if (value.FlashTable.Lens == LensType.TRK_LENS_60) this.Lens = "60°";
+                else if (value.FlashTable.Lens == LensType.TRK_LENS_50) this.Lens = "50°";
+                else if (value.FlashTable.Lens == LensType.TRK_LENS_20) this.Lens = "20°";
                 else this.Lens = "N/A";
 
                 IsMaster = value.WorldPosition.Master;
@@ -126,19 +126,19 @@ namespace PeopleCounterSetupTool.ViewModels.Restore
             X = 60;
             Y = -60;
 
-            if (vbf.FlashTable.Lens == DorlaTia.BlackfinCore.LensType.VeryWide)
+            if (vbf.FlashTable.Lens == DorlaTia.BlackfinCore.LensType.TRK_LENS_20)
             {
                 Lens = "20°";
             }
-            else if (vbf.FlashTable.Lens == DorlaTia.BlackfinCore.LensType.Wide)
+            else if (vbf.FlashTable.Lens == DorlaTia.BlackfinCore.LensType.TRK_LENS_40)
             {
                 Lens = "40°";
             }
-            else if (vbf.FlashTable.Lens == DorlaTia.BlackfinCore.LensType.Standard)
+            else if (vbf.FlashTable.Lens == DorlaTia.BlackfinCore.LensType.TRK_LENS_60)
             {
                 Lens = "60°";
             }
-            else if (vbf.FlashTable.Lens == DorlaTia.BlackfinCore.LensType.Tilt)
+            else if (vbf.FlashTable.Lens == DorlaTia.BlackfinCore.LensType.TRK_LENS_50)
             {
                 Lens = "50°";
             }
