@@ -17,12 +17,11 @@ namespace JaldeRix
         public double Left { get; set; }
     }
 
-    public enum ConnectionMode { IP, SERIAL, CR, USB }
+    public enum ConnectionMode { IP, SERIAL, CR }
 
     public enum MenuState { CLOSED, OPEN }
 
-    // Metric/SAE and the centimetre names are the same two choices under the names the tool's pages use.
-    public enum UnitOfMeasurement { METRE, YARD, Metric = METRE, SAE = YARD, CENTIMETERS = METRE, Centimetre = METRE }
+    public enum UnitOfMeasurement { METRE, YARD }
 
     /// <summary>
     /// A unit's field of view as FOVControl draws it; coverages are radii.
