@@ -103,8 +103,8 @@ namespace JaldeRix
 
         public void UpdateProgress(int progress)
         {
-            // The value is added to the current progress, not assigned. Callers pass step sizes.
-            ProcessProgressBar.Value += progress;
+            // Callers report the percentage reached.
+            ProcessProgressBar.Value = progress;
         }
 
         public void EndProcess(string message, ProcessControlButton button1, ProcessControlButton button2)

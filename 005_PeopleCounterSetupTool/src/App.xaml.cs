@@ -17,8 +17,9 @@ namespace PeopleCounterSetupTool
             if (e.Args.Length >= 2) { Resources["IPAddress"] = e.Args[0]; Resources["Port"] = e.Args[1]; }
             else if (e.Args.Length == 1) Resources["COM"] = e.Args[0];
             AutoConnect = e.Args.Length > 0;
-            JaldeRix.ExtendedPritaraWindow window = new JaldeRix.ExtendedPritaraWindow { Title = "People Counter Setup Tool", Content = new Page() };
-            DispatcherUnhandledException += (s, x) => { window.ShowException(x); x.Handled = true; };
+            Page page = new Page();
+            JaldeRix.ExtendedPritaraWindow window = new JaldeRix.ExtendedPritaraWindow { Title = "People Counter Setup Tool", Content = page };
+            DispatcherUnhandledException += (s, x) => page.ShowCrashReport(x);
             MainWindow = window;
             window.Show();
         }

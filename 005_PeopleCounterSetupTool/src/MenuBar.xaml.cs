@@ -14,6 +14,7 @@ namespace PeopleCounterSetupTool
     {
         private MenuBarViewModel m_viewModel;
         private ProcessControlButton OKButton = new ProcessControlButton { ButtonText = "OK", CloseOnClick = true };
+        private ProcessControlButton BackupOKButton = new ProcessControlButton { ButtonText = "OK", CloseOnClick = true };
 
         internal Page ParentPage { get; set; }
         internal ProcessControl ProcessControl { get; set; }
@@ -30,7 +31,7 @@ namespace PeopleCounterSetupTool
                 m_viewModel.PostBackupProgressedEvent += p => ProcessControl.UpdateProgress(p);
                 m_viewModel.MakeAllPermCompleteEvent += pass => ProcessControl.EndProcess(pass ? Translations.Resources.Translations.UPLOAD_PERMANENT_PASSED : Translations.Resources.Translations.UPLOAD_PERMANENT_FAILED, OKButton, null);
                 m_viewModel.PreCheckCompleteEvent += BackupPreCheckComplete;
-                m_viewModel.PostBackupCompletedEvent += pass => ProcessControl.EndProcess(pass ? Translations.Resources.Translations.UPLOAD_BACKUP_PASSED : Translations.Resources.Translations.READ_FAILED, OKButton, null);
+                m_viewModel.PostBackupCompletedEvent += pass => ProcessControl.EndProcess(pass ? Translations.Resources.Translations.UPLOAD_BACKUP_PASSED : Translations.Resources.Translations.READ_FAILED, BackupOKButton, null);
             }
         }
 
@@ -38,6 +39,7 @@ namespace PeopleCounterSetupTool
         {
             InitializeComponent();
             OKButton.ProcessControlButtonEvent += () => { };
+            BackupOKButton.ProcessControlButtonEvent += () => ParentPage.dlgBackup_DialogClosedEvent();
         }
 
         /// <summary>
@@ -80,6 +82,8 @@ namespace PeopleCounterSetupTool
 
         private void Backup()
         {
+            ParentPage.modalCanvas.Visibility = Visibility.Visible;
+            ParentPage.advancedControl.WizardOpen = true;
             ProcessControl.StartProcess(Translations.Resources.Translations.UPLOAD_PRE_CHECK);
             ViewModel.StartBackup();
         }
@@ -88,12 +92,13 @@ namespace PeopleCounterSetupTool
         {
             if (!pass)
             {
-                ProcessControl.EndProcess(Translations.Resources.Translations.UPLOAD_PRE_CHECK_FAILED, OKButton, null);
+                ProcessControl.EndProcess(Translations.Resources.Translations.UPLOAD_PRE_CHECK_FAILED, BackupOKButton, null);
                 return;
             }
             if (!ViewModel.EndBackup())
             {
                 ProcessControl.EndProcess();
+                ParentPage.dlgBackup_DialogClosedEvent();
                 return;
             }
             ViewModel.StartPostCheck();

@@ -229,8 +229,16 @@ namespace PeopleCounterSetupTool
         private void ShowVideoPanel(VirtualBlackfin vbf)
         {
             VideoPanel.VirtualBlackfin = vbf;
+            VideoPanel.VideoPanelOpened();
             VideoPanel.Visibility = Visibility.Visible;
             VideoPanel.IsHitTestVisible = true;
+        }
+
+        /// <summary>Shows the crash report for an exception nothing else handled.</summary>
+        internal void ShowCrashReport(DispatcherUnhandledExceptionEventArgs e)
+        {
+            errorReportDialog.Visibility = Visibility.Visible;
+            errorReportDialog.HandleCrash(e);
         }
 
         private void HideVideoPanel()
@@ -460,7 +468,7 @@ namespace PeopleCounterSetupTool
             ViewModel.groundPlaneViewModel.NotifyCountlines();
         }
 
-        private void dlgBackup_DialogClosedEvent()
+        internal void dlgBackup_DialogClosedEvent()
         {
             modalCanvas.Visibility = Visibility.Collapsed;
             advancedControl.WizardOpen = false;
@@ -681,8 +689,9 @@ namespace PeopleCounterSetupTool
                 MainMenu.CreateMenu();
             }
             openWizard = false;
-            // Path maps of the master are cleared whether or not the wizard completed.
-            ViewModel.Model.CurrentVirtualBlackfinGroup.Master.WorldPosition.PathMaps.Clear();
+            // Path maps of the master are cleared whether or not the wizard completed; a wizard
+            // closed before the topology step has no group yet.
+            ViewModel.Model.CurrentVirtualBlackfinGroup?.Master.WorldPosition.PathMaps.Clear();
         }
 
         private void CountlineUpdated()

@@ -26,6 +26,9 @@ namespace SensorStandIn
 
         public SensorUnit Unit(int canId) { lock (Units) return Units.FirstOrDefault(u => u.CanId == canId); }
 
+        /// <summary>Streams the units are sending now, over all clients.</summary>
+        public int Streams { get { lock (sessions) return sessions.Sum(s => { lock (s.streams) return s.streams.Count(x => x.Until >= DateTime.UtcNow); }); } }
+
         public void Start(int port = 0)
         {
             listener = new TcpListener(IPAddress.Loopback, port);
@@ -62,7 +65,7 @@ namespace SensorStandIn
         {
             readonly SensorServer server;
             readonly Socket sock;
-            readonly List<Stream> streams = new List<Stream>();
+            internal readonly List<Stream> streams = new List<Stream>();
             volatile bool open = true;
 
             public Session(SensorServer server, Socket sock) { this.server = server; this.sock = sock; }
@@ -160,7 +163,7 @@ namespace SensorStandIn
                 new Thread(() =>
                 {
                     Thread.Sleep((int)seconds * 1000);
-                    lock (u) u.WriteFlash();
+                    lock (u) { u.WriteFlash(); u.TakeId(); }   // written, the unit restarts on the ID it holds
                     if (open) Send(tool, u.CanId, 2, new byte[] { 2 });   // report "flash changed"
                 }) { IsBackground = true }.Start();
             }

@@ -71,7 +71,7 @@ namespace SensorStandIn
             Set(6148, FLOAT, BitConverter.GetBytes(1.0f)); Set(6150, BYTE, new byte[] { 1 }); Set(6151, BYTE, new byte[] { 0 }); Set(6153, SHORT, S(0));
             Set(7168, SHORT, new Pay(1, 2).S(-1000).S(0).S(1000).S(0).ToArray());
             for (ushort k = 7169; k < 7176; k++) Set(k, SHORT, new byte[] { 0, 0 });
-            Set(7176, LONG, BitConverter.GetBytes(900u)); Set(7177, SHORT, S(0));
+            Set(7176, LONG, BitConverter.GetBytes(900u)); if (Minor < 453) Set(7177, SHORT, S(0));   // operating mode: firmware before 453 only
             for (ushort r = 11264; r < 11272; r += 4)
             {
                 Set(r, BYTE, new byte[] { 0 });
@@ -79,6 +79,9 @@ namespace SensorStandIn
                 Set((ushort)(r + 1), SHORT, widths.ToArray()); Set((ushort)(r + 2), SHORT, S(0)); Set((ushort)(r + 3), SHORT, S(0));
             }
             Set(12288, BYTE, new byte[] { 50 }); Set(12292, SHORT, S(0)); Set(12296, BYTE, new byte[] { 0 });
+            Set(14336, BYTE, new byte[] { 0 }); Set(14337, BYTE, new byte[10]); Set(14338, SHORT, S(0));   // CAN I/O: ID, channels, pulse-width gate
+            for (ushort k = 7696; k < 7728; k++) Str(k, ""); Set(7680, BYTE, new byte[32]);   // counters of builds >= 453: rules, flags
+            for (ushort k = 11280; k < 11292; k++) Set(k, SHORT, new Pay().S(0).S(300).S(400).ToArray());   // relays of builds >= 453: flags, heartbeat period, pulse width
             Defaults = CopyTable(Flash); Written = CopyTable(Flash);
             foreach (var kv in new[] { "IPAddress=127.0.0.1", "SubnetMask=255.0.0.0", "Gateway=127.0.0.1", "DHCP=False", "DNS1=127.0.0.1",
                 "CipAddress=127.0.0.1", "CHostname=localhost", "CPort=" + port, "CTimeout=30", "CEnable=0", "Password=",
@@ -192,6 +195,11 @@ namespace SensorStandIn
                 var p = new Pay(1).S(t.Count);
                 foreach (var tg in t) p.B(1).S(tg[0]).S(tg[1]).S(tg[2]);
                 return p.ToArray();
+            }
+            if (cmd == 51 && sub == 0x14 && DeviceType == 47)   // live frame, session 0: [0x14 image][session][frame u24][time][size]{w h quality scan}: a flat 16x8 JPEG
+            {
+                uint frame = Uptime * FramesPerSecond;
+                return new Pay(0x14).B(0).B((int)frame).B((int)(frame >> 8)).B((int)(frame >> 16)).L(Now).S(8).S(16).S(8).B(50).B(0x28).B(0xA0).B(0x0F).ToArray();
             }
             if (cmd == 16 && sub == 35)
             {
@@ -459,7 +467,10 @@ namespace SensorStandIn
             }
         }
 
-        void TakeId() { short id = Short(1); if (id > 0 && id < 127) CanId = (byte)id; }
+        public void TakeId() { short id = Short(1); if (id > 0 && id < 127) CanId = (byte)id; }
+
+        /// <summary>Factory state: flash ID 127 (unconfigured); the unit keeps its bus ID until a new ID is written.</summary>
+        public void Unconfigure() { Set(1, SHORT, S(127)); Defaults[1] = Flash[1].Copy(); Written[1] = Flash[1].Copy(); }
 
         public void WriteFlash() { Written = CopyTable(Flash); FlashWrites++; Log(2, 0); }
 

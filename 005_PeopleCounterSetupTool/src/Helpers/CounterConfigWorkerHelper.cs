@@ -462,9 +462,9 @@ namespace PeopleCounterSetupTool.Helpers
 						// Write remainder (less than 50) if any
 						if (remainder != 0)
 						{
-							// The end index here is seq + remainder, one beyond the pattern of the
-							// full packets, where last = seq + 49.
-							if (!vbf.WriteGetDiagnosticsLog(seq, seq + remainder))
+							// Like the full packets, the range is inclusive: it ends at the last
+							// entry, NextEntry - 1.
+							if (!vbf.WriteGetDiagnosticsLog(seq, seq + remainder - 1))
 							{
 								e.Result = null;
 								return;
@@ -641,7 +641,7 @@ namespace PeopleCounterSetupTool.Helpers
 					// Write remainder (less than 50) if any
 					if (remainder != 0)
 					{
-						if (!vbf.WriteGetDiagnosticsLog(seq, seq + remainder))
+						if (!vbf.WriteGetDiagnosticsLog(seq, seq + remainder - 1))
 						{
 							e.Result = null;
 							return;

@@ -1280,15 +1280,19 @@ namespace Helpers
             byte fileCrc = 0;
             RestoreInfo ri = new RestoreInfo();
             ri.Version = version;
+            bool skipped = false;
 
-            while (reader.Read())
+            while (skipped || reader.Read())
             {
+                skipped = false;
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:
                         if (reader.Name == "Summary")
                         {
+                            // Skip already leaves the reader on the next node (Data when the file is not indented)
                             reader.Skip();
+                            skipped = true;
                         }
                         else if (reader.Name == "Data")
                         {

@@ -170,10 +170,10 @@ namespace PeopleCounterSetupTool.Helpers
                         curVbf.DeviceLog.Entries.Clear();
                         // The full read covers OldestEntry through NextEntry - 1 inclusive, in
                         // blocks of 100 ids. For example, OldestEntry 10 and NextEntry 260 give
-                        // endId 259, a span of 249, two reads and a remainder of 49. That reads
+                        // a span of 250, two reads and a remainder of 50. That reads
                         // 10-109, then 110-209, then 210-259.
                         uint startId = curVbf.DeviceLog.OldestEntry;
-                        uint endId = curVbf.DeviceLog.NextEntry - 1;
+                        uint endId = curVbf.DeviceLog.NextEntry;
                         uint numReads = (endId - startId) / 100;
                         uint numRemainder = (endId - startId) % 100;
                         uint readStart = startId;
@@ -203,7 +203,7 @@ namespace PeopleCounterSetupTool.Helpers
                         }
                         if (numRemainder != 0)
                         {
-                            if (curVbf.WriteGetDiagnosticsLog(readStart, readStart + numRemainder) == false)
+                            if (curVbf.WriteGetDiagnosticsLog(readStart, readStart + numRemainder - 1) == false)
                             {
                                 e.Result = null;
                             }
@@ -240,9 +240,9 @@ namespace PeopleCounterSetupTool.Helpers
                     if (curVbf.WriteGetDiagnosticsLogInfo())
                     {
                         curVbf.DeviceLog.Entries.Clear();
-                        // This read runs from FirstEntry up to NextEntry in blocks of 50 ids. For
+                        // This read runs from FirstEntry up to NextEntry - 1 in blocks of 50 ids. For
                         // example, FirstEntry 0 and NextEntry 120 give two reads and a remainder
-                        // of 20. That reads 0-49, then 50-99, then 100-120.
+                        // of 20. That reads 0-49, then 50-99, then 100-119.
                         uint startId = curVbf.DeviceLog.FirstEntry;
                         uint endId = curVbf.DeviceLog.NextEntry;
                         uint numReads = (endId - startId) / 50;
@@ -270,7 +270,7 @@ namespace PeopleCounterSetupTool.Helpers
                         }
                         if (numRemainder != 0)
                         {
-                            if (curVbf.WriteGetDiagnosticsLog(readStart, readStart + numRemainder) == false)
+                            if (curVbf.WriteGetDiagnosticsLog(readStart, readStart + numRemainder - 1) == false)
                             {
                                 errorCount++;
                             }

@@ -822,7 +822,7 @@ namespace PeopleCounterSetupTool.Helpers
                             uint nextItem = vbf.DeviceLog.NextEntry;
                             // Worked example: FirstEntry 1000 and NextEntry 1250 give 2 full
                             // blocks (1000–1099 and 1100–1199) and a remainder of 50, fetched as
-                            // 1200 to 1250.
+                            // 1200 to 1249.
                             uint numberToFetch = (nextItem - firstItem) / 100;
                             uint chewedUp = (nextItem - firstItem) % 100;
 
@@ -847,7 +847,7 @@ namespace PeopleCounterSetupTool.Helpers
 
                             if (chewedUp > 0)
                             {
-                                if (!vbf.WriteGetDiagnosticsLog(first, first + chewedUp))
+                                if (!vbf.WriteGetDiagnosticsLog(first, first + chewedUp - 1))
                                 {
                                     e.Result = null;
                                     // A failed remainder fetch ends the loop over units.

@@ -88,15 +88,16 @@ namespace PeopleCounterSetupTool.Models
 
         internal void Retry()
         {
-            // RetryAction is cleared only after the retry has been started. A step that fails
-            // again within this call would have its new RetryAction erased here, so retries depend
-            // on the worker callbacks firing later.
+            // RetryAction is cleared before the retry starts, so a step that fails again within
+            // this call keeps the new RetryAction it sets.
             if (RetryAction != null)
             {
-                RetryAction();
-            }
+                var temp = RetryAction;
 
-            RetryAction = null;
+                RetryAction = null;
+
+                temp();
+            }
         }
 
         public bool CanRetry => RetryAction != null;
@@ -138,7 +139,16 @@ namespace PeopleCounterSetupTool.Models
 
             _defaultUnitSerialNumbers.Clear();
 
-            GetAllFlashTables();
+            // The bus is pinged first; on failure Retry runs the wizard again.
+            m_wizardWorkerHelper.StartWritePing(Model.ConnectedDevice, (o, x) =>
+            {
+                bool success = x.Error == null && x.Result != null;
+                if (!success)
+                    RetryAction = RunWizard;
+                PingCompleteEvent(success);
+                if (success)
+                    GetAllFlashTables();
+            });
         }
 
         /// <summary>
@@ -529,6 +539,13 @@ namespace PeopleCounterSetupTool.Models
             // stops the wizard; any other failed relay rule leads to the relay master step.
             if (RelayValidator.RelayUnitsPresent(Model.ConnectedDevice.VirtualBlackfins))
             {
+                // Relay units on both sides of the CAN IO build cannot share the relay settings.
+                if (Model.ConnectedDevice.VirtualBlackfins.Where(vbf => vbf.DeviceType != 2 && !BuildVersionValidator.IsCANIOModule(vbf))
+                    .Select(vbf => BuildVersionValidator.BuildRevisionGreaterThan(vbf, BuildVersionValidator.CANIOSupportMinBuildVersion)).Distinct().Count() > 1)
+                {
+                    MixedFirmwareDetectedEvent();
+                    return;
+                }
                 var result = RelayValidator.CheckRelayRulesHelper(Model.ConnectedDevice.VirtualBlackfins);
                 if (result == RelayValidator.RELAY_CHECK_RESULT.NO_DETECT_FLAG)
                 {

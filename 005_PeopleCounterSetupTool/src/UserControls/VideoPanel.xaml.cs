@@ -55,6 +55,7 @@ namespace PeopleCounterSetupTool.UserControls
                 if (m_vbf != null)
                 {
                     m_vbf.VideoCapabilities.VideoFrameReceivedEvent -= FrameReceived;
+                    m_vbf.VideoCapabilities.PropertyChanged -= RecordingChanged;
                 }
                 m_vbf = value;
 
@@ -64,11 +65,11 @@ namespace PeopleCounterSetupTool.UserControls
                     if (value.VideoCapabilities != null)
                     {
                         value.VideoCapabilities.VideoFrameReceivedEvent += FrameReceived;
-                        // The handler captures value, so it reads the recording state of the
-                        // blackfin that was current when it was attached.
-                        value.VideoCapabilities.PropertyChanged += delegate(object ox, PropertyChangedEventArgs ex)
+                        // The handler captures value and is removed when the blackfin changes; the status
+                        // arrives on the comms thread, so the panel is updated on its own.
+                        value.VideoCapabilities.PropertyChanged += RecordingChanged = delegate(object ox, PropertyChangedEventArgs ex)
                         {
-                            if (ex.PropertyName == "IsRecording")
+                            if (ex.PropertyName == "IsRecording") Dispatcher.BeginInvoke(new System.Action(() =>
                             {
                                 if (value.VideoCapabilities.IsRecording)
                                 {
@@ -102,7 +103,7 @@ namespace PeopleCounterSetupTool.UserControls
                                     PropertyChanged(this, new PropertyChangedEventArgs("CanStart"));
                                     PropertyChanged(this, new PropertyChangedEventArgs("CanStop"));
                                 }
-                            }
+                            }));
                         };
                     }
                 }
@@ -121,6 +122,7 @@ namespace PeopleCounterSetupTool.UserControls
         /// This method will give us a callback for when a JPEG frame has been received
         /// </summary>
         private VideoCapabilities.VideoFrameReceivedHandler FrameReceived;
+        private PropertyChangedEventHandler RecordingChanged;
 
         /// <summary>
         /// Used to track the recording status
@@ -162,8 +164,9 @@ namespace PeopleCounterSetupTool.UserControls
             // Create a reference to the delegate to handle the frame received event
             FrameReceived = (f) =>
             {
-                // Only frames with SessionID 0 are shown. Other frames are ignored.
-                if (f.SessionID == 0)
+                // Only frames with SessionID 0 are shown. Other frames are ignored. Frames arrive on the
+                // comms thread; the image is made and shown on the panel's thread.
+                if (f.SessionID == 0) Dispatcher.BeginInvoke(new System.Action(() =>
                 {
                     CurrentFrame = f.Image;
 
@@ -172,7 +175,7 @@ namespace PeopleCounterSetupTool.UserControls
                     {
                         PropertyChanged(this, new PropertyChangedEventArgs("CurrentFrame"));
                     }
-                }
+                }));
             };
 
             // A single transform is kept, so offsets accumulate across drags.

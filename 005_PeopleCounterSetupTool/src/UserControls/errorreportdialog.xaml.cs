@@ -44,6 +44,7 @@ namespace PeopleCounterSetupTool.UserControls
     private void SetRelaunchButtonEnable( bool enable )
     {
         buttonRelaunch.IsEnabled = enable;
+        buttonRelaunch.Visibility = Visibility.Visible;
     }
 
     /// <summary>
@@ -78,7 +79,7 @@ namespace PeopleCounterSetupTool.UserControls
         dlg.Filter = "Crash log files (*.iricrash)|*.iricrash";
         dlg.FilterIndex = 1;
         // ShowDialog returns a nullable bool; a cancelled or closed dialog gives false or null,
-        // and the method still reports success below.
+        // and nothing is reported.
         if (dlg.ShowDialog().GetValueOrDefault() == true)
         {
           using (Stream file = dlg.OpenFile())
@@ -130,6 +131,7 @@ namespace PeopleCounterSetupTool.UserControls
             }
           }
         }
+        else return;
       }
       catch (Exception ex2)
       {
@@ -138,7 +140,6 @@ namespace PeopleCounterSetupTool.UserControls
         crashException.Handled = true;
         return;
       }
-      // Also reached when the user cancels the save dialog.
       SetErrorText(Translations.Resources.Translations.ERROR_SUCCESS_UNBRANDED);
       SetRelaunchButtonEnable(true);
     }
@@ -147,6 +148,8 @@ namespace PeopleCounterSetupTool.UserControls
     #region Event Handlers
     private void buttonRelaunch_Click(object sender, RoutedEventArgs e)
     {
+      System.Diagnostics.Process.Start(Assembly.GetEntryAssembly().Location);
+      Application.Current.Shutdown();
     }
 
     private void buttonSaveLog_Click( object sender, RoutedEventArgs e )

@@ -353,11 +353,11 @@ namespace PeopleCounterSetupTool.ViewModels
         }
 
         /// <summary>
-        /// Despite the name, this sets NeedsProgramming to true.
+        /// Clears NeedsProgramming, as when the user discards the changes.
         /// </summary>
         public void ClearProgrammedFlag()
         {
-            m_needsProgramming = true;
+            m_needsProgramming = false;
             NotifyPropertyChanged("NeedsProgramming");
         }
 

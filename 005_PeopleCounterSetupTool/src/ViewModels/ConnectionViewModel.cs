@@ -45,9 +45,9 @@ namespace PeopleCounterSetupTool.ViewModels
         public void ConnectionComplete()
         {
             Model.ConnectedDevice = bfe.BlackfinEngine.Counter;
-            // A new handler is attached on every call, so each reconnect adds another subscription
-            // to the same device.
-            Model.ConnectedDevice.PathMapReceivedEvent += new BlackfinConnectionPoint.PathMapReceivedHandler((o, px) => Model.UpdatePathMapModel());
+            // Removed first, so a reconnect to the same device keeps one subscription.
+            Model.ConnectedDevice.PathMapReceivedEvent -= PathMapReceived;
+            Model.ConnectedDevice.PathMapReceivedEvent += PathMapReceived;
 
             if (ConnectionCompleteEvent != null)
             {
@@ -58,6 +58,8 @@ namespace PeopleCounterSetupTool.ViewModels
             // listeners have been notified.
             wizard.RunWizard();
         }
+
+        private void PathMapReceived(VirtualBlackfin o, PathMapData px) { Model.UpdatePathMapModel(); }
 
         public void ConnectionError(String errorString, bool fatal, Object bcp)
         {

@@ -59,7 +59,9 @@ namespace PeopleCounterSetupTool.ViewModels
 
             };
 
-            Model.PathMapUpdated += groundPlaneViewModel.UpdatePathMaps;
+            // Path maps arrive on the comms thread; the ground plane draws them on this (the UI) thread.
+            System.Windows.Threading.Dispatcher ui = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+            Model.PathMapUpdated += () => ui.BeginInvoke(new Action(groundPlaneViewModel.UpdatePathMaps));
         }
 
         #region events
@@ -105,9 +107,8 @@ namespace PeopleCounterSetupTool.ViewModels
         {
             if (advancedViewModel.PathMapping)
             {
-                // TimeSpan.Seconds is only the whole-seconds component (0 to 59), so this fires
-                // once at least 2 seconds have passed, and a gap of exactly 60 seconds reads as 0.
-                if (DateTime.Now.Subtract(lastPathmapRequest).Seconds > 1.5)
+                // One path map request at most every 1.5 seconds.
+                if (DateTime.Now.Subtract(lastPathmapRequest).TotalSeconds > 1.5)
                 {
                     if (Model.CurrentVirtualBlackfinGroup != null &&
                         Model.CurrentVirtualBlackfinGroup.Master != null &&
