@@ -23,48 +23,20 @@ namespace PeopleCounterSetupTool.Tests.CountersAndDialogs
 {
     /// <summary>A master, a node and a validation camera of the sensor stand-in (127.0.0.1, free port), grouped as the wizard
     /// leaves them; the master holds 16 count lines, all unused.</summary>
-    public sealed class CountersFixture : IDisposable
+    public sealed class CountersFixture : Menu.NetworkFixture
     {
-        public readonly SensorServer Server = new SensorServer(3, 1);
-        internal readonly PeopleCounterModelMain Model = new PeopleCounterModelMain();
-        internal VirtualBlackfinGroup Group { get { return Model.CurrentVirtualBlackfinGroup; } }
         internal VirtualBlackfin Master { get { return Group.Master; } }
         internal string Build { get { return Master.Build; } }
 
-        public CountersFixture()
+        public CountersFixture() : base(new SensorServer(3, 1), s =>
         {
-            Server.Start(0);
-            string build = Server.Units[0].Build;
+            string build = s.Units[0].Build;
             var lines = new CountLinesModel();
             for (int i = 0; i < 16; i++) lines.CountLines.Add(new IndividualCountLineModel((ushort)(7184 + i), build));
-            lock (Server.Units[0])
+            lock (s.Units[0])
                 foreach (var e in lines.CreateFlashEntries(build))
-                    Server.Units[0].Flash[e.KeyID] = new FlashValue(0, e.Data.Take(e.KeySize).ToArray());
-            var done = new ManualResetEvent(false);
-            Model.Engine.StartEngine();
-            var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            socket.Connect(IPAddress.Loopback, Server.Port);
-            Model.ConnectedDevice = Model.Engine.AddNewCounterEndPoint(socket, () => done.Set(), null, null, null, null);
-            done.WaitOne(15000);
-            foreach (var v in Model.ConnectedDevice.VirtualBlackfins) Assert.True(v.WriteGetBuildVersion() && v.WriteGetFlashTable() && v.WriteWorldInfoExtended());
-            Assert.True(Model.ConnectedDevice.WriteGetTopology());
-            Assert.True(Model.CreateVirtualBlackfinGroups());
-            Model.SetCurrentActiveVirtualBlackfinGroup(Model.AllVirtualBlackfinGroups[0]);
-        }
-
-        /// <summary>Runs a helper's worker as its Start… method does (that method names App, which Mono cannot load).</summary>
-        internal static object Run(object helper, string worker, object argument)
-        {
-            var w = (BackgroundWorker)helper.GetType().GetField(worker, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(helper);
-            var done = new ManualResetEvent(false);
-            object result = null;
-            RunWorkerCompletedEventHandler h = (s, e) => { result = e.Error ?? e.Result; done.Set(); };
-            w.RunWorkerCompleted += h;
-            w.RunWorkerAsync(argument);
-            Assert.True(done.WaitOne(60000));
-            w.RunWorkerCompleted -= h;
-            return result;
-        }
+                    s.Units[0].Flash[e.KeyID] = new FlashValue(0, e.Data.Take(e.KeySize).ToArray());
+        }) { }
 
         /// <summary>Writes entries and the end marker to the master through FlashCommsHelper, as the counter dialogs and the
         /// counts panel do; returns the failed task, null when all passed.</summary>
@@ -107,13 +79,6 @@ namespace PeopleCounterSetupTool.Tests.CountersAndDialogs
         }
 
         internal IndividualCounterModel Counter(string name) { return Group.Counters.Counters.FirstOrDefault(c => c.CounterName == name); }
-
-        public void Dispose()
-        {
-            (Model.Engine.RemoveCounterEndPoint(Model.ConnectedDevice) as Socket)?.Close();
-            Model.Engine.ShutdownEngine();
-            Server.Stop();
-        }
     }
 
     public class CountersTests : IClassFixture<CountersFixture>

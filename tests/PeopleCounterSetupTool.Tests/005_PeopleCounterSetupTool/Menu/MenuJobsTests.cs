@@ -22,17 +22,24 @@ namespace PeopleCounterSetupTool.Tests.Menu
     /// <summary>Three units of the sensor stand-in on 127.0.0.1 (free port), grouped as the wizard leaves them; the master's back board is IP (5) or Relay (4).</summary>
     public class NetworkFixture : IDisposable
     {
-        public readonly SensorServer Server = new SensorServer(3);
+        public readonly SensorServer Server;
         internal readonly PeopleCounterModelMain Model = new PeopleCounterModelMain();
         internal VirtualBlackfinGroup Group { get { return Model.CurrentVirtualBlackfinGroup; } }
 
         public NetworkFixture() : this(5) { }
 
-        protected NetworkFixture(byte board, ushort build = 460)
+        protected NetworkFixture(byte board, ushort build = 460) : this(new SensorServer(3), s =>
         {
+            s.Units[0].BoardByte = board;
+            foreach (var u in s.Units) u.Minor = build;
+        }) { }
+
+        /// <summary>Starts the stand-in, lets <paramref name="prepare"/> set its units up, then connects and groups them.</summary>
+        protected NetworkFixture(SensorServer server, Action<SensorServer> prepare)
+        {
+            Server = server;
             Server.Start(0);
-            Server.Units[0].BoardByte = board;
-            foreach (var u in Server.Units) u.Minor = build;
+            prepare(Server);
             var done = new ManualResetEvent(false);
             Model.Engine.StartEngine();
             var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
