@@ -81,7 +81,7 @@ namespace PeopleCounterSetupTool.Tests.JaldeRixTests
         [Fact]
         public void IpAddressCheck()
         {
-            Assert.True(BlackfinGroupFunctions.IsValidIPAddress("192.0.2.1"));
+            Assert.True(BlackfinGroupFunctions.IsValidIPAddress("127.0.0.1"));
             Assert.False(BlackfinGroupFunctions.IsValidIPAddress("256.1.1.1"));
             Assert.False(BlackfinGroupFunctions.IsValidIPAddress("abc"));
             Assert.False(BlackfinGroupFunctions.IsValidIPAddress(null));

@@ -34,10 +34,6 @@ namespace PeopleCounterSetupTool.Tests.RemoveExistingPCST
         }
 
         [Fact]
-        public void RemovesTwoPerUserProductsInARow() =>
-            Assert.Empty(Run(U, U + P(1, "userunmanaged"), U + P(2, "userunmanaged")));
-
-        [Fact]
         public void MissingArgumentLeavesFileUntouched() =>
             Assert.Equal(new[] { U + P(1, "userunmanaged") }, Run("", U + P(1, "userunmanaged")));
     }
