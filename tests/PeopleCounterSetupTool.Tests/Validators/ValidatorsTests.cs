@@ -81,8 +81,8 @@ namespace PeopleCounterSetupTool.Tests.ValidatorTests
         [Fact]
         public void IPAddressesAreDottedQuads()
         {
-            Assert.True(IPAddressValidator.ValidateIPAddress("192.0.2.1"));
-            Assert.False(IPAddressValidator.ValidateIPAddress("10.1"));
+            Assert.True(IPAddressValidator.ValidateIPAddress("127.0.0.1"));
+            Assert.False(IPAddressValidator.ValidateIPAddress("127.1"));
             Assert.False(IPAddressValidator.ValidateIPAddress("::1"));
             Assert.False(IPAddressValidator.ValidateIPAddress("256.0.0.1"));
         }
