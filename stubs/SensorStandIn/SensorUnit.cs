@@ -32,7 +32,7 @@ namespace SensorStandIn
 
         public byte CanId;
         public readonly ushort RandomId;
-        public ushort DeviceType, Major, Minor, ProtocolVersion = 3, HardwareAvailable = 1, DisableFlag;
+        public ushort DeviceType, Major, Minor, ProtocolVersion = 1, HardwareAvailable = 1, DisableFlag;
         public byte BoardRevision = 1, BoardByte;
         public bool Master;
         public int WarmupSeconds;

@@ -142,7 +142,7 @@ namespace PeopleCounterSetupTool.Tests.DorlaTia
             Assert.True(vbf.WriteListDevices());
             Assert.Equal(fx.Server.Unit(1).Build, vbf.Build);
             Assert.Equal(42u, vbf.DeviceType);
-            Assert.Equal(3u, vbf.ProtocolVersion);
+            Assert.Equal(fx.Server.Unit(1).ProtocolVersion, vbf.ProtocolVersion);
             Assert.Equal(fx.Server.Unit(1).Long(6), vbf.SerialNumber);
         }
 

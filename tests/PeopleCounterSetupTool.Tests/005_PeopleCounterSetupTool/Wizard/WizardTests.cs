@@ -28,7 +28,6 @@ namespace PeopleCounterSetupTool.Tests.Wizard
         {
             Server = new SensorServer(units);
             Server.Start();
-            foreach (var u in Server.Units) u.ProtocolVersion = 1;   // the wizard takes protocol versions 0 and 1
             setup?.Invoke(Server);
             Model.Engine.StartEngine();
             Conn.Engine = Model.Engine;
@@ -211,7 +210,7 @@ namespace PeopleCounterSetupTool.Tests.Wizard
                 w.Until("ConsistentWorldFailEvent");
                 var added = new System.Threading.Tasks.TaskCompletionSource<int>();
                 w.Conn.ConnectionReset += (n, r) => added.TrySetResult(n.Count(v => v.DeviceType != 2) + r.Count);   // Page.ConnectionProtocolRestart
-                lock (w.Server.Units) w.Server.Units.Add(new SensorUnit(3, 2, 42, w.Server.Port) { ProtocolVersion = 1 });
+                lock (w.Server.Units) w.Server.Units.Add(new SensorUnit(3, 2, 42, w.Server.Port));
                 w.Model.ConnectedDevice.RediscoverUnits(false);
                 Assert.True(added.Task.Wait(15000));
                 Assert.Equal(1, added.Task.Result);   // a new counter: the page runs the wizard again
