@@ -95,6 +95,7 @@ namespace PeopleCounterSetupTool.Helpers
                 // 3 units give 33. An empty group gives infinity, which the cast turns into an
                 // undefined int rather than throwing.
                 int increment = (int)(100 / (double)vbg.AllVirtualBlackfins.Count);
+                int progress = 0;
                 e.Result = vbg;
                 foreach (DorlaTia.BlackfinCore.VirtualBlackfin vbf in vbg.AllVirtualBlackfins)
                 {
@@ -109,7 +110,7 @@ namespace PeopleCounterSetupTool.Helpers
                     {
                         if (m_permAllUnitsWorker.WorkerReportsProgress)
                         {
-                            m_permAllUnitsWorker.ReportProgress(increment);
+                            m_permAllUnitsWorker.ReportProgress(progress += increment);
                         }
                     }
                 }

@@ -142,13 +142,14 @@ namespace PeopleCounterSetupTool.Helpers
             {
                 // Calculate the increments of the progress bar per sensor
                 int progressIncrement = (int)(100d / vbg.AllVirtualBlackfins.Count);
+                int progress = 0;
                 e.Result = vbg;
                 foreach (VirtualBlackfin v in vbg.AllVirtualBlackfins)
                 {
                     if (!v.WriteGetFlashTable())
                         e.Result = null;
                     if (m_preCheckWorker.WorkerReportsProgress)
-                        m_preCheckWorker.ReportProgress(progressIncrement);
+                        m_preCheckWorker.ReportProgress(progress += progressIncrement);
 
                     if (!v.WriteWorldInfoExtended())
                         e.Result = null;

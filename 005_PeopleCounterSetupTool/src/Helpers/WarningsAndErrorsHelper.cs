@@ -183,6 +183,7 @@ namespace PeopleCounterSetupTool.Helpers
                         // 1.
                         int progressInc = (int)(100.0 / numReads);
                         if (progressInc < 1) progressInc = 1;
+                        int progress = 0;
                         while (numReads != 0)
                         {
                             readEnd = readStart + 99;
@@ -196,7 +197,7 @@ namespace PeopleCounterSetupTool.Helpers
                             }
                             else
                             {
-                                if (m_getAllUnitsFullDiagnosticsLog.WorkerReportsProgress) m_getAllUnitsFullDiagnosticsLog.ReportProgress(progressInc);
+                                if (m_getAllUnitsFullDiagnosticsLog.WorkerReportsProgress) m_getAllUnitsFullDiagnosticsLog.ReportProgress(progress += progressInc);
                             }
                             readStart = readEnd + 1;
                             --numReads;
@@ -251,6 +252,7 @@ namespace PeopleCounterSetupTool.Helpers
                         uint readEnd = 0;
                         // Each block adds an equal share of 100. Two blocks give 50 each.
                         int progressInc = (int)(100.0 / numReads);
+                        int progress = 0;
                         while (numReads != 0)
                         {
                             readEnd = readStart + 49;
@@ -263,7 +265,7 @@ namespace PeopleCounterSetupTool.Helpers
                             }
 							else
 							{
-								if (m_getAllUnitsDiagnosticsLog.WorkerReportsProgress) m_getAllUnitsDiagnosticsLog.ReportProgress(progressInc);
+								if (m_getAllUnitsDiagnosticsLog.WorkerReportsProgress) m_getAllUnitsDiagnosticsLog.ReportProgress(progress += progressInc);
 							}
                             readStart = readEnd + 1;
                             --numReads;
@@ -297,6 +299,7 @@ namespace PeopleCounterSetupTool.Helpers
                 // Each cleared unit adds an equal share of 100. For example, four units give 25
                 // each.
                 int progressInc = (int)(100.0 / vbg.AllVirtualBlackfins.Count);
+                int progress = 0;
                 foreach (VirtualBlackfin curVbf in vbg.AllVirtualBlackfins)
                 {
                     // Clearing stops at the first unit that fails, so units after it keep their
@@ -308,7 +311,7 @@ namespace PeopleCounterSetupTool.Helpers
                     }
                     else
                     {
-                        if (m_resetAllUnitsDiagnosticLog.WorkerReportsProgress) m_resetAllUnitsDiagnosticLog.ReportProgress(progressInc);
+                        if (m_resetAllUnitsDiagnosticLog.WorkerReportsProgress) m_resetAllUnitsDiagnosticLog.ReportProgress(progress += progressInc);
                     }
                 }
                 // Locally held entries are dropped only when every unit confirmed its clear. After
