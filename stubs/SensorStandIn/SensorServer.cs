@@ -13,14 +13,17 @@ namespace SensorStandIn
         public readonly List<SensorUnit> Units = new List<SensorUnit>();
         public int Port { get; private set; }
         readonly int cameras;
+        readonly ushort build;
         TcpListener listener;
         readonly List<Session> sessions = new List<Session>();
         volatile bool running;
 
-        /// <summary>units units with CAN IDs 1, 2, ...; the first is the master with the IP board; the last cameras are validation cameras (type 47).</summary>
-        public SensorServer(int units = 1, int cameras = 0)
+        /// <summary>units units with CAN IDs 1, 2, ...; the first is the master with the IP board; the last cameras are validation cameras (type 47);
+        /// all on firmware build <paramref name="build"/>.</summary>
+        public SensorServer(int units = 1, int cameras = 0, ushort build = 460)
         {
             this.cameras = cameras;
+            this.build = build;
             for (int i = 0; i < units; i++) Units.Add(null);
         }
 
@@ -34,7 +37,7 @@ namespace SensorStandIn
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            for (int i = 0; i < Units.Count; i++) if (Units[i] == null) Units[i] = new SensorUnit((byte)(i + 1), i, (ushort)(i >= Units.Count - cameras ? 47 : 42), Port);
+            for (int i = 0; i < Units.Count; i++) if (Units[i] == null) Units[i] = new SensorUnit((byte)(i + 1), i, (ushort)(i >= Units.Count - cameras ? 47 : 42), Port, build);
             running = true;
             new Thread(Accept) { IsBackground = true, Name = "SensorStandIn accept" }.Start();
         }

@@ -56,22 +56,23 @@ namespace SensorStandIn
             { 9, "Frame with a bad CRC received" }
         };
 
-        public SensorUnit(byte canId, int index, ushort deviceType = 42, int port = 0)
+        /// <summary>build: the firmware revision; before 453 the unit holds the old flash layout, from 453 the CAN I/O one.</summary>
+        public SensorUnit(byte canId, int index, ushort deviceType = 42, int port = 0, ushort build = 460)
         {
             CanId = canId; DeviceType = deviceType; Master = index == 0;
             lock (rnd) RandomId = (ushort)rnd.Next(1, 0x7FFF);
             BoardByte = (byte)(index == 0 ? 5 : 3);
-            Major = 2; Minor = (ushort)(deviceType == 47 ? 120 : 460);
+            Major = 2; Minor = build;
             uint serial = 4200000u + RandomId;
             Str(0, "Unit " + canId); Set(1, SHORT, S(canId)); Str(2, "DEV" + serial); Str(3, "Site"); Str(4, "S1"); Str(5, "en-GB");
             Set(6, LONG, BitConverter.GetBytes(serial)); Set(11, SHORT, S(0)); Set(12, SHORT, S(0)); Str(13, "PC" + deviceType);
             Set(14, SHORT, S(0)); Str(15, "");
             Set(5122, BYTE, new byte[] { 0 });
             Set(6144, SHORT, S(3000)); Set(6145, SHORT, S(index * 2000)); Set(6146, SHORT, S(0)); Set(6147, BYTE, new byte[] { 1 });
-            Set(6148, FLOAT, BitConverter.GetBytes(1.0f)); Set(6150, BYTE, new byte[] { 1 }); Set(6151, BYTE, new byte[] { 0 }); Set(6153, SHORT, S(0));
+            Set(6148, FLOAT, BitConverter.GetBytes(1.0f)); Set(6149, BYTE, new byte[16]); Set(6150, BYTE, new byte[] { 1 }); Set(6151, BYTE, new byte[] { 0 }); Set(6153, SHORT, S(0));
             Set(7168, SHORT, new Pay(1, 2).S(-1000).S(0).S(1000).S(0).ToArray());
             for (ushort k = 7169; k < 7176; k++) Set(k, SHORT, new byte[] { 0, 0 });
-            Set(7176, LONG, BitConverter.GetBytes(900u)); if (Minor < 453) Set(7177, SHORT, S(0));   // operating mode: firmware before 453 only
+            Set(7176, LONG, BitConverter.GetBytes(900u));
             for (ushort r = 11264; r < 11272; r += 4)
             {
                 Set(r, BYTE, new byte[] { 0 });
@@ -79,9 +80,14 @@ namespace SensorStandIn
                 Set((ushort)(r + 1), SHORT, widths.ToArray()); Set((ushort)(r + 2), SHORT, S(0)); Set((ushort)(r + 3), SHORT, S(0));
             }
             Set(12288, BYTE, new byte[] { 50 }); Set(12292, SHORT, S(0)); Set(12296, BYTE, new byte[] { 0 });
-            Set(14336, BYTE, new byte[] { 0 }); Set(14337, BYTE, new byte[10]); Set(14338, SHORT, S(0));   // CAN I/O: ID, channels, pulse-width gate
-            for (ushort k = 7696; k < 7728; k++) Str(k, ""); Set(7680, BYTE, new byte[32]);   // counters of builds >= 453: rules, flags
-            for (ushort k = 11280; k < 11292; k++) Set(k, SHORT, new Pay().S(0).S(300).S(400).ToArray());   // relays of builds >= 453: flags, heartbeat period, pulse width
+            if (Minor < 453) Set(7177, SHORT, S(0));   // operating mode: firmware before 453 only
+            else
+            {
+                for (ushort k = 7184; k < 7200; k++) { Set(k, SHORT, new byte[] { 0, 0 }); Str((ushort)(k + 240), ""); }   // 16 count lines, unused: [enabled][mode]{x y}; names at 7424
+                Set(14336, BYTE, new byte[] { 0 }); Set(14337, BYTE, new byte[10]); Set(14338, SHORT, S(0));   // CAN I/O: ID, channels, pulse-width gate
+                for (ushort k = 7696; k < 7728; k++) Str(k, ""); Set(7680, BYTE, new byte[32]);   // counters: rules, flags
+                for (ushort k = 11280; k < 11292; k++) Set(k, SHORT, new Pay().S(0).S(300).S(400).ToArray());   // relays: flags, heartbeat period, pulse width
+            }
             Defaults = CopyTable(Flash); Written = CopyTable(Flash);
             foreach (var kv in new[] { "IPAddress=127.0.0.1", "SubnetMask=255.0.0.0", "Gateway=127.0.0.1", "DHCP=False", "DNS1=127.0.0.1",
                 "CipAddress=127.0.0.1", "CHostname=localhost", "CPort=" + port, "CTimeout=30", "CEnable=0", "Password=",
@@ -123,7 +129,16 @@ namespace SensorStandIn
         public static int PeopleIn(double t) { return (int)(t / 5); }
         public static int PeopleOut(double t) { return (int)((t + 2.5) / 7.5); }
         double Seconds(DateTime d) { return (d - epoch).TotalSeconds; }
-        int CountLines { get { int n = 0; for (ushort k = 7168; k < 7176; k++) { FlashValue v; if (Flash.TryGetValue(k, out v) && v.Data.Length > 0 && v.Data[0] != 0) n++; } return Math.Max(1, n); } }
+        /// <summary>Enabled count lines: keys 7168-7175 before build 453, 7184-7199 from it.</summary>
+        int CountLines
+        {
+            get
+            {
+                int n = 0, first = Minor < 453 ? 7168 : 7184;
+                for (int k = first; k < first + (Minor < 453 ? 8 : 16); k++) { FlashValue v; if (Flash.TryGetValue((ushort)k, out v) && v.Data.Length > 0 && v.Data[0] != 0) n++; }
+                return Math.Max(1, n);
+            }
+        }
 
         public uint[] Counts()
         {
@@ -257,7 +272,8 @@ namespace SensorStandIn
                     {
                         byte fmax; const int w = 8;
                         byte[] map = MapOf(p[1], w, out fmax);
-                        reply(new Pay(3).B(p[1]).B(p[2]).S(Short(6145)).S(Short(6146)).B(w).B(fmax).Bytes(map).ToArray());
+                        SensorUnit at = bus.FirstOrDefault(u => u.CanId == p[2]) ?? this;   // the map of the unit asked for, at its position
+                        reply(new Pay(3).B(p[1]).B(p[2]).S(at.Short(6145)).S(at.Short(6146)).B(w).B(fmax).Bytes(map).ToArray());
                     }
                     break;
                 case 51: if (DeviceType == 47) Video(sub, p, r); break;

@@ -24,15 +24,7 @@ namespace PeopleCounterSetupTool.Tests.CountersAndDialogs
         internal VirtualBlackfin Master { get { return Group.Master; } }
         internal string Build { get { return Master.Build; } }
 
-        public CountersFixture() : base(new SensorServer(3, 1), s =>
-        {
-            string build = s.Units[0].Build;
-            var lines = new CountLinesModel();
-            for (int i = 0; i < 16; i++) lines.CountLines.Add(new IndividualCountLineModel((ushort)(7184 + i), build));
-            lock (s.Units[0])
-                foreach (var e in lines.CreateFlashEntries(build))
-                    s.Units[0].Flash[e.KeyID] = new FlashValue(0, e.Data.Take(e.KeySize).ToArray());
-        }) { }
+        public CountersFixture() : base(new SensorServer(3, 1), s => { }) { }
 
         /// <summary>Writes entries and the end marker to the master through FlashCommsHelper, as the counter dialogs and the
         /// counts panel do; returns the failed task, null when all passed.</summary>
@@ -229,6 +221,7 @@ namespace PeopleCounterSetupTool.Tests.CountersAndDialogs
             fx.Model.ConnectedDevice.PathMapReceivedEvent -= received;
             var map = fx.Master.WorldPosition.PathMaps.Single(m => m.ID == node);
             Assert.Equal(64, map.PathMap.Length);
+            Assert.Equal(fx.Group.Nodes[0].FlashTable.X, map.X);   // the node's map, at the node
             fx.Master.WriteWorldInfoReset();   // AdvancedViewModel.ResetPathMap
             fx.Master.WorldPosition.PathMaps.Clear();
         }

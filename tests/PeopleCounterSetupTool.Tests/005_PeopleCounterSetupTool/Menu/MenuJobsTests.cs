@@ -28,11 +28,7 @@ namespace PeopleCounterSetupTool.Tests.Menu
 
         public NetworkFixture() : this(5) { }
 
-        protected NetworkFixture(byte board, ushort build = 460) : this(new SensorServer(3), s =>
-        {
-            s.Units[0].BoardByte = board;
-            foreach (var u in s.Units) u.Minor = build;
-        }) { }
+        protected NetworkFixture(byte board, ushort build = 460) : this(new SensorServer(3, 0, build), s => s.Units[0].BoardByte = board) { }
 
         /// <summary>Starts the stand-in, lets <paramref name="prepare"/> set its units up, then connects and groups them.</summary>
         protected NetworkFixture(SensorServer server, Action<SensorServer> prepare)
@@ -86,6 +82,28 @@ namespace PeopleCounterSetupTool.Tests.Menu
 
         [Fact]
         public void BackupThenRestoreV2() { MenuJobsTests.BackupThenRestore(fx, "2.0"); }
+
+        // An old unit's backup restored to a unit of build 453 or later: RestoreGroundPlaneDialogViewModel.StartUnitRestore converts it first
+        [Fact]
+        public void OldBackupIsConvertedAndRestoredToACanIoUnit()
+        {
+            var units = new List<VirtualBlackfin>();
+            Assert.Equal(FileOperations.RestoreResult.PASS, MenuJobsTests.Read(fx.Model.FileOps.CreateV2BackupFile(fx.Group).ToString(), units));
+            var fileMaster = units.First(u => u.FlashTable.ID == 1);
+            using (var target = new NetworkFixture())
+            {
+                var master = target.Group.Master;
+                Assert.False(target.Model.FileOps.FirmwareMisMatch(fx.Group.Master.Build, master.Build));
+                target.Model.FileOps.ConvertPreCANIOVirtualBlackfin(fileMaster);
+                Assert.NotNull(NetworkFixture.Run(new RestoreGroundPlaneDialogHelper(), "m_restoreWorker", new KeyValuePair<VirtualBlackfin, VirtualBlackfin>(master, fileMaster)));
+                Assert.True(master.WriteGetFlashTable());
+                target.Group.RefreshVirtualBlackfinGroup();
+                var line = target.Group.CountLines.CountLines[0];
+                var counters = target.Group.Counters.Counters;
+                Assert.Equal("Line 1 True -1000,0 1000,0", line.Name + " " + line.Enabled + " " + string.Join(" ", line.CountlinePoints));
+                Assert.Equal("Line 1 BASIC_LINE", counters[0].CounterName + " " + counters[0].CounterType);
+            }
+        }
     }
 
     public class MenuJobsTests : IClassFixture<NetworkFixture>
@@ -96,7 +114,7 @@ namespace PeopleCounterSetupTool.Tests.Menu
         static object Run(object helper, string worker, object argument) { return NetworkFixture.Run(helper, worker, argument); }
 
         // Reads a v2/v3 file as FileOperations.RestoreFile does once the user picked it: the reader stands on the version attribute.
-        static FileOperations.RestoreResult Read(string file, List<VirtualBlackfin> units)
+        internal static FileOperations.RestoreResult Read(string file, List<VirtualBlackfin> units)
         {
             var r = XmlReader.Create(new StringReader(file));
             r.MoveToContent();

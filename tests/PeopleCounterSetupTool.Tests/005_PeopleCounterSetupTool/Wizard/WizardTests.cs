@@ -24,9 +24,9 @@ namespace PeopleCounterSetupTool.Tests.Wizard
         readonly BlockingCollection<string> events = new BlockingCollection<string>();
         string seen = "";
 
-        public WizardRun(int units, Action<SensorServer> setup = null, bool run = true)
+        public WizardRun(int units, Action<SensorServer> setup = null, bool run = true, int cameras = 0)
         {
-            Server = new SensorServer(units);
+            Server = new SensorServer(units, cameras);
             Server.Start();
             setup?.Invoke(Server);
             Model.Engine.StartEngine();
@@ -79,16 +79,18 @@ namespace PeopleCounterSetupTool.Tests.Wizard
         [Fact]
         public void WizardRunBuildsTheGroupAndMakesEverySettingPermanent()
         {
-            using (var w = new WizardRun(3))
+            using (var w = new WizardRun(3, cameras: 1))   // as the README starts the stand-in: two counters and a validation camera
             {
                 w.Until("ConsistentWorldFailEvent");   // the master holds no node list yet: the positions are walked
-                for (int i = 0; i < 3; i++) Assert.Equal("ConfigureUnitEvent " + i, w.Next("ConfigureUnitEvent"));
+                for (int i = 0; i < 2; i++) Assert.Equal("ConfigureUnitEvent " + i, w.Next("ConfigureUnitEvent"));   // the camera has no position page
                 Assert.Equal("GroupFailEvent WARNING,False", w.Next("GroupFailEvent"));   // units apart and on the axes: warnings only, Next saves
                 Assert.Empty(w.Wizard.Errors);
                 w.Next("SavePassedEvent");
                 w.Next("SummaryEvent");
                 Assert.Equal(1, w.Model.CurrentVirtualBlackfinGroup.Master.CanID);
                 Assert.Equal(new byte[] { 1, 2, 3 }, w.Ids(w.Model.CurrentVirtualBlackfinGroup.AllVirtualBlackfins));
+                Assert.Equal(2, w.Server.Unit(1).Written[6149].Data.Single());   // the master's node list
+                Assert.Equal(1, w.Server.Unit(3).Written[12296].Data.Single());   // the camera's video master
                 foreach (var u in w.Server.Units)
                     lock (u)
                     {
