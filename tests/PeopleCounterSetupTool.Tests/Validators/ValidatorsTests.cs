@@ -52,10 +52,10 @@ namespace PeopleCounterSetupTool.Tests.ValidatorTests
             Assert.Equal(250, value);
             Assert.Equal(H.FAIL, HeightValidator.ValidateHeight(Unit(1), "2.5m", out value));
             Assert.Equal(X.OK, XValidator.ValidateX(Unit(1), "150", out value));
-            Assert.Equal(X.WARNING, XValidator.ValidateX(Unit(1), "0", out value));
+            Assert.Equal(X.PASS, XValidator.ValidateX(Unit(1), "0", out value));
             Assert.Equal(X.FAIL, XValidator.ValidateX(Unit(1), "-5", out value));
             Assert.Equal(X.FAIL, XValidator.ValidateX(Unit(1), "40000", out value));
-            Assert.Equal(YValidator.Y_VALIDATION_RESULT.WARNING, YValidator.ValidateY(LensType.TRK_LENS_60, 0));
+            Assert.Equal(YValidator.Y_VALIDATION_RESULT.PASS, YValidator.ValidateY(LensType.TRK_LENS_60, 0));
             Assert.Equal(YValidator.Y_VALIDATION_RESULT.FAIL, YValidator.ValidateY(Unit(1), "y", out value));
         }
 

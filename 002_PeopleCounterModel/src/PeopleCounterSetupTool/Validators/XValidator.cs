@@ -5,9 +5,9 @@ namespace PeopleCounterSetupTool.Validators
     /// <summary>
     /// X (and, through YValidator, Y) is a position in centimetres from the ground plane's corner:
     /// the FOV control draws the plane from 0 to its width in centimetres. Text that is not a
-    /// short, or a negative position (off the plane), fails; 0, which the flash table also reads
-    /// for a missing entry, is an unplaced unit on the plane's edge and gives a warning. The lens
-    /// is taken for the same shape as HeightValidator; the position rule does not depend on it.
+    /// short, or a negative position (off the plane), fails; any other position, 0 included,
+    /// passes, as no position gives a warning. The lens is taken for the same shape as
+    /// HeightValidator; the position rule does not depend on it.
     /// </summary>
     static class XValidator
     {
@@ -20,7 +20,7 @@ namespace PeopleCounterSetupTool.Validators
             {
                 return X_VALIDATION_RESULT.FAIL;
             }
-            return x == 0 ? X_VALIDATION_RESULT.WARNING : X_VALIDATION_RESULT.PASS;
+            return X_VALIDATION_RESULT.PASS;
         }
 
         public static X_VALIDATION_RESULT ValidateX(VirtualBlackfin vbf, string text, out short x)
