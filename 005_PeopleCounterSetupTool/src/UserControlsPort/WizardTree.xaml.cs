@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -44,7 +45,7 @@ namespace PeopleCounterSetupTool.UserControlsPort
 
         private static void OnErrorsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            
+            (d as WizardTree).ShowErrorsAndWarnings();
         }
 
         public static readonly DependencyProperty WarningsProperty =
@@ -59,6 +60,18 @@ namespace PeopleCounterSetupTool.UserControlsPort
 
         private static void OnWarningsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e )
         {
+            (d as WizardTree).ShowErrorsAndWarnings();
+        }
+
+        /// <summary>
+        /// Each tree lists its messages; the combined tree puts the errors before the warnings. A
+        /// list not yet bound counts as empty.
+        /// </summary>
+        private void ShowErrorsAndWarnings()
+        {
+            treeError.ItemsSource = Errors;
+            treeWarning.ItemsSource = Warnings;
+            treeWarningAndError.ItemsSource = (Errors ?? new List<String>()).Concat(Warnings ?? new List<String>());
         }
 
         /// <summary>
