@@ -32,11 +32,24 @@ namespace PeopleCounterSetupTool.UserControls
         private void radioMetric_Checked(object sender, RoutedEventArgs e)
         {
             Global.GlobalData.CurrentUnitsOfMeasurement = UnitOfMeasurement.METRE;
+            ShowInChosenUnit();
         }
 
         private void radioImperial_Checked(object sender, RoutedEventArgs e)
         {
             Global.GlobalData.CurrentUnitsOfMeasurement = UnitOfMeasurement.YARD;
+            ShowInChosenUnit();
+        }
+
+        /// <summary>
+        /// The Height, X and Y boxes convert through GlobalData's unit, so they are read again in
+        /// the unit just chosen.
+        /// </summary>
+        private void ShowInChosenUnit()
+        {
+            txtHeight.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
+            txtX.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
+            txtY.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
         }
     }
 }
