@@ -558,6 +558,7 @@ namespace PeopleCounterSetupTool
             // keeps pan offsets in screen units, unaffected by the zoom factor.
             transforms.Children.Add(scale);
             transforms.Children.Add(translate);
+            GroundPlane.RenderTransform = transforms;
             // Connecting automatically waits until Loaded, after the transforms are in place.
             if ((Application.Current as App).AutoConnect)
             {
@@ -762,6 +763,7 @@ namespace PeopleCounterSetupTool
             if (ZoomSlider != null && GroundPlane.ViewModel != null)
             {
                 GroundPlane.ViewModel.GroundplaneZoom = ZoomSlider.Value;
+                scale.ScaleX = scale.ScaleY = ZoomSlider.Value;
             }
         }
 
