@@ -132,10 +132,11 @@ namespace PeopleCounterSetupTool.Helpers
             e.Result = null;
             if (vbg != null)
             {
-                // Each report passes the same per-sensor share rather than a running total, so the
-                // handler has to add them up; with 3 sensors each report is 33. An empty group
-                // divides to infinity, and the cast to int gives an undefined value.
+                // Each report passes the running total of the per-sensor shares; with 3 sensors
+                // the reports are 33, 66 and 99. An empty group divides to infinity, and the cast
+                // to int gives an undefined value.
                 int val = (int)(100.0 / vbg.AllVirtualBlackfins.Count);
+                int progress = 0;
                 // The group is the success result; one failed read makes it null, but every sensor
                 // is still read.
                 e.Result = vbg;
@@ -150,12 +151,11 @@ namespace PeopleCounterSetupTool.Helpers
                     Thread.Sleep(200);
                     if (m_preCheckWorker.WorkerReportsProgress)
                     {
-                        m_preCheckWorker.ReportProgress(val);
+                        m_preCheckWorker.ReportProgress(progress += val);
                     }
                 }
             }
-            // 100 is reported even when the group is null, so a handler that sums the shares can
-            // go past 100.
+            // 100 is reported even when the group is null.
             if (m_preCheckWorker.WorkerReportsProgress)
             {
                 m_preCheckWorker.ReportProgress(100);
@@ -171,6 +171,7 @@ namespace PeopleCounterSetupTool.Helpers
                 // The same per-sensor share as in the pre-check; an empty group gives the same
                 // undefined value here.
                 int val = (int)(100.0 / vbg.AllVirtualBlackfins.Count);
+                int progress = 0;
                 e.Result = vbg;
                 foreach (VirtualBlackfin vbf in vbg.AllVirtualBlackfins)
                 {
@@ -180,7 +181,7 @@ namespace PeopleCounterSetupTool.Helpers
                     }
                     if (m_postBackupWorker.WorkerReportsProgress)
                     {
-                        m_postBackupWorker.ReportProgress(val);
+                        m_postBackupWorker.ReportProgress(progress += val);
                     }
                 }
             }

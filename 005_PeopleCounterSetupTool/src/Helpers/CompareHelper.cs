@@ -68,6 +68,7 @@ namespace PeopleCounterSetupTool.Helpers
 
             if (vbg != null) {
                 int progressSafety = (int)(100.0 / vbg.AllVirtualBlackfins.Count);
+                int progress = 0;
 
                 e.Result = vbg;
 
@@ -77,7 +78,7 @@ namespace PeopleCounterSetupTool.Helpers
                     }
 
                     if (this.m_preCheckWorker.WorkerReportsProgress) {
-                        this.m_preCheckWorker.ReportProgress(progressSafety);
+                        this.m_preCheckWorker.ReportProgress(progress += progressSafety);
                     }
                 }
             }

@@ -203,13 +203,14 @@ namespace PeopleCounterSetupTool.Helpers
                 // DivideByZeroException here, and the exception reaches the completed handler
                 // through e.Error.
                 int increment = (100 / totalAmount);
+                int progress = 0;
                 foreach (VirtualBlackfin vbf in vbg.AllVirtualBlackfins)
                 {
                     if (m_workerPermanent.WorkerReportsProgress)
                     {
-                        // Reports the same per-unit step each time, not a running total, so
-                        // handlers must add the values up; the final 100 marks completion.
-                        m_workerPermanent.ReportProgress(increment);
+                        // Reports the running total of the per-unit steps; the final 100 marks
+                        // completion.
+                        m_workerPermanent.ReportProgress(progress += increment);
                     }
 
                     if (!vbf.WriteFlashWriteTable())
@@ -239,6 +240,7 @@ namespace PeopleCounterSetupTool.Helpers
             {
                 int totalAmount = vbg.AllVirtualBlackfins.Count;
                 int increment = (100 / totalAmount);
+                int progress = 0;
                 e.Result = vbg;
 
                 if (m_programWorker.WorkerReportsProgress)
@@ -265,7 +267,7 @@ namespace PeopleCounterSetupTool.Helpers
 
                     if (m_programWorker.WorkerReportsProgress)
                     {
-                        m_programWorker.ReportProgress(increment);
+                        m_programWorker.ReportProgress(progress += increment);
                     }
                 }
             }
@@ -289,6 +291,7 @@ namespace PeopleCounterSetupTool.Helpers
             {
                 e.Result = vbg;
                 int increment = (100 / vbg.AllVirtualBlackfins.Count);
+                int progress = 0;
                 foreach (VirtualBlackfin vbf in vbg.AllVirtualBlackfins)
                 {
                     if (!vbf.WriteGetFlashTable())
@@ -311,7 +314,7 @@ namespace PeopleCounterSetupTool.Helpers
 
                     if (m_getFlashTable.WorkerReportsProgress)
                     {
-                        m_getFlashTable.ReportProgress(increment);
+                        m_getFlashTable.ReportProgress(progress += increment);
                     }
                 }
             }

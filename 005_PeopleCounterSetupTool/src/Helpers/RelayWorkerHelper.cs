@@ -361,7 +361,7 @@ namespace PeopleCounterSetupTool.Helpers
                     else
                     {
                         if (m_makePermanent.WorkerReportsProgress)
-                            m_makePermanent.ReportProgress(progressIncrement);
+                            m_makePermanent.ReportProgress(0);
                     }
 
                     int progress = 0;
@@ -371,7 +371,7 @@ namespace PeopleCounterSetupTool.Helpers
                             e.Result = null;
 
                         if (m_makePermanent.WorkerReportsProgress)
-                            m_makePermanent.ReportProgress(progressIncrement * progress++);
+                            m_makePermanent.ReportProgress(progressIncrement * ++progress);
                     }
                 }
             }

@@ -198,15 +198,15 @@ namespace PeopleCounterSetupTool.Helpers
                     if (fe.KeyID != (ushort)1)
                         if (!pair.Key.WriteSetFlashTableEntry(fe))
                             e.Result = null;
-                    // Each entry reports 1; reporting stops once 80 entries have been counted,
-                    // leaving the later steps to report 4 each.
+                    // Each entry adds 1 to the percentage reported; reporting stops once 80
+                    // entries have been counted, leaving the later steps to add 4 each.
                     at += progress;
                     if(at < 80 && m_restoreWorker.WorkerReportsProgress)
-                        m_restoreWorker.ReportProgress(progress);
+                        m_restoreWorker.ReportProgress(at);
                 }
 
                 if (m_restoreWorker.WorkerReportsProgress)
-                    m_restoreWorker.ReportProgress(4);
+                    m_restoreWorker.ReportProgress(at = Math.Min(at, 79) + 4);
 
                 // Each remaining step runs only if every earlier write succeeded, so a failure
                 // stops further writes to the sensor.
@@ -228,7 +228,7 @@ namespace PeopleCounterSetupTool.Helpers
                 }
 
                 if (m_restoreWorker.WorkerReportsProgress)
-                    m_restoreWorker.ReportProgress(4);
+                    m_restoreWorker.ReportProgress(at += 4);
 
                 if (e.Result != null)
                 {
@@ -241,7 +241,7 @@ namespace PeopleCounterSetupTool.Helpers
                 }
 
                 if (m_restoreWorker.WorkerReportsProgress)
-                    m_restoreWorker.ReportProgress(4);
+                    m_restoreWorker.ReportProgress(at += 4);
 
                 // Makes the written settings permanent, then waits two seconds before reading the
                 // table back.
@@ -251,7 +251,7 @@ namespace PeopleCounterSetupTool.Helpers
                 Thread.Sleep(2000);
 
                 if (m_restoreWorker.WorkerReportsProgress)
-                    m_restoreWorker.ReportProgress(4);
+                    m_restoreWorker.ReportProgress(at += 4);
 
                 // Refreshes the sensor's cached flash table and world info so the view shows what
                 // the sensor now holds.
@@ -259,7 +259,7 @@ namespace PeopleCounterSetupTool.Helpers
                     e.Result = null;
 
                 if (m_restoreWorker.WorkerReportsProgress)
-                    m_restoreWorker.ReportProgress(4);
+                    m_restoreWorker.ReportProgress(at += 4);
 
                 if (e.Result != null && !pair.Key.WriteWorldInfoExtended())
                         e.Result = null;
