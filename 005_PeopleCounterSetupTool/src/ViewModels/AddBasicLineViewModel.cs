@@ -199,7 +199,7 @@ namespace PeopleCounterSetupTool.ViewModels
             //Enable it
             lineModel.Enabled = true;
             lineModel.Name = CounterName;
-            // A new line is enabled in sequential mode with a horizontal segment from (-200, 0) to
+            // A new line is enabled in immediate mode with a horizontal segment from (-200, 0) to
             // (200, 0) as its starting position.
             lineModel.CountMode = CountMode.IMMEDIATE;
 

@@ -153,8 +153,8 @@ namespace PeopleCounterSetupTool.ViewModels
         }
 
         /// <summary>
-        /// Returns the first BASIC_EVENT counter whose script contains a CANIO operand with this
-        /// line index, or null if none does.
+        /// Returns the first BASIC_LINE counter whose script contains a count line (L) operand with
+        /// this line index, or null if none does.
         /// </summary>
         protected PeopleCounterModel.IndividualCounterModel GetAssociatedCounterModelBasicLine(int index)
         {
