@@ -220,7 +220,7 @@ namespace PeopleCounterSetupTool.UserControlsPort
 				this.m_viewModel.SetColdfireSettings();
 				return;
 			}
-			if (this.m_viewModel.PasswordValid && this.passwordControl.ChangePassword())
+			if (this.passwordControl.ChangePassword())
 			{
 				this.m_viewModel.UseDHCP = new bool?(false);
 				this.ProcessControl.StartProcess(Translations.Resources.Translations.UPLOAD_PROGRAM);

@@ -83,8 +83,9 @@ namespace PeopleCounterSetupTool.Tests.Wizard
             {
                 w.Until("ConsistentWorldFailEvent");   // the master holds no node list yet: the positions are walked
                 for (int i = 0; i < 2; i++) Assert.Equal("ConfigureUnitEvent " + i, w.Next("ConfigureUnitEvent"));   // the camera has no position page
-                Assert.Equal("GroupFailEvent WARNING,False", w.Next("GroupFailEvent"));   // units apart and on the axes: warnings only, Next saves
+                Assert.Equal("GroupFailEvent WARNING,False", w.Next("GroupFailEvent"));   // units apart: a warning only, Next saves
                 Assert.Empty(w.Wizard.Errors);
+                Assert.Single(w.Wizard.Warnings);   // the gap between the units; a position on an axis is no warning
                 w.Next("SavePassedEvent");
                 w.Next("SummaryEvent");
                 Assert.Equal(1, w.Model.CurrentVirtualBlackfinGroup.Master.CanID);
@@ -148,7 +149,7 @@ namespace PeopleCounterSetupTool.Tests.Wizard
                 Assert.Equal(new[] { 1, 3 }, w.Model.AllVirtualBlackfinGroups.Select(g => g.CanID));
                 w.Model.SetCurrentActiveVirtualBlackfinGroup(w.Model.AllVirtualBlackfinGroups[1]);   // SelectedVirtualBlackfinGroup
                 w.Next("StartInitialCheckEvent");
-                w.Until("ConsistentWorldFailEvent", "GroupFailEvent");
+                w.Until("ConsistentWorldFailEvent", "GroupFailEvent", "ScanCompletedPassedEvent");
                 Assert.Equal(3, w.Model.CurrentVirtualBlackfinGroup.Master.CanID);
             }
         }
