@@ -45,6 +45,7 @@ namespace DorbeFen
         private void InitSocketComms()
         {
             m_receiveEvent.AcceptSocket = m_socket;
+            m_receiveEvent.Completed -= new EventHandler<SocketAsyncEventArgs>(OnSocketReceive);
             m_receiveEvent.Completed += new EventHandler<SocketAsyncEventArgs>(OnSocketReceive);
             // Socket receives are limited to Length - 1 bytes, so one read fills at most 4095 of
             // the 4096 bytes. The serial read below can use the whole buffer.
@@ -153,8 +154,6 @@ namespace DorbeFen
 			// For serial, the flag is left to the worker loop.
 			if (m_socket != null)
                 m_deviceShutdownComplete = true;
-            else
-                m_deviceShutdownComplete = false;
 
             if (m_receiveEvent != null)
             {
