@@ -240,9 +240,9 @@ namespace DorlaTia.BlackfinCore {
 				if (entry.Data == null) {
 					return;
 				}
-				// A null value compares unequal to any stored byte, so it reaches the write below,
-				// where reading the value of a null throws.
-				if (value != getByte(entry, "Detect Flag")) {
+				// A null value leaves the stored byte as it is, so nothing is written for it
+				// below.
+				if (value.HasValue && value != getByte(entry, "Detect Flag")) {
 					setByte(entry, "Detect Flag", value.Value);
 					entry.updated = true;
 					if (!Invalid) {
