@@ -57,16 +57,17 @@ namespace PeopleCounterSetupTool.Tests.DorlaTia
         public void NetworkConfigurationParsesAndBuilds()
         {
             var data = new ColdfireData();
-            data.SetData(Encoding.UTF8.GetBytes("IPAddress=10.1.2.3\r\nDHCP=true\r\nDNS=2 10.0.0.9\r\nCPort=4505\r\nbroken\r\nSysMACAddressH=1122867\r\nSysMACAddressL=1146421248\r\n"));
+            data.SetData(Encoding.UTF8.GetBytes("IPAddress=10.1.2.3\r\nDHCP=true\r\nDNS=2 10.0.0.9\r\nCPort=4505\r\nPassword=a=b\r\nbroken\r\nSysMACAddressH=1122867\r\nSysMACAddressL=1146421248\r\n"));
             Assert.Equal("10.1.2.3", data.IPAddress);
             Assert.True(data.DHCP);
             Assert.Equal("10.0.0.9", data.DNS2);
             Assert.Equal((ushort)4505, data.CPort);
             Assert.Equal("00-11-22-33-44-55", data.MacAddress);
+            Assert.Equal("a=b", data.Password);   // only the first '=' ends the key
 
             data.CPort = null;
             data.DHCP = false;
-            Assert.Equal("IPAddress=10.1.2.3\r\nDHCP=False\r\nDNS=2 10.0.0.9\r\nCPort=\r\nSysMACAddressH=1122867\r\nSysMACAddressL=1146421248\r\n",
+            Assert.Equal("IPAddress=10.1.2.3\r\nDHCP=False\r\nDNS=2 10.0.0.9\r\nCPort=\r\nPassword=a=b\r\nSysMACAddressH=1122867\r\nSysMACAddressL=1146421248\r\n",
                 Encoding.UTF8.GetString(data.GetData()));
         }
     }

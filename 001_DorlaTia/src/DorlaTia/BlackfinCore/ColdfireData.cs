@@ -47,9 +47,9 @@ namespace DorlaTia.BlackfinCore
 
             foreach (string line in lines)
             {
-                string[] pair = line.Split("=".ToCharArray());
-                // A line with no '=' or with more than one '=' is dropped, so a value that itself
-                // contains '=' is never stored.
+                string[] pair = line.Split("=".ToCharArray(), 2);
+                // A line with no '=' is dropped. Only the first '=' separates key from value, so a
+                // value may itself contain '='.
                 if (pair.Length != 2) continue;
 
                 //Grouped settings carry an index and a value
