@@ -502,11 +502,11 @@ namespace DorlaTia.BlackfinCore
 
                String[] tmp2 = ExtendedData.UnitInfo.SafeImage.Split( '.' );
 
-               if ( tmp2.Length == 4 )
+               if ( tmp2.Length == 3 || tmp2.Length == 4 )
                {
-                  m_serial.Add( Byte.Parse( tmp2[ 1 ] ) );
-                  m_serial.Add( Byte.Parse( tmp2[ 2 ] ) );
-                  m_serial.AddRange( BitConverter.GetBytes( UInt16.Parse( tmp2[ 3 ] ) ) );
+                  m_serial.Add( Byte.Parse( tmp2[ tmp2.Length - 3 ] ) );
+                  m_serial.Add( Byte.Parse( tmp2[ tmp2.Length - 2 ] ) );
+                  m_serial.AddRange( BitConverter.GetBytes( UInt16.Parse( tmp2[ tmp2.Length - 1 ] ) ) );
                }
                else m_serial.AddRange( new byte[ 4 ] );
 
@@ -562,11 +562,11 @@ namespace DorlaTia.BlackfinCore
 
                tmp = ExtendedData.UnitInfo.SafeImage.Split( '.' );
 
-               if ( tmp.Length == 4 )
+               if ( tmp.Length == 3 || tmp.Length == 4 )
                {
-                  m_serial.Add( Byte.Parse( tmp[ 1 ] ) );
-                  m_serial.Add( Byte.Parse( tmp[ 2 ] ) );
-                  m_serial.AddRange( BitConverter.GetBytes( UInt16.Parse( tmp[ 3 ] ) ) );
+                  m_serial.Add( Byte.Parse( tmp[ tmp.Length - 3 ] ) );
+                  m_serial.Add( Byte.Parse( tmp[ tmp.Length - 2 ] ) );
+                  m_serial.AddRange( BitConverter.GetBytes( UInt16.Parse( tmp[ tmp.Length - 1 ] ) ) );
                }
                else m_serial.AddRange( new byte[ 4 ] );
             }
@@ -589,11 +589,11 @@ namespace DorlaTia.BlackfinCore
 
                tmp = ExtendedData.UnitInfo.SafeImage.Split( '.' );
 
-               if ( tmp.Length == 4 )
+               if ( tmp.Length == 3 || tmp.Length == 4 )
                {
-                  m_serial.Add( Byte.Parse( tmp[ 1 ] ) );
-                  m_serial.Add( Byte.Parse( tmp[ 2 ] ) );
-                  m_serial.AddRange( BitConverter.GetBytes( UInt16.Parse( tmp[ 3 ] ) ) );
+                  m_serial.Add( Byte.Parse( tmp[ tmp.Length - 3 ] ) );
+                  m_serial.Add( Byte.Parse( tmp[ tmp.Length - 2 ] ) );
+                  m_serial.AddRange( BitConverter.GetBytes( UInt16.Parse( tmp[ tmp.Length - 1 ] ) ) );
                }
                else m_serial.AddRange( new byte[ 4 ] );
 
