@@ -286,8 +286,7 @@ namespace PeopleCounterModel
 		}
 		
 		/// <summary>
-		/// Writes slots by list position, so CountLines needs at least 16 entries for newer builds
-		/// and 8 for older ones, or the indexer throws.
+		/// Writes slots by list position; slots past the end of CountLines are skipped.
 		/// </summary>
 		internal IList<BlackfinFlashEntry> CreateFlashEntries(string buildVersion)
 		{
@@ -297,7 +296,7 @@ namespace PeopleCounterModel
             {
 			    for(ushort flashIDForCountline = 0x1C10 ; flashIDForCountline <= 0x1C1F ; ++flashIDForCountline)
 				{
-					IndividualCountLineModel clm = CountLines[flashIDForCountline - 0x1C10];
+					IndividualCountLineModel clm = (flashIDForCountline - 0x1C10) < CountLines.Count ? CountLines[flashIDForCountline - 0x1C10] : null;
                     
                     if(clm!=null)
                     {
@@ -397,7 +396,7 @@ namespace PeopleCounterModel
 			
 			for(ushort i = 0x1C00 ; i <= 0x1C07 ; ++i)
 			{
-				IndividualCountLineModel clm = CountLines[i-0x1C00];
+				IndividualCountLineModel clm = (i-0x1C00) < CountLines.Count ? CountLines[i-0x1C00] : null;
 				
                 if(clm != null)
 				{
