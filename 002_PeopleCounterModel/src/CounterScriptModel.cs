@@ -35,7 +35,7 @@ namespace PeopleCounterModel {
                 throw new ArgumentNullException("model", MethodBase.GetCurrentMethod().Name
                     + " model can not be null");
             }
-            // The copy is made by writing the script to a string and parsing it back, so the copy
+            // The copy is made by writing each stack to a string and parsing it back, so the copy
             // shares no stack objects with the source. An invalid model is refused because its
             // string might not parse.
             if (!model.CheckScriptModel()) {
@@ -43,7 +43,11 @@ namespace PeopleCounterModel {
                     + " model is invalid");
             }
             CounterScriptModel returnModel = new CounterScriptModel();
-            returnModel.ParseCounterScript(model.CreateCounterScriptString());
+            foreach (CounterScriptStack stack in model.m_scriptStacks) {
+                CounterScriptStack newStack = new CounterScriptStack();
+                newStack.ParseStackString(stack.CreateStackString());
+                returnModel.m_scriptStacks.Add(newStack);
+            }
             return returnModel;
         }
 
