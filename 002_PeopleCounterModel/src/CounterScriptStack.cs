@@ -313,7 +313,8 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("op", string.Format("{0} op can not be null",MethodInfo.GetCurrentMethod().Name));
             }
             
-            foreach (object o in m_scriptStack)
+            // The passed instance, if it is stored here, is changed last so it still matches its duplicates.
+            foreach (object o in m_scriptStack.OrderBy(s => object.ReferenceEquals(s, op)).ToList())
             {
                 if (o is CounterScriptOperand)
                 {
