@@ -28,7 +28,7 @@ namespace PeopleCounterModel
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return (RelayID * 2) ^ (OnCANIO ? 1 : 0);
 		}
 
 		public override string ToString()
