@@ -395,7 +395,7 @@ namespace JaldeRix
                                     {
                                         if (!OriginIsCentered)
                                         { offsetX = (right - bounds.Width); }
-                                        else { offsetX = Math.Abs(left - (bounds.Width / 2)); }
+                                        else { offsetX = (this.ActualWidth - bounds.Width); }
                                     }
                                 }
                             }
@@ -428,7 +428,7 @@ namespace JaldeRix
                                     {
                                         if (!OriginIsCentered)
                                         { offsetY = (bottom - bounds.Height); }
-                                        else { offsetY = Math.Abs(top - (bounds.Height / 2)); }
+                                        else { offsetY = (this.ActualHeight - bounds.Height); }
                                     }
                                 }
                             }
@@ -629,7 +629,7 @@ namespace JaldeRix
                         {
                             if (!OriginIsCentered)
                             { newHorizontalOffset = (right - bounds.Width); }
-                            else { newHorizontalOffset = Math.Abs(left - (bounds.Width / 2)); }
+                            else { newHorizontalOffset = (this.ActualWidth - bounds.Width); }
                         }
                     }
                 }
@@ -665,7 +665,7 @@ namespace JaldeRix
                         {
                             if (!OriginIsCentered)
                             { newVerticalOffset = (bottom - bounds.Height); }
-                            else { newVerticalOffset = Math.Abs(top - (bounds.Height / 2)); }
+                            else { newVerticalOffset = (this.ActualHeight - bounds.Height); }
                         }
                     }
                 }
