@@ -50,7 +50,7 @@ namespace JaldeRix
             DependencyProperty.Register("DrawLineDirectionIndicator", typeof(bool), typeof(CountlineControl), null);
 
         /// <summary>
-        /// Receives the CountlinePoints property value, which may differ from the edited list when
+        /// Receives the edited list, which may differ from the CountlinePoints property value when
         /// that list is a Freezable and a copy was swapped in.
         /// </summary>
         public delegate void CountlineChanged(IList<Point> points);
@@ -499,7 +499,7 @@ namespace JaldeRix
                 if (e.GetPosition(this.CountLinePath) != MouseDownLinePoint &&
                     CountlineChangedEvent != null)
                 {
-                    CountlineChangedEvent(CountlinePoints);
+                    CountlineChangedEvent(RawPoints);
                 }
             }
         }
@@ -681,7 +681,7 @@ namespace JaldeRix
                     LineChanged = false;
                     if (CountlineChangedEvent != null)
                     {
-                        CountlineChangedEvent(CountlinePoints);
+                        CountlineChangedEvent(RawPoints);
                     }
                 }
             }
