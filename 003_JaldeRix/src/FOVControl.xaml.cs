@@ -399,7 +399,7 @@ namespace JaldeRix
         /// GroundplaneGridHeightProperty
         /// </summary>
         public static readonly DependencyProperty GroundplaneGridHeightProperty =
-            DependencyProperty.Register("GroundplaneGridHeight", typeof(int), typeof(FOVControl), new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.AffectsArrange));
+            DependencyProperty.Register("GroundplaneGridHeight", typeof(int), typeof(FOVControl), new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.AffectsArrange, GroundplaneGridChanged));
 
         /// <summary>
         /// Gets or sets the GroundplaneGridHeight
@@ -415,7 +415,7 @@ namespace JaldeRix
         /// GroundplaneGridWidthProperty
         /// </summary>
         public static readonly DependencyProperty GroundplaneGridWidthProperty =
-            DependencyProperty.Register("GroundplaneGridWidth", typeof(int), typeof(FOVControl), new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.AffectsArrange));
+            DependencyProperty.Register("GroundplaneGridWidth", typeof(int), typeof(FOVControl), new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.AffectsArrange, GroundplaneGridChanged));
 
         /// <summary>
         /// Gets or sets the GroundplaneGridWidth
@@ -425,6 +425,11 @@ namespace JaldeRix
         {
             get { return (int)GetValue(GroundplaneGridWidthProperty); }
             set { SetValue(GroundplaneGridWidthProperty, value); }
+        }
+
+        private static void GroundplaneGridChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            (d as FOVControl).Draw();
         }
 
         // Fovcanvas that will display the Fovs
@@ -500,8 +505,7 @@ namespace JaldeRix
                 // SET the width and height of the fovCanvas
                 FOVCanvas.Width = (double)(GroundplaneGridWidth * 100);
                 // Each ground plane grid unit is drawn as 100 canvas units, so a grid of 0 gives a
-                // canvas with zero size. The AffectsArrange metadata only re-arranges the control.
-                // Draw reads these values only when something else triggers a redraw.
+                // canvas with zero size. Changing either grid size redraws the canvas.
                 FOVCanvas.Height = (double)(GroundplaneGridHeight * 100);
 
                 // Create a transformgroup
