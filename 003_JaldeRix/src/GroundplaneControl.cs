@@ -171,6 +171,8 @@ namespace JaldeRix
                 group.Children.Add(this.RenderTransform);
                 transform.Matrix = group.Value;
                 OriginalTransform = transform;
+                if (GroundplaneZoom > 0)
+                    Zoom();
             }
             
             this.DrawGrid();
