@@ -61,8 +61,9 @@ namespace JaldeRix
         {
             base.OnApplyTemplate();
             // The items may be set before the template exists. In that case Draw returns early,
-            // and the menu stays empty until the items are set again.
+            // so the menu is drawn here once the grid is found.
             MenuGrid = (Grid)this.Template.FindName(_MenuGrid, this);
+            Draw();
         }
 
         #endregion
@@ -108,7 +109,9 @@ namespace JaldeRix
             MenuGrid.Width = 0;
             MenuGrid.Height = 200;
             MenuGrid.HorizontalAlignment = HorizontalAlignment.Left;
-            // A null MenuBarMenuItems throws here.
+            // A null MenuBarMenuItems leaves the menu empty.
+            if (MenuBarMenuItems == null)
+                return;
             foreach (MenuBarMenuItem item in MenuBarMenuItems)
             {
                 MenuGrid.ColumnDefinitions.Add(new ColumnDefinition());
