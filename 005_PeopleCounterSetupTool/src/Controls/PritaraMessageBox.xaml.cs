@@ -67,8 +67,7 @@ namespace PeopleCounterSetupTool.Controls
                 PropertyChanged(this, new PropertyChangedEventArgs(null)); 
             }
 
-            // Only OK and OKCancel change visibility. Any other button set leaves all four buttons
-            // as the XAML declares them.
+            // Only the buttons of the requested button set are shown; the others are collapsed.
             switch(buttons)
             {
                 case MessageBoxButton.OK:
@@ -85,6 +84,22 @@ namespace PeopleCounterSetupTool.Controls
                         OK.Visibility = Visibility.Visible;
                         Yes.Visibility = Visibility.Collapsed;
                         No.Visibility = Visibility.Collapsed;
+                        break;
+                    }
+                case MessageBoxButton.YesNo:
+                    {
+                        Cancel.Visibility = Visibility.Collapsed;
+                        OK.Visibility = Visibility.Collapsed;
+                        Yes.Visibility = Visibility.Visible;
+                        No.Visibility = Visibility.Visible;
+                        break;
+                    }
+                case MessageBoxButton.YesNoCancel:
+                    {
+                        Cancel.Visibility = Visibility.Visible;
+                        OK.Visibility = Visibility.Collapsed;
+                        Yes.Visibility = Visibility.Visible;
+                        No.Visibility = Visibility.Visible;
                         break;
                     }
                 default:
