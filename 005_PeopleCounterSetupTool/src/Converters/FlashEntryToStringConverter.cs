@@ -66,9 +66,9 @@ namespace PeopleCounterSetupTool.Converters
                                         }
                                     case Flash_Data_Types.CHAR:
                                         {
-                                            // ReadChar decodes a UTF-8 character, so a byte above
-                                            // 0x7F may read more than one byte or throw.
-                                            char idlval = br.ReadChar();
+                                            // The signed byte is read as a number, not as a
+                                            // character.
+                                            sbyte idlval = br.ReadSByte();
                                             retval = System.Convert.ToString(idlval);
                                             break;
                                         }
