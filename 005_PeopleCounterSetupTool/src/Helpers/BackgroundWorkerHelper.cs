@@ -42,12 +42,11 @@ namespace PeopleCounterSetupTool.Helpers
        m_getFlashSettings.DoWork += new DoWorkEventHandler(m_getFlashSettings_DoWork);
        m_setFlashSettings.DoWork += new DoWorkEventHandler(m_setFlashSettings_DoWork);
        m_makePermanent.DoWork += new DoWorkEventHandler(m_makePermanent_DoWork);
-       // A pass is any non-null result; if DoWork throws, reading e.Result throws instead of
-       // reporting a failure.
+       // A pass is any non-null result; a flash read whose DoWork throws reports a failure.
        this.m_getFlashSettings.RunWorkerCompleted += delegate(object s, RunWorkerCompletedEventArgs e) {
            if (GetFlashTableCompleteEvent != null)
            {
-               GetFlashTableCompleteEvent(!(e.Result == null));
+               GetFlashTableCompleteEvent(e.Error == null && !(e.Result == null));
            }
        };
        this.m_setFlashSettings.RunWorkerCompleted += delegate (object s, RunWorkerCompletedEventArgs e) {
