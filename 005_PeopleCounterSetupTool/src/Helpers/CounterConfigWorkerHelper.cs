@@ -395,6 +395,7 @@ namespace PeopleCounterSetupTool.Helpers
 		{
 			VirtualBlackfinGroup vbfg = e.Argument as VirtualBlackfinGroup;
 			e.Result = null;
+			bool tableReadFailed = false;
 
 			foreach (VirtualBlackfin vbf in vbfg.AllVirtualBlackfins)
 			{
@@ -405,7 +406,10 @@ namespace PeopleCounterSetupTool.Helpers
 						m_getFlashTable.ReportProgress(0);
 
 					if (!vbf.WriteGetFlashTable())
+					{
 						e.Result = null;
+						tableReadFailed = true;
+					}
 
 					if (m_getFlashTable.WorkerReportsProgress)
 						m_getFlashTable.ReportProgress(25);
@@ -482,6 +486,9 @@ namespace PeopleCounterSetupTool.Helpers
 				if (m_getFlashTable.WorkerReportsProgress)
 					m_getFlashTable.ReportProgress(100);
 			}
+
+			if (tableReadFailed)
+				e.Result = null;
 		}
 
 		/// <summary>
