@@ -879,8 +879,10 @@ namespace Helpers
 
                 writer.WriteStartElement("Summary");
 
+                List<List<BlackfinFlashEntry>> savedEntries = new List<List<BlackfinFlashEntry>>();
                 foreach (VirtualBlackfin vbf in vbg.AllVirtualBlackfins)
                 {
+                    savedEntries.Add(vbf.FlashTable.FlashEntries.ToList());
                     FilterCompareFileFlashSettings(vbf, (Double.Parse(version, NumberStyles.Float, CultureInfo.InvariantCulture) >= 3.0));
                 }
 
@@ -975,6 +977,15 @@ namespace Helpers
                 }
 
                 writer.WriteEndElement();
+
+                for (int u = 0; u < vbg.AllVirtualBlackfins.Count; u++)
+                {
+                    vbg.AllVirtualBlackfins[u].FlashTable.FlashEntries.Clear();
+                    foreach (BlackfinFlashEntry saved in savedEntries[u])
+                    {
+                        vbg.AllVirtualBlackfins[u].FlashTable.FlashEntries.Add(saved);
+                    }
+                }
 
                 MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(data.ToString()));
                 CRC8 crc8 = new CRC8();

@@ -130,7 +130,9 @@ namespace PeopleCounterSetupTool.Tests.Menu
             var f = fx.Model.FileOps;
             Assert.Same(g, Run(new BackupHelper(), "m_preCheckWorker", g));
             Assert.Equal(version == "3.0", BuildVersionValidator.BuildRevisionGreaterThan(g.Master, BuildVersionValidator.CANIOSupportMinBuildVersion));
+            int entries = g.AllVirtualBlackfins.Sum(u => u.FlashTable.FlashEntries.Count);
             string file = (version == "3.0" ? f.CreateV3BackupFile(g) : f.CreateV2BackupFile(g)).ToString();
+            Assert.Equal(entries, g.AllVirtualBlackfins.Sum(u => u.FlashTable.FlashEntries.Count));   // the units' own tables stay whole
             Assert.Same(g, Run(new BackupHelper(), "m_postBackupWorker", g));
             Assert.Equal(FileOperations.RestoreResult.PASS, Read(file, new List<VirtualBlackfin>()));
             string broken = Regex.Replace(file, "CRC=\"(\\d+)\"", m => "CRC=\"" + (int.Parse(m.Groups[1].Value) + 1) % 256 + "\"");
