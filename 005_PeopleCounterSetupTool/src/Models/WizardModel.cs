@@ -248,11 +248,11 @@ namespace PeopleCounterSetupTool.Models
             else
             {
                 Model.CurrentVirtualBlackfin = Model.CurrentVirtualBlackfinGroup.AllVirtualBlackfins[index];
-                // A ValCam unit calls this method again with the same index. That recursion never
-                // ends unless the unit has stopped being ValCam.
+                // A ValCam unit is skipped by moving on to the next index.
                 if (Model.CurrentVirtualBlackfin.Board == "ValCam")
                 {
-                    ConfigureGroupUnitPosition(index);
+                    ConfigureGroupUnitPosition((byte)(index + 1));
+                    return;
                 }
                 Model.CurrentVirtualBlackfin.WriteFlashLEDs();
 
