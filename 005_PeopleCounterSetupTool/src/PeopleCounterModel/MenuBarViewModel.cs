@@ -131,7 +131,7 @@ namespace PeopleCounterModel
         {
             if ( this.PreCheckCompleteEvent != null )
             {
-                this.PreCheckCompleteEvent( e.Result != null );
+                this.PreCheckCompleteEvent( e.Error == null && e.Result != null );
             }
         }
 
@@ -151,7 +151,7 @@ namespace PeopleCounterModel
         {
             if ( this.PostBackupCompletedEvent != null )
             {
-                this.PostBackupCompletedEvent( e.Result != null );
+                this.PostBackupCompletedEvent( e.Error == null && e.Result != null );
             }
         }
 
@@ -170,7 +170,7 @@ namespace PeopleCounterModel
         {
             if ( this.MakeAllPermCompleteEvent != null )
             {
-                this.MakeAllPermCompleteEvent( e.Result != null );
+                this.MakeAllPermCompleteEvent( e.Error == null && e.Result != null );
             }
         }
 
