@@ -721,7 +721,7 @@ namespace JaldeRix.Utilities
                                     stopTag = false;
                                     break;
                             }
-                        } while (!stopTag && ((temp_bd.Count < 3) || ((current != temp_bd[0]) & (currentpoint != temp_bd[1]))));
+                        } while (!stopTag && ((temp_bd.Count < 3) || ((current != temp_bd[0]) || (currentpoint != temp_bd[1]))));
                         // Drops the final point, which repeats the start.
                         temp_bd.RemoveAt(temp_bd.Count - 1);
                         List<Point> copyList = new List<Point> { };
