@@ -264,13 +264,14 @@ namespace PeopleCounterSetupTool.UserControls
         }
 
         /// <summary>
-        /// Runs from the failure panel's Close button. It hides only the CountMode panel and leaves
-        /// the control's Visibility unchanged, then raises DialogClosedEvent unconditionally.
+        /// Runs from the failure panel's Close button. It hides the CountMode panel and the
+        /// control itself, then raises DialogClosedEvent unconditionally.
         /// </summary>
         private void ProcessClose()
         {
             this.ProcessControl.EndProcess();
             this.CountMode.Visibility = Visibility.Collapsed;
+            this.Visibility = Visibility.Collapsed;
             if (this.DialogClosedEvent != null)
             {
                 this.DialogClosedEvent();              
