@@ -87,7 +87,7 @@ namespace PeopleCounterSetupTool.UserControls {
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/PeopleCounterSetupTool;component/restoregroundplanecontrol.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/PeopleCounterSetupTool;component/usercontrols/restoregroundplanecontrol.xaml", System.UriKind.Relative);
             
             #line 1 ".\..\..\..\..\UserControls\RestoreGroundPlaneControl.xaml"
             System.Windows.Application.LoadComponent(this, resourceLocater);
