@@ -177,7 +177,7 @@ namespace PeopleCounterSetupTool.UserControls {
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/PeopleCounterSetupTool;component/restoregroundplanedialog.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/PeopleCounterSetupTool;component/usercontrols/restoregroundplanedialog.xaml", System.UriKind.Relative);
             
             #line 1 ".\..\..\..\..\UserControls\RestoreGroundPlaneDialog.xaml"
             System.Windows.Application.LoadComponent(this, resourceLocater);
