@@ -105,7 +105,7 @@ namespace PeopleCounterSetupTool.UserControlsPort
                     // master changed.
                     if (CloseOnNodeConfig)
                     {
-                        Visibility = Visibility.Visible;
+                        Visibility = Visibility.Collapsed;
                         ProcessControl.EndProcess();
                         Config.Visibility = Visibility.Collapsed;
                         if (DialogClosedEvent != null)
@@ -450,6 +450,7 @@ namespace PeopleCounterSetupTool.UserControlsPort
             // The master-changed flag is cleared on each opening, so it only reflects changes made
             // since this opening.
             m_masterChanged = false;
+            m_processState = ProcessState.OPENING;
             m_viewModel.GetFlashSettings();
         }
 
