@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -73,7 +74,8 @@ namespace PeopleCounterSetupTool.UserControlsPort
 
         /// <summary>
         /// Joins the picked date and the typed time, then parses them as local time. An empty box,
-        /// an unparsable string or any '.' marks the entry invalid and turns the box red. No date
+        /// an unparsable string or a '.' in the typed time that the culture's time format does not use
+        /// marks the entry invalid and turns the box red. No date
         /// picked means nothing happens and no event is raised.
         /// </summary>
         private void createNewDate()
@@ -94,7 +96,8 @@ namespace PeopleCounterSetupTool.UserControlsPort
             {
                 try
                 {
-                    if (dateTimeString.Contains("."))
+                    if (HourMinSec.Text.Contains(".") &&
+                        !CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern.Contains("."))
                     {
                         throw new FormatException();
                     }
@@ -140,6 +143,9 @@ namespace PeopleCounterSetupTool.UserControlsPort
             this.Time = now;
             this.SetupControl(now);
             HourMinSec.Background = new SolidColorBrush(Colors.White);
+            DateTimeValid = true;
+            if (NewTimeCreatedEvent != null)
+                NewTimeCreatedEvent();
         }
     }
 }
