@@ -35,7 +35,7 @@ namespace PeopleCounterSetupTool.ViewModels
             if(PreCheckCompleteEvent != null)
             {
                 // Pass is reported only when the worker returns a non-null result.
-                PreCheckCompleteEvent(e.Result != null);
+                PreCheckCompleteEvent(e.Error == null && !e.Cancelled && e.Result != null);
             }
         }
 
