@@ -124,8 +124,8 @@ namespace PeopleCounterSetupTool.ViewModels
                 if (ex.Error != null || (bool)ex.Result == false)
                 {
                     Model.ConnectedDevice = null;
-                    // Invoked without a null check, so this throws if no handler is assigned.
-                    ConnectionFailedEvent();
+                    // Notifies the failure handler, if one is assigned.
+                    ConnectionFailed();
                 }
                 else
                 {
