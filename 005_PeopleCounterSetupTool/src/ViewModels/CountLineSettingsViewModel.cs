@@ -112,6 +112,8 @@ namespace PeopleCounterSetupTool.ViewModels
       set
       {
         _countLine = value;
+        CountUTurns = false;
+        CountUTurnsOnly = false;
 
         switch (_countLine.CountMode)
         {
@@ -121,7 +123,7 @@ namespace PeopleCounterSetupTool.ViewModels
             Deferred = true;
             Immediate = false;
             // Only one deferred sub-mode is set here; flags left over from a previously assigned
-            // line are not cleared.
+            // line are cleared above.
             if (_countLine.CountMode == CountMode.DEFERRED_COUNT_U_TURNS)
             {
               CountUTurns = true;
