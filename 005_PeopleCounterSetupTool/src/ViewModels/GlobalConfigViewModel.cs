@@ -326,6 +326,7 @@ namespace PeopleCounterSetupTool.ViewModels
 						foreach (VirtualBlackfin vbf in Model.CurrentVirtualBlackfinGroup.AllVirtualBlackfins)
             {
               vbf.FlashTable.SiteName = value;
+              vbf.FlashTable.Programmed = false;
             }
 						NotifyPropertyChanged("SiteName");
             UpdateProgrammedStatus(INVALID_FIELDS.SITE_NAME);
