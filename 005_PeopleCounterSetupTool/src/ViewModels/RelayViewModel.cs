@@ -215,16 +215,16 @@ namespace PeopleCounterSetupTool.ViewModels
         /// </summary>
         private void WriteFlashTableComplete(object sender, RunWorkerCompletedEventArgs e)
         {
-            // On a failed write the completion event is not raised at all. Only the Permanent and
-            // Programmed notifications below still fire.
+            // On a failed write the view models are not updated, but the completion event is
+            // still raised with a false flag.
             if (e.Result != null)
             {
                 Model.UpdateViewModels();
-
-                // Notify subscribers
-                if (WriteFlashTableCompleteEvent != null)
-                    WriteFlashTableCompleteEvent(e.Result != null);
             }
+
+            // Notify subscribers
+            if (WriteFlashTableCompleteEvent != null)
+                WriteFlashTableCompleteEvent(e.Result != null);
 
             NotifyPropertyChanged("Permanent");
             NotifyPropertyChanged("Programmed");
@@ -243,9 +243,8 @@ namespace PeopleCounterSetupTool.ViewModels
         /// </summary>
         private void MakePermanentComplete(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Subscribers hear only of success, so a failed make-permanent raises no completion
-            // event.
-            if (e.Result != null && MakePermanentCompleteEvent != null)
+            // Subscribers hear of both success and failure through the pass flag.
+            if (MakePermanentCompleteEvent != null)
                 MakePermanentCompleteEvent(e.Result != null);
 
             NotifyPropertyChanged("Permanent");
