@@ -59,9 +59,9 @@ namespace PeopleCounterSetupTool.ViewModels.Restore
             set
             {
                 currentUnit = value;
-                // The notification uses the name "CurrentVirtualBlackfin", not "CurrentUnit", so
-                // bindings to CurrentUnit are not told of this change.
-                NotifyPropertyChanged("CurrentVirtualBlackfin");
+                // The notification uses the name "CurrentUnit", so
+                // bindings to CurrentUnit are told of this change.
+                NotifyPropertyChanged("CurrentUnit");
             }
         }
 
