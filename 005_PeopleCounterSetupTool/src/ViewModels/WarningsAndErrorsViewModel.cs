@@ -219,7 +219,7 @@ namespace PeopleCounterSetupTool.ViewModels
         {
             if (GetAllUnitsDiagnosticsCompletedEvent != null)
             {
-                GetAllUnitsDiagnosticsCompletedEvent(e.Result == null ? false : true);
+                GetAllUnitsDiagnosticsCompletedEvent(e.Error == null && !e.Cancelled && e.Result != null);
             }
             // The properties are raised after the completion event, so bindings rebuild the lists
             // from the logs just fetched.
@@ -254,7 +254,7 @@ namespace PeopleCounterSetupTool.ViewModels
         {
             if (GetAllUnitsFullDiagnosticsCompletedEvent != null)
             {
-                GetAllUnitsFullDiagnosticsCompletedEvent(e.Result == null ? false : true);
+                GetAllUnitsFullDiagnosticsCompletedEvent(e.Error == null && !e.Cancelled && e.Result != null);
             }
         }
 
@@ -266,7 +266,7 @@ namespace PeopleCounterSetupTool.ViewModels
         {
             if (ResetAllUnitsDiagnosticsCompletedEvent != null)
             {
-                ResetAllUnitsDiagnosticsCompletedEvent(e.Result == null ? false : true);
+                ResetAllUnitsDiagnosticsCompletedEvent(e.Error == null && !e.Cancelled && e.Result != null);
             }
             NotifyPropertyChanged("PerUnitInfo");
             NotifyPropertyChanged("TotalWarnings");
