@@ -876,6 +876,7 @@ namespace PeopleCounterSetupTool
                 RelayConfigDialog.Visibility = Visibility.Collapsed;
                 wizard.Visibility = Visibility.Collapsed;
                 CountLineSettingsDialog.Visibility = Visibility.Collapsed;
+                CANIODialog.Visibility = Visibility.Collapsed;
                 AddCounterDialog.Visibility = Visibility.Collapsed;
 
                 // Streams are stopped and the count base is reset during the pause, and streams
