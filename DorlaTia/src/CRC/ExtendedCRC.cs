@@ -54,7 +54,7 @@ namespace CRC
         {
             // m_crc is a byte, so the shift by 8 contributes nothing after the cast, and the new
             // value is just the table entry for data XOR m_crc.
-            m_crc = (byte)(m_crc << 8 ^ crcTable[(int)(data ^ m_crc) & 0xFF]);
+            m_crc = (byte)(m_crc << 8 ^ crcTable[(data ^ m_crc) & 0xFF]);
         }
 
 

@@ -736,10 +736,10 @@ namespace DorlaTia.BlackfinCore
 
             header.To = To; //dest
             header.From = m_AddressID;//source
-            header.MultiStatus = (byte)0;
-            header.Priority = (byte)1;
-            header.Randomiser = (byte)0;
-            header.Local = (byte)0;
+            header.MultiStatus = 0;
+            header.Priority = 1;
+            header.Randomiser = 0;
+            header.Local = 0;
 
             header.Command = (byte)Commands.LIST_DEVICES;
 
@@ -1325,9 +1325,9 @@ namespace DorlaTia.BlackfinCore
 
             header.To = original_sender; //dest
             header.From = m_AddressID;//source
-            header.Local = (byte)0;
-            header.MultiStatus = (byte)0;
-            header.Priority = (byte)1;
+            header.Local = 0;
+            header.MultiStatus = 0;
+            header.Priority = 1;
 
             header.Command = (byte)Commands.REPORT_EXISTENCE;
  
@@ -1350,13 +1350,13 @@ namespace DorlaTia.BlackfinCore
             Packet outPkt = new Packet();
             PacketHeader header = new PacketHeader();
 
-            header.To = (byte)0x00;
+            header.To = 0x00;
             header.From = m_AddressID;
             header.Command = (byte)Commands.DISCOVERY_REQUEST;
-            header.MultiStatus = (byte)0;
-            header.Priority = (byte)1;
-            header.Randomiser = (byte)0;
-            header.Local = (byte)0;
+            header.MultiStatus = 0;
+            header.Priority = 1;
+            header.Randomiser = 0;
+            header.Local = 0;
             outPkt.WriteHeader(header, PRODUCT_ID, true);
             outPkt.WriteShort(m_RandomID);
             outPkt.WriteFooter();
@@ -1372,8 +1372,8 @@ namespace DorlaTia.BlackfinCore
             header.To = 0x00; //dest
             header.From = m_AddressID;//source
             header.Local = 0;
-            header.MultiStatus = (byte)0;
-            header.Priority = (byte)1;
+            header.MultiStatus = 0;
+            header.Priority = 1;
             header.Command = (byte)Commands.WORLD_INFO;
 
             outPkt.WriteHeader(header, PRODUCT_ID, true);
@@ -1394,8 +1394,8 @@ namespace DorlaTia.BlackfinCore
             header.To = 0x00; //dest
             header.From = m_AddressID;//source
             header.Local = 0;
-            header.MultiStatus = (byte)0;
-            header.Priority = (byte)1;
+            header.MultiStatus = 0;
+            header.Priority = 1;
             header.Command = (byte)Commands.WORLD_INFO;
 
             outPkt.WriteHeader(header, PRODUCT_ID, true);

@@ -127,7 +127,7 @@ namespace DorlaTia.BlackfinCore
         public bool WriteGetStoredVideoList()
         {
             Packet p = new Packet();
-            PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
+            PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader(0);
             h.Command = (byte)Commands.VIDEO;
             byte video_command = VIDEO_LIST_REQUEST;
             p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
@@ -140,7 +140,7 @@ namespace DorlaTia.BlackfinCore
         public bool WriteGetRecordingStatus()
         {
             Packet p = new Packet();
-            PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
+            PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader(0);
             h.Command = (byte)Commands.VIDEO;
             byte video_command = (byte)VideoSubCommands.BF_PKT_VIDEO_STATUS;
             p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
@@ -154,7 +154,7 @@ namespace DorlaTia.BlackfinCore
         public bool WriteDeleteStoredVideo(byte id)
         {
             Packet p = new Packet();
-            PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
+            PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader(0);
             h.Command = (byte)Commands.VIDEO;
             byte video_command = VIDEO_DELETE_REQUEST;
             p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
@@ -180,7 +180,7 @@ namespace DorlaTia.BlackfinCore
                 throw new ArgumentOutOfRangeException("Frame 'TO' must be equal to or greater than frame 'FROM'.");
             {
                 Packet p = new Packet();
-                PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
+                PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader(0);
                 h.Command = (byte)Commands.VIDEO;
                 h.Priority = VIDEO_READ_PRIORITY;
                 byte video_command = (byte)VideoSubCommands.BF_PKT_VIDEO_REQUEST_FRAMES;
@@ -203,7 +203,7 @@ namespace DorlaTia.BlackfinCore
         public bool WriteGetVideoSchedule()
         {
             Packet p = new Packet();
-            PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
+            PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader(0);
             h.Command = (byte)Commands.VIDEO;
             byte video_command = (byte)VideoSubCommands.BF_PKT_VIDEO_REQUEST_SCHEDULE;
             p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
@@ -218,7 +218,7 @@ namespace DorlaTia.BlackfinCore
         public bool WriteFormatCommand()
         {
             Packet p = new Packet();
-            PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
+            PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader(0);
             h.Command = (byte)Commands.VIDEO;
             byte video_command = (byte)VideoSubCommands.BF_PKT_VIDEO_DIR_FORMAT;
             p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
@@ -231,7 +231,7 @@ namespace DorlaTia.BlackfinCore
         public bool WriteVideoCapacity()
         {
             Packet p = new Packet();
-            PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
+            PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader(0);
             h.Command = (byte)Commands.VIDEO;
             byte video_command = (byte)VideoSubCommands.BF_PKT_VIDEO_CAPACITY;
             p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
@@ -249,7 +249,7 @@ namespace DorlaTia.BlackfinCore
         public bool WriteSetVideoSchedule()
         {
             Packet p = new Packet();
-            PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader((byte)0);
+            PacketHeader h = this.m_virtualBlackfin.CreateStandardHeader(0);
             h.Command = (byte)Commands.VIDEO;
             byte video_command = (byte)VideoSubCommands.BF_PKT_VIDEO_SCHEDULE;
             p.WriteHeader(h, BlackfinConnectionPoint.PRODUCT_ID, true);
@@ -365,7 +365,7 @@ namespace DorlaTia.BlackfinCore
                             // Only type 1 maps to END_AT_TIME, and any other type byte is taken as
                             // END_AT_COUNT.
                             this.m_videoSchedule.Add(new VideoScheduleEntry(start_time, stop_time,
-                                    type == (byte)1 ? VideoScheduleEntry.SCHEDULE_END_CONDITION.END_AT_TIME : VideoScheduleEntry.SCHEDULE_END_CONDITION.END_AT_COUNT,
+                                    type == 1 ? VideoScheduleEntry.SCHEDULE_END_CONDITION.END_AT_TIME : VideoScheduleEntry.SCHEDULE_END_CONDITION.END_AT_COUNT,
                                     utc_offset));
                         }
 
