@@ -508,10 +508,7 @@ namespace DorbeFen
                 // This is reported as fatal and the receive is not re-armed.
                 if (e.BytesTransferred > 0)
                 {
-                    int bytesRead = e.BytesTransferred;
-                    byte[] tempBuffer = e.Buffer;
-
-                    ProcessData(tempBuffer, bytesRead);
+                    ProcessData(e.Buffer, e.BytesTransferred);
                 }
                 //If 0 then connection is closed - either remotely cancelled or exception locally.
                 else

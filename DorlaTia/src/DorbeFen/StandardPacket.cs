@@ -73,8 +73,7 @@ namespace DorbeFen
 
             for (int i = 0; i < data.Length; i++)
             {
-                byte x = data[i];
-                WriteByte(x);
+                WriteByte(data[i]);
             }
         }
 
@@ -85,8 +84,7 @@ namespace DorbeFen
 
             for (int i = 0; i < data.Length; i++)
             {
-                byte x = data[i];
-                WriteByte(x);
+                WriteByte(data[i]);
             }
         }
 
@@ -96,8 +94,7 @@ namespace DorbeFen
 
             for (int i = 0; i < data.Length; i++)
             {
-                byte x = data[i];
-                WriteByte(x);
+                WriteByte(data[i]);
             }
         }
 #endregion Writers
@@ -255,8 +252,7 @@ namespace DorbeFen
             {
                 crc.PutByte(arr[i]);
             }
-            byte c = crc.Done();
-            this.WriteByte(c);
+            this.WriteByte(crc.Done());
         }
     }
 }

@@ -1432,8 +1432,7 @@ namespace DorlaTia.BlackfinCore
                 return false;
             }
 
-            bool b = m_packetProcessed[packetType].WaitOne();
-            return b;
+            return m_packetProcessed[packetType].WaitOne();
         }
 
         /// <summary>
