@@ -206,7 +206,7 @@ namespace DorlaTia.BlackfinCore
         private Packet GetCompletePacket(BlackfinReconstructorData recon)
         {
             Packet ret = new Packet();
-            ret.WriteHeader(recon.m_header, 21, false);
+            ret.WriteHeader(recon.m_header, BlackfinConnectionPoint.PRODUCT_ID, false);
 
             for (int I = 0; I < recon.m_DataSize; I++)
             {

@@ -237,7 +237,7 @@ namespace DorlaTia.BlackfinCore
             return pkt;
         }
 
-        public void WriteHeader(PacketHeader header, byte prodId = 0x15, bool writeSOF = true)
+        public void WriteHeader(PacketHeader header, byte prodId = BlackfinConnectionPoint.PRODUCT_ID, bool writeSOF = true)
         {
             if (writeSOF)
             {

@@ -819,7 +819,7 @@ namespace DorlaTia.BlackfinCore
 			header.Randomiser = 0;
 
 			/// Now write the header, overriding to always write as a packet
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteFooter();
 			SendPacket(packet);
 		}
@@ -859,7 +859,7 @@ namespace DorlaTia.BlackfinCore
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 27;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteShort(m_RandomID);
 			packet.WriteByte(0);
 			packet.WriteFooter();
@@ -1101,7 +1101,7 @@ namespace DorlaTia.BlackfinCore
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 27;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteShort(m_RandomID);
 			packet.WriteByte(3);
 			packet.WriteFooter();
@@ -1130,7 +1130,7 @@ namespace DorlaTia.BlackfinCore
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 27;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteShort(m_RandomID);
 			packet.WriteByte(4);
 			packet.WriteFooter();
@@ -1147,7 +1147,7 @@ namespace DorlaTia.BlackfinCore
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 37;
 			byte sub = 0;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteFooter();
 			return SendAndWaitForPacket(packet, TimeOut, header.Command, sub);
@@ -1163,7 +1163,7 @@ namespace DorlaTia.BlackfinCore
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 37;
 			byte sub = 2;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteFooter();
 			return SendAndWaitForPacket(packet, TimeOut, header.Command, sub);
@@ -1183,7 +1183,7 @@ namespace DorlaTia.BlackfinCore
 			header.Priority = 3;
 			header.Command = 37;
 			byte sub = 4;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteByte(3);
 			packet.WriteFooter();
@@ -1202,7 +1202,7 @@ namespace DorlaTia.BlackfinCore
 			header.Priority = 3;
 			header.Command = 37;
 			byte sub = 3;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteByte((byte)type);
 			packet.WriteByte(ID);
@@ -1220,7 +1220,7 @@ namespace DorlaTia.BlackfinCore
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 48;
 			byte sub = 1;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteFooter();
 			return SendAndWaitForPacket(packet, TimeOut, header.Command, sub);
@@ -1237,7 +1237,7 @@ namespace DorlaTia.BlackfinCore
 			byte sub = 0;
 			header.Command = 7;
 			
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			/// Periodic data requests Only, no encapsulated stream requests 
 			packet.WriteShort((short)data.period);
 			packet.WriteShort(data.timeout);
@@ -1265,7 +1265,7 @@ namespace DorlaTia.BlackfinCore
 			byte sub = 0;
 			header.Command = 7;
 			
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			/// Data requests
 			packet.WriteShort((short)data.period);
 			packet.WriteShort(data.timeout);
@@ -1293,7 +1293,7 @@ namespace DorlaTia.BlackfinCore
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 36;
 			byte sub = 0;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteLong(firstEntry);
 			packet.WriteLong(lastEntry);
@@ -1313,7 +1313,7 @@ namespace DorlaTia.BlackfinCore
             PacketHeader header = CreateStandardHeader(0);
             header.Command = 36;
             byte sub = 3;
-            packet.WriteHeader(header, 21, true);
+            packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
             packet.WriteByte(sub);
             packet.WriteLong(startTime);
             packet.WriteLong(endTime);
@@ -1331,7 +1331,7 @@ namespace DorlaTia.BlackfinCore
             PacketHeader header = CreateStandardHeader(0);
             header.Command = 36;
             byte sub = 1;
-            packet.WriteHeader(header, 21, true);
+            packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
             packet.WriteByte(sub);
             packet.WriteFooter();
             return SendAndWaitForPacket(packet, TimeOut, header.Command, sub);
@@ -1347,7 +1347,7 @@ namespace DorlaTia.BlackfinCore
             PacketHeader header = CreateStandardHeader(0);
             header.Command = 36;
             byte sub = 2;
-            packet.WriteHeader(header, 21, true);
+            packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
             packet.WriteByte(sub);
             packet.WriteFooter();
             return SendAndWaitForPacket(packet, TimeOut, header.Command, sub);
@@ -1363,7 +1363,7 @@ namespace DorlaTia.BlackfinCore
             PacketHeader header = CreateStandardHeader(0);
             header.Command = 5;
             byte sub = 6;
-            packet.WriteHeader(header, 21, true);
+            packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
             packet.WriteByte(sub);
             packet.WriteFooter();
             return SendAndWaitForPacket(packet, TimeOut, header.Command, sub);
@@ -1381,7 +1381,7 @@ namespace DorlaTia.BlackfinCore
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 16;
 			byte sub = 16;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteLong(firstEntry);
 			packet.WriteLong(lastEntry);
@@ -1399,7 +1399,7 @@ namespace DorlaTia.BlackfinCore
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 16;
 			byte sub = 17;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteFooter();
 			return SendAndWaitForPacket(packet, TimeOut, header.Command, sub);
@@ -1416,7 +1416,7 @@ namespace DorlaTia.BlackfinCore
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 16;
 			byte sub = 19;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteShort((short)ids.Count); //0 for Get-All
 			foreach(uint id in ids)
@@ -1436,7 +1436,7 @@ namespace DorlaTia.BlackfinCore
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 16;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(64);
 			packet.WriteFooter();
 			return SendAndWaitForPacket(packet, TimeOut, header.Command, 64);
@@ -1456,7 +1456,7 @@ namespace DorlaTia.BlackfinCore
 			DeviceLog.OldestEntry = 0;
 			header.Command = 16;
 			byte sub = 18;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteFooter();
 			return SendAndWaitForPacket(packet, TimeOut, header.Command, sub);
@@ -1472,7 +1472,7 @@ namespace DorlaTia.BlackfinCore
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 16;
 			byte sub = 20;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteFooter();
 			return SendAndWaitForPacket(packet, TimeOut, header.Command, sub);
@@ -1489,7 +1489,7 @@ namespace DorlaTia.BlackfinCore
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 5;
 			byte sub = 2;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteFooter();
             if (!bWaitForResponse)
@@ -1515,7 +1515,7 @@ namespace DorlaTia.BlackfinCore
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 10;
 			byte sub = (byte)(write == false ? 0 : 1);
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
             packet.WriteLong(ixtaRia);
 			packet.WriteFooter();
@@ -1532,7 +1532,7 @@ namespace DorlaTia.BlackfinCore
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 5;
 			byte sub = 1;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteShort(m_RandomID);
 			packet.WriteLong(80u);		// Colour
@@ -1551,7 +1551,7 @@ namespace DorlaTia.BlackfinCore
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 5;
 			byte sub = 1;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteShort(m_RandomID);
 			packet.WriteLong(test);
@@ -1568,7 +1568,7 @@ namespace DorlaTia.BlackfinCore
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
 			header.Command = 6;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteFooter();
 			SendPacket(packet);
 		}
@@ -1587,7 +1587,7 @@ namespace DorlaTia.BlackfinCore
 			header.Command = 16;
 			byte sub = 33;
 
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteByte((Byte)entryIds.Count);
 
@@ -1612,7 +1612,7 @@ namespace DorlaTia.BlackfinCore
 
 			header.Command = 28;
 			byte sub = 4;
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 			packet.WriteFooter();
 			m_coldfireData.GetPassed = false;
@@ -1631,7 +1631,7 @@ namespace DorlaTia.BlackfinCore
 			header.Command = 28;
 			byte sub = 5;
 
-			packet.WriteHeader(header, 21, true);
+			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
 		
 			byte[] data = m_coldfireData.GetData();
