@@ -327,7 +327,7 @@ namespace DorlaTia.BlackfinCore
                     if (header.Command != 0)
                     {
                         WriteByte(header.Command);
-                        header.Command = 0x08;
+                        header.Command = (byte)Commands.NESTED_COMMAND;
                     }
                 }
 

@@ -649,7 +649,7 @@ namespace DorlaTia.BlackfinCore
 			}
 
 			Commands cmd;
-			if (id.Command == 8)
+			if (id.Command == (byte)Commands.NESTED_COMMAND)
 			{
 				packet.GetHeaderIncoming();
 				cmd = (Commands)packet.ReadByte();
@@ -775,7 +775,7 @@ namespace DorlaTia.BlackfinCore
 		#region write_methods
 		public void WriteDeviceDescovery(bool local, byte original_sender = 0)
 		{
-			PacketHeader header = CreateStandardHeader(1);
+			PacketHeader header = CreateStandardHeader((byte)Commands.DISCOVERY_REQUEST);
 
 			if (local == false)
 			{
@@ -812,7 +812,7 @@ namespace DorlaTia.BlackfinCore
 			PacketHeader header = new PacketHeader();
 			header.To = 0;
 			header.From = m_PCID;
-			header.Command = 1;
+			header.Command = (byte)Commands.DISCOVERY_REQUEST;
 			header.Local = 0;
 			header.MultiStatus = 0;
 			header.Priority = 1;
@@ -830,7 +830,7 @@ namespace DorlaTia.BlackfinCore
 		/// <returns>Success</returns>
 		public bool WriteListDevices()
 		{
-			PacketHeader header = CreateStandardHeader(4);
+			PacketHeader header = CreateStandardHeader((byte)Commands.LIST_DEVICES);
 			Packet packet = new Packet(header);
 			packet.WriteFooter();
 			return SendAndWaitForPacket(packet, TimeOut, header.Command, 0);
@@ -842,7 +842,7 @@ namespace DorlaTia.BlackfinCore
 		/// <returns>Success</returns>
 		public bool WriteGetProductionData()
 		{
-			PacketHeader header = CreateStandardHeader(29);
+			PacketHeader header = CreateStandardHeader((byte)Commands.PRODUCTION_DATA);
 			Packet packet = new Packet(header);
 			byte sub = 0;
 			packet.WriteByte(sub);
@@ -858,7 +858,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 27;
+			header.Command = (byte)Commands.FLASH_TABLE;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteShort(m_RandomID);
 			packet.WriteByte(0);
@@ -903,7 +903,7 @@ namespace DorlaTia.BlackfinCore
 		/// <returns>Success</returns>
         public bool WriteGetFlashTableEntries(List<ushort> keys, bool bWaitForReply = true)
         {
-            PacketHeader header = CreateStandardHeader(27);
+            PacketHeader header = CreateStandardHeader((byte)Commands.FLASH_TABLE);
 
             Packet packet = new Packet(header);
             packet.WriteShort(m_RandomID);
@@ -1001,7 +1001,7 @@ namespace DorlaTia.BlackfinCore
         /// <returns></returns>
         public bool WriteSetFlashTableEntries(List<BlackfinFlashEntry> entries)
         {
-            PacketHeader header = CreateStandardHeader(27);
+            PacketHeader header = CreateStandardHeader((byte)Commands.FLASH_TABLE);
 
             Packet packet = new Packet(header);
             packet.WriteShort(m_RandomID);
@@ -1064,7 +1064,7 @@ namespace DorlaTia.BlackfinCore
         /// <returns></returns>
 		public bool WriteSetFlashTableEntriesDelayed(List<BlackfinFlashEntry> entries, byte delay)
 		{
-			PacketHeader header = CreateStandardHeader(27);
+			PacketHeader header = CreateStandardHeader((byte)Commands.FLASH_TABLE);
 			Packet packet = new Packet(header);
 			packet.WriteShort(m_RandomID);
 			packet.WriteByte(8);
@@ -1100,7 +1100,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 27;
+			header.Command = (byte)Commands.FLASH_TABLE;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteShort(m_RandomID);
 			packet.WriteByte(3);
@@ -1129,7 +1129,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 27;
+			header.Command = (byte)Commands.FLASH_TABLE;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteShort(m_RandomID);
 			packet.WriteByte(4);
@@ -1145,7 +1145,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 37;
+			header.Command = (byte)Commands.WORLD_INFO;
 			byte sub = 0;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1161,7 +1161,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 37;
+			header.Command = (byte)Commands.WORLD_INFO;
 			byte sub = 2;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1181,7 +1181,7 @@ namespace DorlaTia.BlackfinCore
 			header.Local = 0;
 			header.MultiStatus = 0;
 			header.Priority = 3;
-			header.Command = 37;
+			header.Command = (byte)Commands.WORLD_INFO;
 			byte sub = 4;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1200,7 +1200,7 @@ namespace DorlaTia.BlackfinCore
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
 			header.Priority = 3;
-			header.Command = 37;
+			header.Command = (byte)Commands.WORLD_INFO;
 			byte sub = 3;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1218,7 +1218,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 48;
+			header.Command = (byte)Commands.PEOPLE_COUNTER;
 			byte sub = 1;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1235,7 +1235,7 @@ namespace DorlaTia.BlackfinCore
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
 			byte sub = 0;
-			header.Command = 7;
+			header.Command = (byte)Commands.STREAM_REQUEST;
 			
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			/// Periodic data requests Only, no encapsulated stream requests 
@@ -1263,7 +1263,7 @@ namespace DorlaTia.BlackfinCore
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
 			byte sub = 0;
-			header.Command = 7;
+			header.Command = (byte)Commands.STREAM_REQUEST;
 			
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			/// Data requests
@@ -1291,7 +1291,7 @@ namespace DorlaTia.BlackfinCore
         {
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 36;
+			header.Command = (byte)Commands.COUNTS;
 			byte sub = 0;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1311,7 +1311,7 @@ namespace DorlaTia.BlackfinCore
         {
             Packet packet = new Packet();
             PacketHeader header = CreateStandardHeader(0);
-            header.Command = 36;
+            header.Command = (byte)Commands.COUNTS;
             byte sub = 3;
             packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
             packet.WriteByte(sub);
@@ -1329,7 +1329,7 @@ namespace DorlaTia.BlackfinCore
         {
             Packet packet = new Packet();
             PacketHeader header = CreateStandardHeader(0);
-            header.Command = 36;
+            header.Command = (byte)Commands.COUNTS;
             byte sub = 1;
             packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
             packet.WriteByte(sub);
@@ -1345,7 +1345,7 @@ namespace DorlaTia.BlackfinCore
         {
             Packet packet = new Packet();
             PacketHeader header = CreateStandardHeader(0);
-            header.Command = 36;
+            header.Command = (byte)Commands.COUNTS;
             byte sub = 2;
             packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
             packet.WriteByte(sub);
@@ -1361,7 +1361,7 @@ namespace DorlaTia.BlackfinCore
         {
             Packet packet = new Packet();
             PacketHeader header = CreateStandardHeader(0);
-            header.Command = 5;
+            header.Command = (byte)Commands.DEBUG;
             byte sub = 6;
             packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
             packet.WriteByte(sub);
@@ -1379,7 +1379,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 16;
+			header.Command = (byte)Commands.DIAGNOSTICS;
 			byte sub = 16;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1397,7 +1397,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 16;
+			header.Command = (byte)Commands.DIAGNOSTICS;
 			byte sub = 17;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1414,7 +1414,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 16;
+			header.Command = (byte)Commands.DIAGNOSTICS;
 			byte sub = 19;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1435,7 +1435,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 16;
+			header.Command = (byte)Commands.DIAGNOSTICS;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(64);
 			packet.WriteFooter();
@@ -1454,7 +1454,7 @@ namespace DorlaTia.BlackfinCore
 			DeviceLog.FirstEntry = 0;
 			DeviceLog.NextEntry = 0;
 			DeviceLog.OldestEntry = 0;
-			header.Command = 16;
+			header.Command = (byte)Commands.DIAGNOSTICS;
 			byte sub = 18;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1470,7 +1470,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 16;
+			header.Command = (byte)Commands.DIAGNOSTICS;
 			byte sub = 20;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1487,7 +1487,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 5;
+			header.Command = (byte)Commands.DEBUG;
 			byte sub = 2;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1513,7 +1513,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 10;
+			header.Command = (byte)Commands.DATETIME;
 			byte sub = (byte)(write == false ? 0 : 1);
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1530,7 +1530,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 5;
+			header.Command = (byte)Commands.DEBUG;
 			byte sub = 1;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1549,7 +1549,7 @@ namespace DorlaTia.BlackfinCore
 			UInt32 test = 0x05028001;
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 5;
+			header.Command = (byte)Commands.DEBUG;
 			byte sub = 1;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1567,7 +1567,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 6;
+			header.Command = (byte)Commands.RESET_UNIT;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteFooter();
 			SendPacket(packet);
@@ -1584,7 +1584,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 16;
+			header.Command = (byte)Commands.DIAGNOSTICS;
 			byte sub = 33;
 
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
@@ -1610,7 +1610,7 @@ namespace DorlaTia.BlackfinCore
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
 
-			header.Command = 28;
+			header.Command = (byte)Commands.COLDFIRE;
 			byte sub = 4;
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
 			packet.WriteByte(sub);
@@ -1628,7 +1628,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			Packet packet = new Packet();
 			PacketHeader header = CreateStandardHeader(0);
-			header.Command = 28;
+			header.Command = (byte)Commands.COLDFIRE;
 			byte sub = 5;
 
 			packet.WriteHeader(header, BlackfinConnectionPoint.PRODUCT_ID, true);
