@@ -405,7 +405,7 @@ namespace DorlaTia.BlackfinCore
                                 // A clash is tolerated only if the other holder is type 2 and its
                                 // random ID is not greater than ours. Any other holder makes this
                                 // side give up the address.
-                                if ((vbf.DeviceType != 2) || (vbf.RandomID > m_RandomID))
+                                if ((vbf.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL) || (vbf.RandomID > m_RandomID))
                                     keepAddress = false;
                             }
                         }
@@ -1199,11 +1199,11 @@ namespace DorlaTia.BlackfinCore
 
                 if (!isTool)
                 {
-                    vbf.DeviceType = 0;
+                    vbf.DeviceType = VirtualBlackfin.DEVICE_TYPE_UNKNOWN;
                 }
                 else
                 {
-                    vbf.DeviceType = 2;
+                    vbf.DeviceType = VirtualBlackfin.DEVICE_TYPE_TOOL;
                 }
 
                 LockVBFs();
@@ -1217,9 +1217,9 @@ namespace DorlaTia.BlackfinCore
             }
             else if (isTool)
             {
-                if (vbf.DeviceType == 0)
+                if (vbf.DeviceType == VirtualBlackfin.DEVICE_TYPE_UNKNOWN)
                 {
-                    vbf.DeviceType = 2;
+                    vbf.DeviceType = VirtualBlackfin.DEVICE_TYPE_TOOL;
                 }
             }
 
