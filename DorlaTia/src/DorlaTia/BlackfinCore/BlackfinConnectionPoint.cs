@@ -1082,7 +1082,7 @@ namespace DorlaTia.BlackfinCore
                             break;
                         }
 
-                    case 3:
+                    case (byte)WorldInfoSubCommands.MAP_REQUEST:
                         {
                             // Check for path map data
                             byte mapType = packet.ReadByte();

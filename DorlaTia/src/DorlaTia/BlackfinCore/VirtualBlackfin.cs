@@ -690,16 +690,16 @@ namespace DorlaTia.BlackfinCore
 				case Commands.DEBUG:
 					switch (subCommand)
 					{
-						case 0:
+						case (byte)DebugSubCommands.TEXT:
 							ReadText(packet);
 							break;
-						case 2:
+						case (byte)DebugSubCommands.BUILDVERSION:
 							ReadBuildVersion(packet);
 							break;
-						case 4:
+						case (byte)DebugSubCommands.TIMEGET:
 							UnitTime = packet.ReadLong();
 							break;
-						case 6:
+						case (byte)DebugSubCommands.PROTOCOL_VERSION:
 							ReadProtocolVersion(packet);
 							break;
 						default:
@@ -723,10 +723,10 @@ namespace DorlaTia.BlackfinCore
 				case Commands.COLDFIRE:
 					switch (subCommand)
 					{
-						case 4:
+						case (byte)ColdfireSubCommands.GET_NET_CONFIG_FILE:
 							ReadColdfireGetNetConfig(packet);
 							break;
-						case 5:
+						case (byte)ColdfireSubCommands.SET_NET_CONFIG_FILE:
 							ReadColdfireSetNetConfig(packet);
 							break;
 						default:
