@@ -222,17 +222,17 @@ namespace DorlaTia.BlackfinCore
 
             ResetReadPtr();
             byte[] buf = GetPacket();
-            pkt.WriteRawByte(0xAA);
-            pkt.WriteRawByte(0xBB);
+            pkt.WriteRawByte(ESC);
+            pkt.WriteRawByte(SOF);
             foreach (byte b in buf)
             {
                 pkt.WriteRawByte(b);
-                if (b == 0xAA)
-                    pkt.WriteRawByte(0xAA);
+                if (b == ESC)
+                    pkt.WriteRawByte(ESC);
             }
 
-            pkt.WriteRawByte(0xAA);
-            pkt.WriteRawByte(0xCC);
+            pkt.WriteRawByte(ESC);
+            pkt.WriteRawByte(EOF);
 
             return pkt;
         }
@@ -241,8 +241,8 @@ namespace DorlaTia.BlackfinCore
         {
             if (writeSOF)
             {
-                WriteRawByte(0xAA);
-                WriteRawByte(0xBB);
+                WriteRawByte(ESC);
+                WriteRawByte(SOF);
             }
 
             WriteLong(header.GetHeader());
@@ -255,8 +255,8 @@ namespace DorlaTia.BlackfinCore
             EncryptDecryptPacket( true );
             GenerateCRC();
             StuffEscapeBytes();
-            WriteRawByte(0xAA);
-            WriteRawByte(0xCC);
+            WriteRawByte(ESC);
+            WriteRawByte(EOF);
         }
 
         public PacketHeader GetHeaderIncoming()
