@@ -244,8 +244,8 @@ namespace DorlaTia.BlackfinCore
             TimeOut = 10000;
             m_AddressID = 0;
             m_RandomID = (ushort)rand.Next(short.MaxValue);
-            readREWritePing = new BackgroundWorker();
-            readREWritePing.DoWork += new DoWorkEventHandler(readREWritePing_DoWork);
+            pingWorker = new BackgroundWorker();
+            pingWorker.DoWork += new DoWorkEventHandler(pingWorker_DoWork);
             m_blackfinPacketiser = packetiser;
             m_parentEndPoint = parentEndPoint;
         }
@@ -288,12 +288,12 @@ namespace DorlaTia.BlackfinCore
                 vbf.CleanupVirtualBlackfin();
             }
 
-            if (readREWritePing != null)
+            if (pingWorker != null)
             {
-                readREWritePing.DoWork -= new DoWorkEventHandler(readREWritePing_DoWork);
+                pingWorker.DoWork -= new DoWorkEventHandler(pingWorker_DoWork);
 
-                readREWritePing.Dispose();
-                readREWritePing = null;
+                pingWorker.Dispose();
+                pingWorker = null;
             }
 
             if (m_blackfinPacketiser is DeviceMaster<Packet>)
@@ -306,9 +306,9 @@ namespace DorlaTia.BlackfinCore
 
         #region private functions
 
-        BackgroundWorker readREWritePing;
+        BackgroundWorker pingWorker;
 
-        void readREWritePing_DoWork(object sender, DoWorkEventArgs e)
+        void pingWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             WritePing();
         }
@@ -559,10 +559,10 @@ namespace DorlaTia.BlackfinCore
             }
 
             // If the ping worker is still busy with an earlier ping, no second ping is queued.
-            if (readREWritePing != null)
+            if (pingWorker != null)
             {
-                if (!readREWritePing.IsBusy)
-                    readREWritePing.RunWorkerAsync();
+                if (!pingWorker.IsBusy)
+                    pingWorker.RunWorkerAsync();
             }
         }
 

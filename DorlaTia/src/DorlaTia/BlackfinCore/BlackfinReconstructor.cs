@@ -79,10 +79,10 @@ namespace DorlaTia.BlackfinCore
 
         internal Packet Reconstruct(Packet packet)
         {
-            PacketHeader restorePos = packet.GetHeaderIncoming();
-            BlackfinReconstructorData recon = FindReconstructorDataOrEmptyRecon(restorePos);
+            PacketHeader header = packet.GetHeaderIncoming();
+            BlackfinReconstructorData recon = FindReconstructorDataOrEmptyRecon(header);
 
-            MultiPacketStatus multiPacketStatus = (MultiPacketStatus)restorePos.MultiStatus;
+            MultiPacketStatus multiPacketStatus = (MultiPacketStatus)header.MultiStatus;
             switch (multiPacketStatus)
             {
                 case MultiPacketStatus.START_OF_MANY:
@@ -100,7 +100,7 @@ namespace DorlaTia.BlackfinCore
                     m_Started = true;
                     m_Finished = false;
 
-                    recon.m_header = restorePos;
+                    recon.m_header = header;
                     // Clearing the status stops the rebuilt packet from being treated as one part
                     // of a multi-part message again.
                     recon.m_header.MultiStatus = 0;
