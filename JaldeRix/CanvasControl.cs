@@ -903,12 +903,12 @@ namespace JaldeRix
                         CanvasElements.Add(new CanvasElement
                         {
                             Name = (string)element.Attribute("Name"),
-                            Height = (double)(double)element.Attribute("Height"),
-                            Width = (double)(double)element.Attribute("Width"),
-                            Top = (double)(double)element.Attribute("Top"),
-                            Bottom = (double)(double)element.Attribute("Bottom"),
-                            Right = (double)(double)element.Attribute("Right"),
-                            Left = (double)(double)element.Attribute("Left")
+                            Height = (double)element.Attribute("Height"),
+                            Width = (double)element.Attribute("Width"),
+                            Top = (double)element.Attribute("Top"),
+                            Bottom = (double)element.Attribute("Bottom"),
+                            Right = (double)element.Attribute("Right"),
+                            Left = (double)element.Attribute("Left")
                         });
                     }
                 }

@@ -503,10 +503,10 @@ namespace JaldeRix
                 FOVCanvas.Children.Clear();
 
                 // SET the width and height of the fovCanvas
-                FOVCanvas.Width = (double)(GroundplaneGridWidth * 100);
+                FOVCanvas.Width = GroundplaneGridWidth * 100;
                 // Each ground plane grid unit is drawn as 100 canvas units, so a grid of 0 gives a
                 // canvas with zero size. Changing either grid size redraws the canvas.
-                FOVCanvas.Height = (double)(GroundplaneGridHeight * 100);
+                FOVCanvas.Height = GroundplaneGridHeight * 100;
 
                 // Create a transformgroup
                 TransformGroup transformGroup = new TransformGroup();

@@ -37,10 +37,10 @@ namespace JaldeRix
                 new FrameworkPropertyMetadata((Brush)Brushes.Black, FrameworkPropertyMetadataOptions.AffectsArrange));
 
         public static readonly DependencyProperty GroundplaneGridHeightProperty = DependencyProperty.Register("GroundplaneGridHeight", typeof(int), typeof(GroundplaneControl),
-               new FrameworkPropertyMetadata((int)0, FrameworkPropertyMetadataOptions.AffectsArrange));
+               new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.AffectsArrange));
 
         public static readonly DependencyProperty GroundplaneGridWidthProperty = DependencyProperty.Register("GroundplaneGridWidth", typeof(int), typeof(GroundplaneControl),
-               new FrameworkPropertyMetadata((int)0, FrameworkPropertyMetadataOptions.AffectsArrange));
+               new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.AffectsArrange));
 
         public static readonly DependencyProperty GroundplaneUnitOfMeasureProperty = DependencyProperty.Register("GroundplaneUnitOfMeasure", typeof(UnitOfMeasurement), typeof(GroundplaneControl), new PropertyMetadata(UnitOfMeasurement.METRE, new PropertyChangedCallback(GroundplaneUnitOfMeasureChanged)));
 

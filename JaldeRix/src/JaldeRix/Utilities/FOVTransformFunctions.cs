@@ -111,7 +111,7 @@ namespace JaldeRix.Utilities
                 // and float division then gives infinity instead of throwing.
                 ZONEEDGE = (((float)mountingHeight) - MIN_MOUNTING_HEIGHT);
                 CURRENTTANGENT = (float)(8f * ZONEEDGE) / (LENS_FACTOR_60 * (ZONEEDGE * ZONEEDGE - (COUNTERZONE * COUNTERZONE)));
-                MIN_ZONEEDGE = (float)8.0f / (mountingHeight * LENS_FACTOR_60);
+                MIN_ZONEEDGE = 8.0f / (mountingHeight * LENS_FACTOR_60);
                 RA = CURRENTTANGENT * 2.0f / (CURRENTTANGENT - MIN_ZONEEDGE);
                 if (ANGLE_PER_PIXEL > RA)
                 {
@@ -132,7 +132,7 @@ namespace JaldeRix.Utilities
 
                 ZONEEDGE = (((float)mountingHeight) - MIN_MOUNTING_HEIGHT);
                 CURRENTTANGENT = (float)(8f * ZONEEDGE) / (LENS_FACTOR_50 * (ZONEEDGE * ZONEEDGE - (COUNTERZONE * COUNTERZONE)));
-                MIN_ZONEEDGE = (float)8.0f / (mountingHeight * LENS_FACTOR_50);
+                MIN_ZONEEDGE = 8.0f / (mountingHeight * LENS_FACTOR_50);
                 RA = CURRENTTANGENT * 2.0f / (CURRENTTANGENT - MIN_ZONEEDGE);
                 if (ANGLE_PER_PIXEL > RA)
                 {
@@ -151,7 +151,7 @@ namespace JaldeRix.Utilities
 
                 ZONEEDGE = (((float)mountingHeight) - MIN_MOUNTING_HEIGHT);
                 CURRENTTANGENT = (float)(8f * ZONEEDGE) / (LENS_FACTOR_40 * (ZONEEDGE * ZONEEDGE - (COUNTERZONE * COUNTERZONE)));
-                MIN_ZONEEDGE = (float)8.0f / (mountingHeight * LENS_FACTOR_40);
+                MIN_ZONEEDGE = 8.0f / (mountingHeight * LENS_FACTOR_40);
                 // The 40° lens uses 1.625 in place of the 2.0 used by the other two lenses, in
                 // both the threshold and the offset.
                 RA = CURRENTTANGENT * 1.625f / (CURRENTTANGENT - MIN_ZONEEDGE);

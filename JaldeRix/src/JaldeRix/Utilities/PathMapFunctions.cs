@@ -113,8 +113,8 @@ namespace JaldeRix.Utilities
                 pData_init = map.InitNMap;
                 // Example: _ymin = 20 and map.Y = 50 give offsetY = 3 cells. Since _ymin is the
                 // minimum, Abs never changes the sign here.
-                int offsetY = Math.Abs(_ymin - (int)map.Y) / 10;
-                int offsetX = Math.Abs(_xmin - (int)map.X) / 10;
+                int offsetY = Math.Abs(_ymin - map.Y) / 10;
+                int offsetX = Math.Abs(_xmin - map.X) / 10;
                 int xSize = map.Width;
                 int height = map.Height;
                 for (int j = 0; j < height; j++)
@@ -132,7 +132,7 @@ namespace JaldeRix.Utilities
                                 outValue = (byte)(255.0 * outValue / map.PathFmax);
                             // Where maps overlap, the map later in the list overwrites earlier
                             // values; nothing is summed.
-                            pOut[(j + offsetY) * (int)combinedMap.Width + i + offsetX] = outValue;
+                            pOut[(j + offsetY) * combinedMap.Width + i + offsetX] = outValue;
                         }
                         if (map.InitNMap != null)
                         {
@@ -141,7 +141,7 @@ namespace JaldeRix.Utilities
                                 outValue = 0;
                             else 
                                 outValue = (byte)(255.0 * outValue / map.InitNFmax);
-                            pOut_init[(j + offsetY) * (int)combinedMap.Width + i + offsetX] = outValue;
+                            pOut_init[(j + offsetY) * combinedMap.Width + i + offsetX] = outValue;
                         }
                     }
                 }
