@@ -892,8 +892,7 @@ namespace JaldeRix
             // updates it.
             if (cb.SelectedIndex != -1)
             {
-                string item = (string)e.AddedItems[0];
-                SerialPortName = item;
+                SerialPortName = (string)e.AddedItems[0];
             }
         }
 
@@ -901,8 +900,7 @@ namespace JaldeRix
         {
             TextBox t = (TextBox)sender;
 
-            string texty = t.Text;
-            IPAddress = texty;
+            IPAddress = t.Text;
         }
 
         bool CRIPAddressValid = false;

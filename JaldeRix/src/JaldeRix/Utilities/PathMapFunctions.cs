@@ -58,8 +58,7 @@ namespace JaldeRix.Utilities
                 RegionLabelling(m_combinedMap.InitNMap, m_combinedMap.Width, m_combinedMap.Height, Connect4);
                 byte[] curOut = new byte[m_combinedMap.InitNMap.Length];
                 // A fresh zeroed buffer records which cells already lie on a traced border.
-                var boundaries = BorderTracing(m_combinedMap.InitNMap, curOut, m_combinedMap.Width, m_combinedMap.Height, Connect8);
-                return boundaries;
+                return BorderTracing(m_combinedMap.InitNMap, curOut, m_combinedMap.Width, m_combinedMap.Height, Connect8);
             }
             return null;
         }
