@@ -13,8 +13,7 @@ namespace JaldeRix.Utilities
     static class PathMapFunctions
     {
         /// <summary>
-        /// Option values for RegionLabelling and BorderTracing. BorderTracing also tests option ==
-        /// 1 directly, so these values must stay 1 and 2.
+        /// Option values for RegionLabelling and BorderTracing.
         /// </summary>
         public const int Connect4 = 1;
         public const int Connect8 = 2;
@@ -546,7 +545,7 @@ namespace JaldeRix.Utilities
             // The search direction index runs anticlockwise from east (0 = east, 2 = north in the
             // 8-neighbour case). The default start direction suits a first cell reached in raster
             // order.
-            int fstep = (option == 1) ? 3 : 7;
+            int fstep = (option == Connect4) ? 3 : 7;
             for (int j = 0; j < ySize; j++)
             {
                 for (int i = 0; i < xSize; i++)
@@ -563,7 +562,7 @@ namespace JaldeRix.Utilities
                             temp_bd.Clear();
                             temp_bd.Add(So);
                             tag = temp_value;
-                            fstep = (option == 1) ? 3 : 7;//the default step 
+                            fstep = (option == Connect4) ? 3 : 7;//the default step 
                         }
                         else
                         {

@@ -86,7 +86,7 @@ namespace JaldeRix.Utilities
 
                 foreach (VirtualBlackfin vbf in AllVirtualBlackfins)
                 {
-                    if (vbf.DeviceType == 2)
+                    if (vbf.DeviceType == VirtualBlackfin.DEVICE_TYPE_TOOL)
                     {
                         Tools.Add(vbf);
                     }
@@ -197,7 +197,7 @@ namespace JaldeRix.Utilities
 
                 foreach (VirtualBlackfin vbf in AllVirtualBlackfins)
                 {
-                    if ((vbf.DeviceType != 2) && (vbf.CanID == 127))
+                    if ((vbf.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL) && (vbf.CanID == (byte)CAN_IDS.UNCONFIGURED))
                     {
                         count++;
                     }
@@ -226,7 +226,7 @@ namespace JaldeRix.Utilities
                         if( vbf.Board == "ValCam") {
                             continue;
                         }
-                        if( vbf.DeviceType == 2 )
+                        if( vbf.DeviceType == VirtualBlackfin.DEVICE_TYPE_TOOL )
                         {
                             continue;
                         }
@@ -259,7 +259,7 @@ namespace JaldeRix.Utilities
                 {
                     continue;
                 }
-                if (vbf.DeviceType == 2)
+                if (vbf.DeviceType == VirtualBlackfin.DEVICE_TYPE_TOOL)
                 {
                     continue;
                 }
@@ -307,7 +307,7 @@ namespace JaldeRix.Utilities
                     IsUnitInChain(Master, unitStructure);
                                         
                     // get the count of internal and tool boards, which are left out of the chain
-                    int localAllBoards = AllVirtualBlackfins.Where(vbf => (vbf.Board == "ValCam") || (vbf.DeviceType == 2)).Count();
+                    int localAllBoards = AllVirtualBlackfins.Where(vbf => (vbf.Board == "ValCam") || (vbf.DeviceType == VirtualBlackfin.DEVICE_TYPE_TOOL)).Count();
 
                     if ((unitStructure.Count) != (AllVirtualBlackfins.Count - localAllBoards))
                     {
@@ -333,7 +333,7 @@ namespace JaldeRix.Utilities
                 {
                     continue;
                 }
-                if (CompareUnit.DeviceType == 2)
+                if (CompareUnit.DeviceType == VirtualBlackfin.DEVICE_TYPE_TOOL)
                 {
                     continue;
                 }
