@@ -210,9 +210,9 @@ namespace JaldeRix
                 return;
             }
             // Later requests are sent on the client that raised this event.
-            ConnectionDetailsClient foo = sender as ConnectionDetailsClient;
+            ConnectionDetailsClient client = sender as ConnectionDetailsClient;
 
-            if (foo != null)
+            if (client != null)
             {
                 try
                 {
@@ -244,7 +244,7 @@ namespace JaldeRix
                     }
 
                     // get total masters
-                    foo.GetCountingNetworkDetailsTotalAsync(
+                    client.GetCountingNetworkDetailsTotalAsync(
                         new GetCountingNetworkDetailsTotalRequest(CRObjects[--ConnectedDevices].DeviceEndPoint));
                 }
                 catch (Exception)
