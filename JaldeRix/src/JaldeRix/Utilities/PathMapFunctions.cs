@@ -13,8 +13,7 @@ namespace JaldeRix.Utilities
     static class PathMapFunctions
     {
         /// <summary>
-        /// Option values for RegionLabelling and BorderTracing. BorderTracing also tests option ==
-        /// 1 directly, so these values must stay 1 and 2.
+        /// Option values for RegionLabelling and BorderTracing.
         /// </summary>
         public const int Connect4 = 1;
         public const int Connect8 = 2;
@@ -58,8 +57,7 @@ namespace JaldeRix.Utilities
                 RegionLabelling(m_combinedMap.InitNMap, m_combinedMap.Width, m_combinedMap.Height, Connect4);
                 byte[] curOut = new byte[m_combinedMap.InitNMap.Length];
                 // A fresh zeroed buffer records which cells already lie on a traced border.
-                var boundaries = BorderTracing(m_combinedMap.InitNMap, curOut, m_combinedMap.Width, m_combinedMap.Height, Connect8);
-                return boundaries;
+                return BorderTracing(m_combinedMap.InitNMap, curOut, m_combinedMap.Width, m_combinedMap.Height, Connect8);
             }
             return null;
         }
@@ -113,8 +111,8 @@ namespace JaldeRix.Utilities
                 pData_init = map.InitNMap;
                 // Example: _ymin = 20 and map.Y = 50 give offsetY = 3 cells. Since _ymin is the
                 // minimum, Abs never changes the sign here.
-                int offsetY = Math.Abs(_ymin - (int)map.Y) / 10;
-                int offsetX = Math.Abs(_xmin - (int)map.X) / 10;
+                int offsetY = Math.Abs(_ymin - map.Y) / 10;
+                int offsetX = Math.Abs(_xmin - map.X) / 10;
                 int xSize = map.Width;
                 int height = map.Height;
                 for (int j = 0; j < height; j++)
@@ -132,7 +130,7 @@ namespace JaldeRix.Utilities
                                 outValue = (byte)(255.0 * outValue / map.PathFmax);
                             // Where maps overlap, the map later in the list overwrites earlier
                             // values; nothing is summed.
-                            pOut[(j + offsetY) * (int)combinedMap.Width + i + offsetX] = outValue;
+                            pOut[(j + offsetY) * combinedMap.Width + i + offsetX] = outValue;
                         }
                         if (map.InitNMap != null)
                         {
@@ -141,7 +139,7 @@ namespace JaldeRix.Utilities
                                 outValue = 0;
                             else 
                                 outValue = (byte)(255.0 * outValue / map.InitNFmax);
-                            pOut_init[(j + offsetY) * (int)combinedMap.Width + i + offsetX] = outValue;
+                            pOut_init[(j + offsetY) * combinedMap.Width + i + offsetX] = outValue;
                         }
                     }
                 }
@@ -547,7 +545,7 @@ namespace JaldeRix.Utilities
             // The search direction index runs anticlockwise from east (0 = east, 2 = north in the
             // 8-neighbour case). The default start direction suits a first cell reached in raster
             // order.
-            int fstep = (option == 1) ? 3 : 7;
+            int fstep = (option == Connect4) ? 3 : 7;
             for (int j = 0; j < ySize; j++)
             {
                 for (int i = 0; i < xSize; i++)
@@ -564,7 +562,7 @@ namespace JaldeRix.Utilities
                             temp_bd.Clear();
                             temp_bd.Add(So);
                             tag = temp_value;
-                            fstep = (option == 1) ? 3 : 7;//the default step 
+                            fstep = (option == Connect4) ? 3 : 7;//the default step 
                         }
                         else
                         {
