@@ -159,7 +159,7 @@ namespace PeopleCounterModel
                             clm.RelayOutputEnabled = false;
                                                         
                             byte enabled = reader.ReadByte();                    
-                            if(enabled >= (byte)1)
+                            if(enabled >= 1)
                             {
                                 clm.Enabled = true;
                             }

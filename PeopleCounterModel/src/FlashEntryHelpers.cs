@@ -687,7 +687,7 @@ namespace PeopleCounterModel
                 try
                 {
                     binWriter.Write(value);
-                    entry.KeySize = (ushort)1;
+                    entry.KeySize = 1;
                 }
                 catch (Exception)
                 {
@@ -756,7 +756,7 @@ namespace PeopleCounterModel
                 try
                 {
                     binWriter.Write(value);
-                    entry.KeySize = (ushort)4;
+                    entry.KeySize = 4;
                 }
                 catch (Exception)
                 {

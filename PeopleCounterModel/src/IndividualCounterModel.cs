@@ -120,7 +120,7 @@ namespace PeopleCounterModel
 		/// </summary>
 		internal	ushort CounterIndex
 		{
-			get { return (ushort)(CounterFlashID - (ushort)0x1E10); }
+			get { return (ushort)(CounterFlashID - 0x1E10); }
 		}
 		
 		/// <summary>
