@@ -409,8 +409,7 @@ namespace PeopleCounterModel
                     {
                         BinaryWriter writer = new BinaryWriter(ms);
 
-                        bool enabled2 = clm.Enabled;
-                        if(enabled2)
+                        if(clm.Enabled)
                         {
                             if(clm.RelayOutputEnabled)
                                 writer.Write((byte)3);
@@ -424,8 +423,7 @@ namespace PeopleCounterModel
                         
                         // The count is kept in one byte, so the older layout allows at most 255
                         // points, well beyond the 66-byte buffer.
-                        byte len2 = (byte)clm.CountlinePoints.Count;
-                        writer.Write(len2);
+                        writer.Write((byte)clm.CountlinePoints.Count);
                         
                         foreach (Point p in clm.CountlinePoints)
                         {

@@ -792,8 +792,7 @@ namespace PeopleCounterModel
                 {
                     foreach (float floatValue in value)
                     {
-                        float temp = (float)floatValue;
-                        binWriter.Write(temp);
+                        binWriter.Write(floatValue);
                     }
                     entry.KeySize = (ushort)(4 * value.Count);
                 }

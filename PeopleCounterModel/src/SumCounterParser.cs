@@ -161,9 +161,7 @@ namespace PeopleCounterModel
                 CounterScriptOperand operand = stack.GetOperandsByType(CounterScriptOperand.OP.C)[0];
                 // This can be null when no counter in the model has that index, and the null is
                 // stored in the group as it is.
-                IndividualCounterModel matchingCounter = GetMatchingIndividualCounterModelByIndex(model, operand.OperandIndex);
-
-                group.CounterModel = matchingCounter;
+                group.CounterModel = GetMatchingIndividualCounterModelByIndex(model, operand.OperandIndex);
 
                 if (stack.OperatorTypeCount(CounterScriptOperatorType.OP_MINUS) > 0)
                 {
