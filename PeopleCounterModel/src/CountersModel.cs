@@ -49,7 +49,7 @@ namespace PeopleCounterModel
                 RequiredFlashSettingIDs.Add(i);
             }
 
-            RequiredFlashSettingIDs.Add(7680);
+            RequiredFlashSettingIDs.Add((ushort)Flash_Countlines.FKE_COUNTER_STATUS);
         }
 
         internal CountersModel()
@@ -540,7 +540,7 @@ namespace PeopleCounterModel
                 // Counter keys are read in key order, so list position i matches byte i of the
                 // flag entry 7680. Keys with no entry are skipped, which would misalign that
                 // pairing.
-                for (ushort i = 7696; i <= 7727; i++)
+                for (ushort i = (ushort)Flash_Countlines.FKE_COUNTER_RULE00; i <= (ushort)Flash_Countlines.FKE_COUNTER_RULE31; i++)
                 {
                     var counterEntry = FlashEntryHelpers.FindFlashEntry(entries, i);
                     if (counterEntry != null)
@@ -558,7 +558,7 @@ namespace PeopleCounterModel
                 // a byte of 3 is an enabled counter with relay output, and a byte of 2 is disabled
                 // but keeps relay set. m_counters[i] throws if there are more flag bytes than
                 // counters.
-                var counterFlags = FlashEntryHelpers.getByteList(FlashEntryHelpers.FindFlashEntry(entries, 7680));
+                var counterFlags = FlashEntryHelpers.getByteList(FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_Countlines.FKE_COUNTER_STATUS));
 #region enable after loading
                 for (ushort i = 0; i < counterFlags.Count; i++)
                 {
@@ -706,7 +706,7 @@ namespace PeopleCounterModel
                 }
 
 #region flags flash
-                var flagFlash = FlashEntryCreation.CreateByteArrayFlashEntry(7680, finalFlagSection);
+                var flagFlash = FlashEntryCreation.CreateByteArrayFlashEntry((ushort)Flash_Countlines.FKE_COUNTER_STATUS, finalFlagSection);
                 FlashEntries.Add(flagFlash);
 #endregion flags flash
             }

@@ -89,28 +89,28 @@ namespace PeopleCounterModel {
                     r0.RelayIndex = new AvailableRelay() { OnCANIO = false, RelayID = 0 };
                     // FindFlashEntry's result is dereferenced directly, so entries 11280 and 11281
                     // must be present when relayPresent is true.
-                    BlackfinFlashEntry entry = FlashEntryHelpers.FindFlashEntry(entries, 11280);
+                    BlackfinFlashEntry entry = FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_Relay.FKE_RELAY_RELAY0);
                     ExtractRelaySettings(entry, r0);
                     r0.RelayFlashID = entry.KeyID;
 
                     r1.RelayIndex = new AvailableRelay() { OnCANIO = false, RelayID = 1 };
-                    entry = FlashEntryHelpers.FindFlashEntry(entries, 11281);
+                    entry = FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_Relay.FKE_RELAY_RELAY1);
                     ExtractRelaySettings(entry, r1);
                     r1.RelayFlashID = entry.KeyID;
                 }
 
                 //Find the correct relay settings flash entries
-                byte state = FlashEntryHelpers.getByte(FlashEntryHelpers.FindFlashEntry(entries, 14336));
+                byte state = FlashEntryHelpers.getByte(FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_CANIO.FKE_CANIO_ID));
                 if (state != 0)
                 {
                     //We have some CANIO modules, locate the flash settings for each and find out how
                     //many channels are active            
-                    List<byte> states = FlashEntryHelpers.getByteList(FlashEntryHelpers.FindFlashEntry(entries, 14337));
+                    List<byte> states = FlashEntryHelpers.getByteList(FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_CANIO.FKE_CANIO_CONFIG));
                     int stateIntex = 0;
-                    const ushort IndividialChannelBaseKeyID = 11282;
+                    const ushort IndividialChannelBaseKeyID = (ushort)Flash_Relay.FKE_CANIO_RELAY0;
                     // Ten channel keys 11282 to 11291; states must hold at least ten bytes, one
                     // per key in the same order, or indexing throws.
-                    for (ushort key = IndividialChannelBaseKeyID; key <= 11291; key++)
+                    for (ushort key = IndividialChannelBaseKeyID; key <= (ushort)Flash_Relay.FKE_CANIO_RELAY9; key++)
                     {
                         // Channels whose state lacks the output-enabled flag get no
                         // RelaySettingsModel at all, so they are neither shown nor written back.
