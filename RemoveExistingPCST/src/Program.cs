@@ -101,7 +101,7 @@ namespace RemoveExistingPCST
                     {
                         // A removed product shifts the next one into index i, so that index is asked
                         // again; a failed uninstall does not stop the remaining products.
-                        if (MsiConfigureProduct(relatedProductCode, 0, INSTALLSTATE.INSTALLSTATE_ABSENT) == 0)
+                        if (MsiConfigureProduct(relatedProductCode, (int)INSTALLLEVEL.INSTALLLEVEL_DEFAULT, INSTALLSTATE.INSTALLSTATE_ABSENT) == 0)
                             continue;
                     }
                     i++;
