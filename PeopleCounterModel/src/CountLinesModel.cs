@@ -225,8 +225,8 @@ namespace PeopleCounterModel
                             }
 
 
-                            BlackfinFlashEntry counterline = FlashEntryHelpers.FindFlashEntry(entries, flashIDForName);                            
-                            clm.Name = FlashEntryHelpers.getString(counterline);
+                            BlackfinFlashEntry nameEntry = FlashEntryHelpers.FindFlashEntry(entries, flashIDForName);                            
+                            clm.Name = FlashEntryHelpers.getString(nameEntry);
                             CountLines.Add(clm);
                         }
                     }

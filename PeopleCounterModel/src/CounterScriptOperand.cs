@@ -93,26 +93,26 @@ namespace PeopleCounterModel
             }
 
             // Create the counter script operator
-            CounterScriptOperand csopType = new CounterScriptOperand();
+            CounterScriptOperand operand = new CounterScriptOperand();
 
             // Figure out what operand this is
             if (opString.IndexOf('L') != -1)
             {
                 // The regex has already fixed the letter to the first character, so finding it
                 // anywhere is enough to pick the type.
-                csopType.OperandType = OP.L;
+                operand.OperandType = OP.L;
             }
             else if (opString.IndexOf('E') != -1)
             {
-                csopType.OperandType = OP.E;
+                operand.OperandType = OP.E;
             }
             else if (opString.IndexOf('C') != -1)
             {
-                csopType.OperandType = OP.C;
+                operand.OperandType = OP.C;
             }
             else if (opString.IndexOf('G') != -1)
             {
-                csopType.OperandType = OP.G;
+                operand.OperandType = OP.G;
             }
             else
             {
@@ -122,16 +122,16 @@ namespace PeopleCounterModel
             }
 
             // Anything but global operands will have a numeric index to parse out
-            if (csopType.OperandType != OP.G)
+            if (operand.OperandType != OP.G)
             {
                 // Remove the 'L', 'E', 'C' character from the string. int.Parse will return number representation of the string, 
                 // totally safe because we checked that the string can be parsed before constrution the class instance
-                csopType.OperandIndex = int.Parse(opString.Substring(1));
+                operand.OperandIndex = int.Parse(opString.Substring(1));
             }
 
             // An index too large for an int still matches the digit pattern, and int.Parse throws
             // an OverflowException for it rather than returning null.
-            return csopType;
+            return operand;
         }
         #endregion
 

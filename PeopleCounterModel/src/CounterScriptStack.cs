@@ -410,22 +410,22 @@ namespace PeopleCounterModel
             {
                 // Set to null at the start of every loop iteration
                 CounterScriptOperand csop = null;
-                CounterScriptOperator csopType = null;
+                CounterScriptOperator scriptOperator = null;
 
                 // Attempt to create an operand of the string and add it to the stack
                 csop = CounterScriptOperand.CreateOperandFromString(str);
 
                 // Attempt to create an operator out of the string and add it to the stack
-                csopType = CounterScriptOperator.CreateOperatorFromString(str);
+                scriptOperator = CounterScriptOperator.CreateOperatorFromString(str);
 
                 // Check which one is valid
                 if (csop != null)
                 {
                     m_scriptStack.Push(csop);
                 }
-                else if (csopType != null)
+                else if (scriptOperator != null)
                 {
-                    m_scriptStack.Push(csopType);
+                    m_scriptStack.Push(scriptOperator);
                 }
                 else
                 {

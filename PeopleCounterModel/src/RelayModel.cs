@@ -280,13 +280,13 @@ namespace PeopleCounterModel {
                 model.HeartbeatPulseWidth = r.ReadUInt16();
                 while (r.BaseStream.Position < r.BaseStream.Length)
                 {
-                    ushort lineIndex = r.ReadUInt16();
+                    ushort counterIndex = r.ReadUInt16();
                     ushort pulseWidth = r.ReadUInt16();
                     // Only the first counter with a matching Index is moved onto this relay; pairs
                     // naming no known counter are skipped.
                     foreach (RelayCounterModel counter in RelayCounters)
                     {
-                        if (counter.Index == lineIndex)
+                        if (counter.Index == counterIndex)
                         {
                             counter.OnRelay = model.RelayIndex;
                             counter.PulseWidth = pulseWidth;
