@@ -86,14 +86,14 @@ namespace RemoveExistingPCST
                 while (MsiEnumRelatedProducts(szUpgradeCode, 0, i, sbBuf) == 0)
                 {
                     string relatedProductCode = sbBuf.ToString();
-                    string sID = new string(new char[40]);
+                    string installedProductCode = new string(new char[40]);
                     uint context = (uint)MSIINSTALLCONTEXT.MSIINSTALLCONTEXT_ALL;
                     uint cchSID = 300;
                     string szSid = new string(new char[300]);
                     // Only the first matching product is asked for (index 0); its context comes
                     // back through pdwInstalledContext.
                     var status = MsiEnumProductsEx(relatedProductCode, "s-1-1-0", context,
-                        0, sID, out uint pdwInstalledContext, szSid, ref cchSID);
+                        0, installedProductCode, out uint pdwInstalledContext, szSid, ref cchSID);
 
                     // Only products whose installed context differs from per-machine are
                     // uninstalled; a nonzero status skips the product.
