@@ -687,7 +687,7 @@ namespace PeopleCounterModel
                 try
                 {
                     binWriter.Write(value);
-                    entry.KeySize = (ushort)1;
+                    entry.KeySize = 1;
                 }
                 catch (Exception)
                 {
@@ -756,7 +756,7 @@ namespace PeopleCounterModel
                 try
                 {
                     binWriter.Write(value);
-                    entry.KeySize = (ushort)4;
+                    entry.KeySize = 4;
                 }
                 catch (Exception)
                 {
@@ -792,8 +792,7 @@ namespace PeopleCounterModel
                 {
                     foreach (float floatValue in value)
                     {
-                        float temp = (float)floatValue;
-                        binWriter.Write(temp);
+                        binWriter.Write(floatValue);
                     }
                     entry.KeySize = (ushort)(4 * value.Count);
                 }
