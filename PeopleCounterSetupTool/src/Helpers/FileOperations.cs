@@ -325,7 +325,7 @@ namespace Helpers
             IxtaRiaZone zone = IxtaRiaZone.FromFlashTable(data);
 
             StringBuilder sb = new StringBuilder();
-            sb.Append(((IxtaRiaZoneInfo)zone).DisplayName);
+            sb.Append(zone.DisplayName);
             sb.Append("-DST-");
 
             if (zone.ApplyDST == true)

@@ -93,7 +93,7 @@ namespace PeopleCounterSetupTool.Helpers
                             vbf.FlashTable.AddEntry((ushort)0x0001, (ushort)0x0001, BitConverter.GetBytes(vbfIP));
                             // The table ID mirrors the CAN ID, matching the synthesized key 0x0001
                             // entry.
-                            vbf.FlashTable.ID = (short)vbf.CanID;
+                            vbf.FlashTable.ID = vbf.CanID;
                         }
                         worker.ReportProgress(progressAmount);
                     }

@@ -222,7 +222,7 @@ namespace PeopleCounterSetupTool.ViewModels
             if (counter.CounterType == AvailableCounterTypes.SEQUENTIAL)
             {
               bool found = counter.CounterScript.ContainsOperand(
-                new CounterScriptOperand { OperandType = CounterScriptOperand.OP.L, OperandIndex = (int)CountLine.Index });
+                new CounterScriptOperand { OperandType = CounterScriptOperand.OP.L, OperandIndex = CountLine.Index });
               if (found == true)
               {
                 builder.Append(counter.CounterName);

@@ -128,7 +128,7 @@ namespace PeopleCounterSetupTool.ViewModels
                             // gets a null counter.
                             if (counterloop.CounterType == PeopleCounterModel.AvailableCounterTypes.BASIC_LINE)//BASIC COUNTER
                             {
-                                if (counterloop.CounterScript.ContainsOperand(new PeopleCounterModel.CounterScriptOperand() { OperandType = PeopleCounterModel.CounterScriptOperand.OP.L, OperandIndex = (int)model.Index }))
+                                if (counterloop.CounterScript.ContainsOperand(new PeopleCounterModel.CounterScriptOperand() { OperandType = PeopleCounterModel.CounterScriptOperand.OP.L, OperandIndex = model.Index }))
                                 {
                                     counter = counterloop;
                                     break;
