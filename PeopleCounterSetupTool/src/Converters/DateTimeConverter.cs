@@ -32,8 +32,7 @@ namespace PeopleCounterSetupTool.Converters
             // The absolute value is taken, so a date before 2000 maps to the same number as the
             // date the same distance after it. Differences beyond the uint range make Convert
             // throw.
-            uint time = Convert.ToUInt32(Math.Abs(ts.TotalSeconds));
-            return time;
+            return Convert.ToUInt32(Math.Abs(ts.TotalSeconds));
         }
 
         #endregion

@@ -315,8 +315,7 @@ namespace Helpers
                 }
             }
 
-            String ret = sb.ToString();
-            return ret.Replace("\0", "").Trim();
+            return sb.ToString().Replace("\0", "").Trim();
         }
 
         internal String CreateTimezoneSummary(VirtualBlackfin vbf, BlackfinFlashEntry entry)
@@ -337,8 +336,7 @@ namespace Helpers
                 sb.Append("OFF");
             }
 
-            String ret = sb.ToString();
-            return ret.Replace("\0", "").Trim();
+            return sb.ToString().Replace("\0", "").Trim();
         }
 
         internal void CreateRelaySummary(XmlWriter writer, VirtualBlackfin vbf, BlackfinFlashEntry entry)
@@ -1343,8 +1341,7 @@ namespace Helpers
                                             {
                                                 if (innerReader.Name == "PCSSettings")
                                                 {
-                                                    RestoreInfo ri2 = RestoreV1File(innerReader, unitsInFile);
-                                                    return ri2;
+                                                    return RestoreV1File(innerReader, unitsInFile);
                                                 }
                                                 else
                                                 {

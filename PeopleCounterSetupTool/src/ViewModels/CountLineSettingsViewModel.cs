@@ -347,8 +347,7 @@ namespace PeopleCounterSetupTool.ViewModels
         // with none, the table reads as not programmed.
         if (Model != null && Model.CurrentVirtualBlackfinGroup != null && Model.CurrentVirtualBlackfinGroup != null && Model.CurrentVirtualBlackfinGroup.Master != null)
         {
-          bool ret = Model.CurrentVirtualBlackfinGroup.Master.FlashTable.Programmed;
-          return ret;
+          return Model.CurrentVirtualBlackfinGroup.Master.FlashTable.Programmed;
         }
         return false;
       }
@@ -376,8 +375,7 @@ namespace PeopleCounterSetupTool.ViewModels
       {
         if (Model != null && Model.CurrentVirtualBlackfinGroup != null && Model.CurrentVirtualBlackfinGroup.Master != null)
         {
-          bool ret = Model.CurrentVirtualBlackfinGroup.Master.FlashTable.Permanent;
-          return ret;
+          return Model.CurrentVirtualBlackfinGroup.Master.FlashTable.Permanent;
         }
         return false;
       }

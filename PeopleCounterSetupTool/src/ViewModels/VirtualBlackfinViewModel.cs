@@ -155,8 +155,7 @@ namespace PeopleCounterSetupTool.ViewModels
                      //mH * 0.288903548304638 - 13.7123940571479
                     return System.Convert.ToInt32(((0.288903548304638 * mh) - 13.7123940571479) * 0.5);
                 case LensType.TRK_LENS_40:
-                    int b = System.Convert.ToInt32(((0.621520483630245 * mh) - 32.3717471264623) * 0.5);
-                    return b;
+                    return System.Convert.ToInt32(((0.621520483630245 * mh) - 32.3717471264623) * 0.5);
                 case LensType.TRK_LENS_50:
                     return System.Convert.ToInt32(((0.800458785755749 * mh) - 38.844499661278) * 0.5);
                 case LensType.TRK_LENS_60:

@@ -307,8 +307,7 @@ namespace PeopleCounterSetupTool.ViewModels
         private DateTime IxtaRiaToDateTime(UInt32 tm)
         {
             DateTime epoch = new DateTime(2000, 1, 1, 0, 0, 0, 0, DateTimeKind.Utc);
-            DateTime epochOffset = epoch.AddSeconds(tm);
-            return epochOffset;
+            return epoch.AddSeconds(tm);
         }
         /// <summary>
         /// These labels are read once, when the type is first used. A UI culture change after that
