@@ -613,7 +613,7 @@ namespace PeopleCounterSetupTool
                 bool restartRequired = false;
                 for (int index = 0; index < DevicesAdded.Count; index++)
                 {
-                    if (DevicesAdded[index].DeviceType != 2u)
+                    if (DevicesAdded[index].DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                     {
                         restartRequired = true;
                         break;
@@ -623,7 +623,7 @@ namespace PeopleCounterSetupTool
                 {
                     for (int index = 0; index < DevicesRemoved.Count; index++)
                     {
-                        if (DevicesRemoved[index].DeviceType != 2u)
+                        if (DevicesRemoved[index].DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                         {
                             restartRequired = true;
                             break;

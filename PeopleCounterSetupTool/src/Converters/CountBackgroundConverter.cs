@@ -53,7 +53,7 @@ namespace PeopleCounterSetupTool.Converters
 
                     // The operand index is added to 7184 to form a line register number that the
                     // switch below can match. Example: index 2 gives register 7186.
-                    _lineModel = new IndividualCountLineModel((ushort)(7184 + balancedPairNumber),
+                    _lineModel = new IndividualCountLineModel((ushort)(GlobalData.REG_BAL_CT1 + balancedPairNumber),
                                                               "1");
                 }
             }

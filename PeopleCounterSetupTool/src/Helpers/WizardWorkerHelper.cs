@@ -79,7 +79,7 @@ namespace PeopleCounterSetupTool.Helpers
                         // Units of DeviceType 2 are not queried. A key 0x0001 entry is built
                         // locally from the CAN ID instead, so later steps find a device ID entry
                         // for them too.
-                        if (vbf.DeviceType != 2)
+                        if (vbf.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                         {
                             if (!vbf.WriteGetFlashTable())
                                 e.Result = null;
@@ -380,7 +380,7 @@ namespace PeopleCounterSetupTool.Helpers
                     {
                         // ValCam boards and DeviceType 2 units are skipped without a progress
                         // step, so the wheel advances only for units that were written.
-                        if (vbf.Board != "ValCam" && vbf.DeviceType != 2)
+                        if (vbf.Board != "ValCam" && vbf.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                         {
                             if (!vbf.WriteFlashWriteTable())
                             {
@@ -593,7 +593,7 @@ namespace PeopleCounterSetupTool.Helpers
                         // DeviceType 2 and whose CanID is not 123. Because && short-circuits,
                         // other units are neither written nor counted as failures.
                         if (vbf.FlashTable.VideoMasterID == 0 &&
-                            vbf.DeviceType != 2 && 
+                            vbf.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL && 
                             vbf.CanID != 123 && 
                             !vbf.WriteSetFlashTableEntriesDelayed(m_commsIDs, 2))
                         {

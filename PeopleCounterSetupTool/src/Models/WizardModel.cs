@@ -162,7 +162,7 @@ namespace PeopleCounterSetupTool.Models
             // Only units with VideoMasterID 0, DeviceType other than 2 and CanID other than 123
             // are walked. This is a deferred query, so Count and ElementAt re-evaluate it against
             // the current state of the units each time.
-            var activeBlackfins = Model.ConnectedDevice.VirtualBlackfins.Where(vbf => vbf.FlashTable.VideoMasterID == 0 && vbf.DeviceType != 2 && vbf.CanID != 123);
+            var activeBlackfins = Model.ConnectedDevice.VirtualBlackfins.Where(vbf => vbf.FlashTable.VideoMasterID == 0 && vbf.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL && vbf.CanID != 123);
 
             if (index >= activeBlackfins.Count())
             {
@@ -540,7 +540,7 @@ namespace PeopleCounterSetupTool.Models
             if (RelayValidator.RelayUnitsPresent(Model.ConnectedDevice.VirtualBlackfins))
             {
                 // Relay units on both sides of the CAN IO build cannot share the relay settings.
-                if (Model.ConnectedDevice.VirtualBlackfins.Where(vbf => vbf.DeviceType != 2 && !BuildVersionValidator.IsCANIOModule(vbf))
+                if (Model.ConnectedDevice.VirtualBlackfins.Where(vbf => vbf.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL && !BuildVersionValidator.IsCANIOModule(vbf))
                     .Select(vbf => BuildVersionValidator.BuildRevisionGreaterThan(vbf, BuildVersionValidator.CANIOSupportMinBuildVersion)).Distinct().Count() > 1)
                 {
                     MixedFirmwareDetectedEvent();

@@ -374,7 +374,7 @@ namespace PeopleCounterSetupTool.ViewModels
             // for out-of-range or unparsable input.
             if (short.TryParse(value, out inputID))
             {
-              if (inputID >= 1 && inputID <= 120)
+              if (inputID >= IDValidator.MinCommsID && inputID <= IDValidator.MaxCommsID)
               {
                 ThrowValidationException(INVALID_FIELDS.ID, Resources.VALIDATION_CC_COMMS_ID_UNIQUE);
               }

@@ -31,7 +31,7 @@ namespace PeopleCounterSetupTool.ViewModels
             // Only units with a VideoMasterID of 0, a DeviceType other than 2 and a CanID other
             // than 123 are counted, so TotalCount can be smaller than the number of
             // VirtualBlackfins on the connection point.
-            this.TotalCount = bcp.VirtualBlackfins.Where(v => v.FlashTable.VideoMasterID == 0 && v.DeviceType != 2u && v.CanID != 123).Count();
+            this.TotalCount = bcp.VirtualBlackfins.Where(v => v.FlashTable.VideoMasterID == 0 && v.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL && v.CanID != 123).Count();
 
             // Clearing the stored rejected text and failed rules stops input from a previously
             // shown sensor from appearing when this view model is reused for another one.
