@@ -1935,13 +1935,13 @@ namespace Helpers
                             writer.Write(relayPeriod1);
                             writer.Write(heartbeat1);
 
-                            for (UInt16 korv = 0; korv < countLine1.Count; korv++)
+                            for (UInt16 counterIndex = 0; counterIndex < countLine1.Count; counterIndex++)
                             {
                                 // Add the counter to the relay if it has a rule
-                                if ((ByteCounters[korv] > 1) && (countLine1[korv] != 0))
+                                if ((ByteCounters[counterIndex] > 1) && (countLine1[counterIndex] != 0))
                                 {
-                                    writer.Write(korv);
-                                    writer.Write((UInt16)countLine1[korv]);
+                                    writer.Write(counterIndex);
+                                    writer.Write((UInt16)countLine1[counterIndex]);
                                 }
                             }
 
@@ -1974,13 +1974,13 @@ namespace Helpers
                             writer.Write(relayPeriod1);
                             writer.Write(heartbeat1);
 
-                            for (UInt16 korv = 0; korv < countLine1.Count; korv++)
+                            for (UInt16 counterIndex = 0; counterIndex < countLine1.Count; counterIndex++)
                             {
                                 // Add the counter to the relay if it has a rule
-                                if ((ByteCounters[korv] > 1) && (countLine1[korv] != 0))
+                                if ((ByteCounters[counterIndex] > 1) && (countLine1[counterIndex] != 0))
                                 {
-                                    writer.Write(korv);
-                                    writer.Write((UInt16)countLine1[korv]);
+                                    writer.Write(counterIndex);
+                                    writer.Write((UInt16)countLine1[counterIndex]);
                                 }
                             }
 
@@ -2002,9 +2002,9 @@ namespace Helpers
 
                     tempVBF.FlashTable.FlashEntries.Clear();
 
-                    foreach (var testquery in query)
+                    foreach (var flashEntry in query)
                     {
-                        tempVBF.FlashTable.FlashEntries.Add(testquery);
+                        tempVBF.FlashTable.FlashEntries.Add(flashEntry);
                     }
 
                     foreach (BlackfinFlashEntry entry in vbfEntries)
@@ -2016,9 +2016,9 @@ namespace Helpers
                     tempEntrys = tempVBF.FlashTable.FlashEntries.OrderBy(e => e.KeyID).ToList();
                     tempVBF.FlashTable.FlashEntries.Clear();
 
-                    foreach (var testquery in tempEntrys)
+                    foreach (var flashEntry in tempEntrys)
                     {
-                        tempVBF.FlashTable.FlashEntries.Add(testquery);
+                        tempVBF.FlashTable.FlashEntries.Add(flashEntry);
                     }
 
                     vbfs.Add(tempVBF);
@@ -2207,13 +2207,13 @@ namespace Helpers
                             writer.Write(relayPeriod1);
                             writer.Write(heartbeat1);
 
-                            for (UInt16 korv = 0; korv < countLine1.Count; korv++)
+                            for (UInt16 counterIndex = 0; counterIndex < countLine1.Count; counterIndex++)
                             {
                                 // Add the counter to the relay if it has a rule
-                                if ((newByteCounterArray[korv] > 1) && (countLine1[korv] != 0))
+                                if ((newByteCounterArray[counterIndex] > 1) && (countLine1[counterIndex] != 0))
                                 {
-                                    writer.Write(korv);
-                                    writer.Write((UInt16)countLine1[korv]);
+                                    writer.Write(counterIndex);
+                                    writer.Write((UInt16)countLine1[counterIndex]);
                                 }
                             }
 
@@ -2246,13 +2246,13 @@ namespace Helpers
                             writer.Write(relayPeriod1);
                             writer.Write(heartbeat1);
 
-                            for (UInt16 korv = 0; korv < countLine1.Count; korv++)
+                            for (UInt16 counterIndex = 0; counterIndex < countLine1.Count; counterIndex++)
                             {
                                 // Add the counter to the relay if it has a rule
-                                if ((newByteCounterArray[korv] > 1) && (countLine1[korv] != 0))
+                                if ((newByteCounterArray[counterIndex] > 1) && (countLine1[counterIndex] != 0))
                                 {
-                                    writer.Write(korv);
-                                    writer.Write((UInt16)countLine1[korv]);
+                                    writer.Write(counterIndex);
+                                    writer.Write((UInt16)countLine1[counterIndex]);
                                 }
                             }
 

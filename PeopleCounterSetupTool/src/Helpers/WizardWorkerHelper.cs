@@ -824,7 +824,7 @@ namespace PeopleCounterSetupTool.Helpers
                             // blocks (1000–1099 and 1100–1199) and a remainder of 50, fetched as
                             // 1200 to 1249.
                             uint numberToFetch = (nextItem - firstItem) / 100;
-                            uint chewedUp = (nextItem - firstItem) % 100;
+                            uint remainder = (nextItem - firstItem) % 100;
 
                             uint first = firstItem;
                             uint last = 0;
@@ -845,9 +845,9 @@ namespace PeopleCounterSetupTool.Helpers
                                 numberToFetch--;
                             }
 
-                            if (chewedUp > 0)
+                            if (remainder > 0)
                             {
-                                if (!vbf.WriteGetDiagnosticsLog(first, first + chewedUp - 1))
+                                if (!vbf.WriteGetDiagnosticsLog(first, first + remainder - 1))
                                 {
                                     e.Result = null;
                                     // A failed remainder fetch ends the loop over units.
