@@ -79,7 +79,7 @@ namespace PeopleCounterSetupTool.Helpers
                         // Units of DeviceType 2 are not queried. A key 0x0001 entry is built
                         // locally from the CAN ID instead, so later steps find a device ID entry
                         // for them too.
-                        if (vbf.DeviceType != 2)
+                        if (vbf.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                         {
                             if (!vbf.WriteGetFlashTable())
                                 e.Result = null;
@@ -93,7 +93,7 @@ namespace PeopleCounterSetupTool.Helpers
                             vbf.FlashTable.AddEntry((ushort)0x0001, (ushort)0x0001, BitConverter.GetBytes(vbfIP));
                             // The table ID mirrors the CAN ID, matching the synthesized key 0x0001
                             // entry.
-                            vbf.FlashTable.ID = (short)vbf.CanID;
+                            vbf.FlashTable.ID = vbf.CanID;
                         }
                         worker.ReportProgress(progressAmount);
                     }
@@ -380,7 +380,7 @@ namespace PeopleCounterSetupTool.Helpers
                     {
                         // ValCam boards and DeviceType 2 units are skipped without a progress
                         // step, so the wheel advances only for units that were written.
-                        if (vbf.Board != "ValCam" && vbf.DeviceType != 2)
+                        if (vbf.Board != "ValCam" && vbf.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                         {
                             if (!vbf.WriteFlashWriteTable())
                             {
@@ -593,7 +593,7 @@ namespace PeopleCounterSetupTool.Helpers
                         // DeviceType 2 and whose CanID is not 123. Because && short-circuits,
                         // other units are neither written nor counted as failures.
                         if (vbf.FlashTable.VideoMasterID == 0 &&
-                            vbf.DeviceType != 2 && 
+                            vbf.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL && 
                             vbf.CanID != 123 && 
                             !vbf.WriteSetFlashTableEntriesDelayed(m_commsIDs, 2))
                         {
@@ -824,7 +824,7 @@ namespace PeopleCounterSetupTool.Helpers
                             // blocks (1000–1099 and 1100–1199) and a remainder of 50, fetched as
                             // 1200 to 1249.
                             uint numberToFetch = (nextItem - firstItem) / 100;
-                            uint chewedUp = (nextItem - firstItem) % 100;
+                            uint remainder = (nextItem - firstItem) % 100;
 
                             uint first = firstItem;
                             uint last = 0;
@@ -845,9 +845,9 @@ namespace PeopleCounterSetupTool.Helpers
                                 numberToFetch--;
                             }
 
-                            if (chewedUp > 0)
+                            if (remainder > 0)
                             {
-                                if (!vbf.WriteGetDiagnosticsLog(first, first + chewedUp - 1))
+                                if (!vbf.WriteGetDiagnosticsLog(first, first + remainder - 1))
                                 {
                                     e.Result = null;
                                     // A failed remainder fetch ends the loop over units.
