@@ -286,7 +286,7 @@ namespace PeopleCounterModel
 		}
 		
 		/// <summary>
-		/// Writes slots by list position; slots past the end of CountLines are skipped.
+		/// Writes each line under its own key (its Number); slots past the end of CountLines are skipped.
 		/// </summary>
 		internal IList<BlackfinFlashEntry> CreateFlashEntries(string buildVersion)
 		{
@@ -301,7 +301,7 @@ namespace PeopleCounterModel
                     if(clm!=null)
                     {
                         BlackfinFlashEntry newCanned = new BlackfinFlashEntry();
-                        newCanned.KeyID = flashIDForCountline;
+                        newCanned.KeyID = clm.Number;
                         // A fixed 66-byte buffer holds 2 header bytes plus 16 points of 4 bytes
                         // each. More points overflow the stream, and KeySize records only the
                         // bytes actually written.
@@ -382,7 +382,7 @@ namespace PeopleCounterModel
 
                         // Name IDs start at 0x1D00, which is 7424, the same base the parser reads
                         // names from.
-                        ushort flashIDForName = (ushort)(0x1D00 + (ushort)(flashIDForCountline - 0x1C10));
+                        ushort flashIDForName = (ushort)(0x1D00 + (ushort)(clm.Number - 0x1C10));
                         BlackfinFlashEntry counterLineName =  FlashEntryCreation.CreateStringFlashEntry(flashIDForName, clm.Name);
 
                         output.Add(newCanned);
@@ -401,7 +401,7 @@ namespace PeopleCounterModel
                 if(clm != null)
 				{
                     BlackfinFlashEntry newCanned = new BlackfinFlashEntry();
-                    newCanned.KeyID = i;
+                    newCanned.KeyID = clm.Number;
                     newCanned.Data = new byte[66];
                     
 				

@@ -24,6 +24,9 @@ namespace PeopleCounterSetupTool.Tests.PeopleCounterModelTests
             var l = m.CountLines;
             Assert.Equal("0 Front True DEFERRED (-100,10)(100,10) | 2 Side False IMMEDIATE_ANTI_DITHER ",
                 string.Join(" | ", l.Select(x => x.Index + " " + x.Name + " " + x.Enabled + " " + x.CountMode + " " + string.Concat(x.CountlinePoints.Select(p => "(" + p.X + "," + p.Y + ")")))));
+            var back = m.CreateFlashEntries(NEW);   // the unit holds no line 7185: each line goes back under its own key
+            Assert.Equal("00-10", Hex(back.FindFlashEntry(7186)));
+            Assert.Null(back.FindFlashEntry(7185));
             var all = Lines();
             all.CountLines[0].Enabled = true;
             all.CountLines[0].Name = "Front";
