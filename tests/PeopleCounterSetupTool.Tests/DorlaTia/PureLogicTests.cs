@@ -87,6 +87,9 @@ namespace PeopleCounterSetupTool.Tests.DorlaTia
             Assert.True(dst.ApplyDST);
             Assert.Equal(0x8001, dst.ToFlashTable());
             Assert.Null(IxtaRiaZone.FromFlashTable((ushort)zones.Count));
+            // the selector's text: offsets east of Greenwich are positive, west negative
+            Assert.Equal("GMT+09:00:00) Asia/Tokyo", zones.Single(z => z.TimeZoneID == "Asia/Tokyo").DisplayName);
+            Assert.Equal("GMT-06:00:00) America/Chicago", zones.Single(z => z.TimeZoneID == "America/Chicago").DisplayName);
         }
     }
 
