@@ -318,13 +318,13 @@ namespace PeopleCounterSetupTool.Helpers
 							if (!vbf.WriteSetFlashTableEntry(flashEntry))
 							{
 								e.Result = null;
-								// Clearing the flag means a later save pass will not try this
-								// entry again.
-								flashEntry.updated = false; // Avoid saving later if this fails
+								// Keeping the flag means a later save pass tries this entry
+								// again.
+								flashEntry.updated = true;
 								return;
 							}
 							else
-								flashEntry.updated = true;
+								flashEntry.updated = false;
 						}
 					}
 

@@ -156,8 +156,8 @@ namespace PeopleCounterSetupTool.Helpers
                     e.Result = lstFlashUpdates;
 
                     // Integer split, for example 3 updates gives 33 per step: 33, 66, 99, then the
-                    // final 100.
-                    int progress = 100 / lstFlashUpdates.Count;
+                    // final 100. An empty list has no steps.
+                    int progress = lstFlashUpdates.Count > 0 ? 100 / lstFlashUpdates.Count : 100;
                     int progressCount = 0;
 
                     foreach (FlashEntriesUpdate flash in lstFlashUpdates)
@@ -901,12 +901,12 @@ namespace PeopleCounterSetupTool.Helpers
                                 if (vbf.WriteSetFlashTableEntry(flash) == false)
                                 {
                                     e.Result = null;
-                                    // The failing entry's flag is cleared before returning, and
-                                    // the entries after it keep their flags.
-                                    flash.updated = false;
+                                    // The failing entry and the entries after it keep their
+                                    // flags, so the next save sends them again.
+                                    flash.updated = true;
                                     return;
                                 }
-                                flash.updated = true;
+                                flash.updated = false;
                             }
                         }
 

@@ -245,6 +245,26 @@ namespace PeopleCounterSetupTool.Tests.CountersAndDialogs
         }
 
         [Fact]
+        public void VideoIdsAreWrittenToTheCameraOnce()
+        {
+            var camera = fx.Group.VideoUnits.Single();
+            var entry = camera.FlashTable.FindFlashEntry(12296);
+            camera.FlashTable.VideoMasterID = 9;   // the wizard's save step (WizardModel.SaveVideoIDs)
+            var saved = new System.Threading.Tasks.TaskCompletionSource<object>();
+            var wizard = new WizardWorkerHelper();
+            wizard.ProgressEvent += (o, e) => { };
+            wizard.StartSaveVideoIDs(fx.Group.VideoUnits, (o, e) => saved.SetResult(e.Error ?? e.Result));
+            Assert.True(saved.Task.Wait(30000));
+            Assert.Same(fx.Group.VideoUnits, saved.Task.Result);
+            Assert.Equal(9, fx.Server.Unit(camera.CanID).Flash[12296].Data[0]);
+            Assert.False(entry.updated);   // written, so the next save does not send it again
+            camera.FlashTable.VideoMasterID = 1;   // the counter dialog's save step (CounterConfigViewModel)
+            Assert.Same(fx.Group.VideoUnits, CountersFixture.Run(new CounterConfigWorkerHelper(), "m_saveVideoIDsWorker", fx.Group.VideoUnits));
+            Assert.Equal(1, fx.Server.Unit(camera.CanID).Flash[12296].Data[0]);
+            Assert.False(entry.updated);
+        }
+
+        [Fact]
         public void TimeZoneAndDateTimeAreWrittenToTheMaster()
         {
             // what GlobalConfigViewModel's TimeZone, DaylightSavings and UnitTime setters do with the selector's and the date/time control's values

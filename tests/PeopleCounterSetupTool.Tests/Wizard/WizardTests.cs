@@ -165,6 +165,13 @@ namespace PeopleCounterSetupTool.Tests.Wizard
                 w.Until("ConsistentWorldFailEvent", "GroupFailEvent");   // tables read again, relay rules pass, group checked
                 Assert.Equal(new[] { 2, 1, 2 }, w.Server.Units.Select(u => (int)u.Flash[6150].Data[0]));
             }
+            var none = new System.Threading.Tasks.TaskCompletionSource<System.ComponentModel.RunWorkerCompletedEventArgs>();
+            var helper = new Helpers.WizardWorkerHelper();
+            helper.ProgressEvent += (o, e) => { };
+            helper.StartSetRelayMaster(new System.Collections.Generic.List<FlashEntriesUpdate>(), (o, e) => none.SetResult(e));   // no unit to write
+            Assert.True(none.Task.Wait(10000));
+            Assert.Null(none.Task.Result.Error);
+            Assert.NotNull(none.Task.Result.Result);
         }
 
         [Fact]
