@@ -831,8 +831,8 @@ namespace PeopleCounterSetupTool.ViewModels
       }
     }
     /// <summary>
-    /// On success, the completion event can fire twice: once right after validation, and again at
-    /// the end. On a worker failure it fires once, with pass false.
+    /// On success, the completion event fires once at the end, after the node list save has
+    /// started. On a worker failure it fires once, with pass false.
     /// </summary>
     private void ProgramWorkerComplete(object sender, RunWorkerCompletedEventArgs e)
     {
@@ -857,11 +857,6 @@ namespace PeopleCounterSetupTool.ViewModels
             }
           }
           NotifyPropertyChanged("PositionWarnings");
-        }
-
-        if(ProgramWorkerCompleteEvent != null)
-        {
-          ProgramWorkerCompleteEvent(true, validationResult);
         }
 
         // if not failed or more than warnings, don't permanently program
