@@ -96,10 +96,12 @@ namespace PeopleCounterSetupTool.UserControlsPort
                         ProcessControl.UpdateProgress(i);
                     }
                 };
-                // The error flag is not read here. Completion is handled the same way whether the
-                // write passed or failed.
-                m_viewModel.NodeConfigCompleteEvent += delegate(bool error)
+                // A failed write is reported first. Completion is then handled the same way whether
+                // the write passed or failed, as the units were read back either way.
+                m_viewModel.NodeConfigCompleteEvent += delegate(bool pass)
                 {
+                    if (!pass)
+                        m_viewModel.ShowMessageBox(Translations.Resources.Translations.UPLOAD_PROGRAM_FAILED);
                     // In close-on-node-config mode the settings panel is never shown. Finishing
                     // the node write therefore closes the whole screen and reports whether the
                     // master changed.

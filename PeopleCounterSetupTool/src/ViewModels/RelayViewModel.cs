@@ -313,7 +313,7 @@ namespace PeopleCounterSetupTool.ViewModels
             NotifyPropertyChanged("Permanent");
 
             // Notify subscribers
-            if (e.Result != null && NodeConfigCompleteEvent != null)
+            if (NodeConfigCompleteEvent != null)
                 NodeConfigCompleteEvent(e.Result != null);
         }
         /// <summary>
