@@ -1480,7 +1480,7 @@ namespace JaldeRix
 
                     SerialPortComboBox.IsEnabled = true;
                     IPAddressTextBox.IsEnabled = true;
-                    DisconnectButton.IsEnabled = true;
+                    DisconnectButton.IsEnabled = false;
                     ConnectButton.IsEnabled = true;
                     break;
                 case ConnectionState.CRFINISHEDCONNECTING:

@@ -72,6 +72,8 @@ namespace JaldeRix
             PathmapCanvas = (Canvas)this.Template.FindName(_PathmapCanvas, this);
             PathmapImage = (Image)this.Template.FindName(_PathmapImage, this);
             PathmapPath = (Path)this.Template.FindName(_PathmapPath, this);
+            // Data set before the template existed is drawn now that the parts are found.
+            Draw();
         } 
         #endregion
 
@@ -89,8 +91,8 @@ namespace JaldeRix
         {
             RemoveCollectionChangedHandler();
             List<PathMapData> list = new List<PathMapData>();
-            // A null PathmapData throws here.
-            foreach(PathmapWrapper wrapper in pmd)
+            // A null PathmapData combines no maps.
+            foreach(PathmapWrapper wrapper in pmd ?? new List<PathmapWrapper>())
             {
                 list.Add(wrapper.PathmapData);
             }
@@ -113,7 +115,10 @@ namespace JaldeRix
             // down by Height × 10 pixels.
             PathmapPathGeometry = CreatePath(boundaries, new Point(Origin.X, Origin.Y + (pmdCombined.Height * 10)),imageScale);
             CreateBMP(pmdCombined, 10);
-            // If the template has not been applied yet, PathmapImage is null and this throws.
+            // Before the template is applied there are no parts to show it in; OnApplyTemplate
+            // draws it then.
+            if (PathmapImage == null)
+                return;
             PathmapImage.Source = PathmapImageBitmap;
             Canvas.SetLeft(PathmapImage, Origin.X);
             Canvas.SetTop(PathmapImage, Origin.Y);

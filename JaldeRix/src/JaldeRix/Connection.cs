@@ -641,9 +641,13 @@ namespace JaldeRix
         /// <param name="args"></param>
         private void AddCounterEventSerial(object sender, EventArgs args)
         {
-            // RunWorkerAsync throws while the worker is busy, so this spins until the previous add
-            // has finished. It blocks the calling thread meanwhile.
-            while (ConnectionWorker.IsBusy) { System.Threading.Thread.Sleep(1); }
+            // RunWorkerAsync throws while the worker is busy. The busy flag clears only in the
+            // completion posted to this dispatcher, so the add is posted again behind it.
+            if (ConnectionWorker.IsBusy)
+            {
+                Dispatcher.CurrentDispatcher.BeginInvoke((EventHandler)this.AddCounterEventSerial, System.Windows.Threading.DispatcherPriority.Background, sender, args);
+                return;
+            }
             ConnectionWorker.RunWorkerAsync(sender);
         }
 
