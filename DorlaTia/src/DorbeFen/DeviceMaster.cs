@@ -71,10 +71,12 @@ namespace DorbeFen
         public SerialPort CommsSerialPort
         {
             get { return m_serialPort; }
-            // Each assignment starts a new polling worker that shares the receive buffer.
+            // The first assignment starts the polling worker; later ones hand it the new port.
             set
             {
                 m_serialPort = value;
+                if (m_serialThread != null)
+                    return;
 
                 m_serialThread = new BackgroundWorker();
                 m_serialThread.DoWork += new DoWorkEventHandler(m_serialThread_DoWork);
